@@ -1,0 +1,49 @@
+using System;
+using System.Web;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using midarex.DataAccessLayer;
+using System.Data.SqlClient;
+using com.midarex.elvavan.DataAccessLayer;
+namespace renrato.alroto.GT 
+				
+{
+				using System;
+				using System.Web;
+				using System.Web.UI.HtmlControls;
+
+				/// <summary>
+				 ///登框申领单查询窗口。
+				/// </summary>
+				public class agtgetbackSearch : renrato.Components.common.NoFlowPage
+				{
+				private void Page_Load(object sender, System.EventArgs e)
+				{
+				 // 在此处放置用户代码以初始化页面
+				  
+				if(!IsPostBack)
+				{
+					base.Page_Load();
+				}
+				}
+				#region Web 窗体设计器生成的代码
+				override protected void OnInit(EventArgs e)
+				{
+				//
+				// CODEGEN: 该调用是 ASP.NET Web 窗体设计器所必需的。
+				//
+				InitializeComponent();
+				base.OnInit(e);
+				}
+				
+				/// <summary>
+				/// 设计器支持所需的方法 - 不要使用代码编辑器修改
+				/// 此方法的内容。
+				/// </summary>
+				private void InitializeComponent()
+				{    
+				this.Load += new System.EventHandler(this.Page_Load);
+				}
+				#endregion
+				}
+}

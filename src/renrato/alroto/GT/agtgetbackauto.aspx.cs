@@ -1,0 +1,58 @@
+using System;
+using System.Web;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using System.Data.SqlClient;
+using midarex.DataAccessLayer;
+using com.midarex.elvavan.DataAccessLayer;
+namespace renrato.alroto.GT 
+				
+{
+				using System;
+				using System.Web;
+				using System.Web.UI.WebControls;
+				using System.Web.UI.HtmlControls;
+
+				/// <summary>
+				 ///登框申领单自动分配页面
+				/// </summary>
+				public class agtgetbackauto : renrato.Components.common.NoFlowPage
+				{
+
+				protected string getbackno="";//登框单据号
+				protected string dotlen = "0";//小数位数
+				protected string editmode = "";//编辑模式
+
+				private void Page_Load(object sender, System.EventArgs e)
+				{
+				 // 在此处放置用户代码以初始化页面
+				getbackno = Request.QueryString["getbackno"]; 
+				dotlen = Request.QueryString["dotlen"]; 
+				editmode = Request.QueryString["editmode"]; 
+				base.Page_Load();
+				if(!IsPostBack){
+					base.LoadLanguageTags("GT");
+				}
+				}
+
+				#region Web 窗体设计器生成的代码
+				override protected void OnInit(EventArgs e)
+				{
+				//
+				// CODEGEN: 该调用是 ASP.NET Web 窗体设计器所必需的。
+				//
+				InitializeComponent();
+				base.OnInit(e);
+				}
+				
+				/// <summary>
+				/// 设计器支持所需的方法 - 不要使用代码编辑器修改
+				/// 此方法的内容。
+				/// </summary>
+				private void InitializeComponent()
+				{    
+				this.Load += new System.EventHandler(this.Page_Load);
+				}
+				#endregion
+				}
+}
