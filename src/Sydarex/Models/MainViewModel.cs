@@ -99,7 +99,7 @@ internal class MainViewModel : WorkerViewModelBase<IMainView>
     {
         var vm2 = new WizardViewModel(new WizardWindow());
 
-        if (vm2.ShowDialog(this) == true)
+        if (vm2.ShowDialog(View) == true)
         {
             Action a = () =>
             {
@@ -210,7 +210,7 @@ internal class MainViewModel : WorkerViewModelBase<IMainView>
                 w,
                 e,
                 am2.Data as DataFileModel,
-                vm2.Options.IgnoreDescriptorFiles);
+                !vm2.Options.IgnoreDescriptorFiles);
         }
         else if (am2.Data is Sydarex.DataImport.Models.CSI.DataFileModel)
         {

@@ -97,6 +97,8 @@ namespace Sydarex.DataImport.Models
 			view.CommandBindings.Add(new CommandBinding(finish_command, FinishCommandExecuted, FinishCommandCanExecute));
 			view.CommandBindings.Add(new CommandBinding(next_page_command, NextPageCommandExecuted, NextPageCommandCanExecute));
 			view.CommandBindings.Add(new CommandBinding(previous_page_command, PreviousPageCommandExecuted, PreviousPageCommandCanExecute));
+			// DataListPage raises NavigationCommands.NextPage on a double-click.
+			view.CommandBindings.Add(new CommandBinding(NavigationCommands.NextPage, NextPageCommandExecuted, NextPageCommandCanExecute));
 
 			// Disposal runs on either dispatcher shutdown or window unload, whichever is raised.
 			Dispatcher.CurrentDispatcher.ShutdownStarted += (s, e) => { Dispose(); };

@@ -71,9 +71,9 @@ namespace Sydarex.DataImport.Models.CSI
 			open = ConvertValue(
 				(hi_num > 1 ? (bytes[31] & 192) << 12 : 0) |
 				(hi_num > 0 ? (bytes[29] & 192) << 10 : 0) | BitConverter.ToUInt16(bytes, 5), cf);
-			// Totals reuse byte 28 with a different shift from coi, so the two share high bits.
-			toi = (bytes[28] << 22) | BitConverter.ToUInt16(bytes, 20);
-			tvol = (bytes[28] << 19) | BitConverter.ToUInt16(bytes, 17);
+			// The totals too: toi 20-21 with byte 22, tvol 17-18 with byte 19.
+			toi = (bytes[22] << 16) | BitConverter.ToUInt16(bytes, 20);
+			tvol = (bytes[19] << 16) | BitConverter.ToUInt16(bytes, 17);
 		}
 
 		/// <summary>

@@ -1,6 +1,7 @@
 namespace Sydarex.DataImport.Models.Computrac
 {
 	using System;
+	using Convert = Sydarex.DataImport.Models.Convert;
 	using System.Globalization;
 	using System.Text;
 

@@ -1,0 +1,8 @@
+namespace Sydarex.DataImport.Views
+{
+	using Sydarex.Common;
+
+	internal interface IOptionsView : IView
+	{
+	}
+}
