@@ -615,11 +615,13 @@ namespace renrato.Components.GT
                 {
                     lrow = (XmlElement)lrowList[i];
                     sSql = "select a.*,b.partdesc as tooldesc from abaprodtool a left outer join abaproddocu_v b on a.toolno=b.partno   where a.partno=@partno and a.cpartno=@cpartno";
+                    sSql += strw;
                     DataSet ds = SqlHelper.ExecuteDataset(DBStr,CommandType.Text ,sSql,new SqlParameter("@partno",lrow.GetAttribute("partno")),new SqlParameter("@cpartno",lrow.GetAttribute("cpartno")));
                    
                     DOM.LoadXml(ConvertXml.NodesToAttributes2(ds));
              
                     ns = ConvertXml.getNamespaceManager_rsz(DOM.NameTable);
+                    foreach (XmlNode z in DOM.SelectNodes("//z:row", ns)) rowList.AppendChild(XmlTeacher.ImportNode(z, true));
                 }
                 returnmessage = XmlTeacher.InnerXml;
             }
