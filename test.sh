@@ -6,6 +6,7 @@ cd "$(dirname "$0")"
 fail=0
 dotnet build -nologo -v q src/Sydarex/Sydarex.csproj || fail=1
 ./start-web.sh || fail=1
+dotnet build -nologo -v q -c Release stubs/GmService/GmService.csproj || fail=1
 runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net472 2>/dev/null)
 passed=0; failed=0
 for proj in tests/*/*.csproj; do

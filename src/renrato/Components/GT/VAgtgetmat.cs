@@ -313,8 +313,8 @@ namespace renrato.Components.GT {
 							lSqlcmd.ExecuteNonQuery();
 							break;
 						case "3":
-							lSqlcmd.CommandText="delete agtgetmatibattmp from agtgetmatibattmp a inner join agtgetmati b on a.seqno=convert(varchar(38),b.seqno) where a.seqno='"+TypeCheck.ChkSeqno(lXeHeader.GetAttribute("seqno"))+"';"+
-								"delete agtgetmatibat from agtgetmatibat a inner join agtgetmati b on a.seqno=convert(varchar(38),b.seqno) where a.seqno='"+TypeCheck.ChkSeqno(lXeHeader.GetAttribute("seqno"))+"';"+
+							lSqlcmd.CommandText="delete agtgetmatibattmp from agtgetmatibattmp a inner join agtgetmati b on a.seqno=convert(varchar(38),b.seqno) where '{'+a.seqno+'}'='"+TypeCheck.ChkSeqno(lXeHeader.GetAttribute("seqno"))+"';"+
+								"delete agtgetmatibat from agtgetmatibat a inner join agtgetmati b on a.seqno=convert(varchar(38),b.seqno) where '{'+a.seqno+'}'='"+TypeCheck.ChkSeqno(lXeHeader.GetAttribute("seqno"))+"';"+
 								"delete agtgetmati where seqno='"+lXeHeader.GetAttribute("seqno")+"'";
 							lSqlcmd.ExecuteNonQuery();
 							break;
