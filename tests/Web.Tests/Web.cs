@@ -5,6 +5,9 @@ using System.Net;
 using System.Text;
 using System.Xml;
 
+// The test classes share one database: run them one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 // Test helper: talks to the running web program over HTTP and to its database through SqlClient,
 // both on this machine (start-web.sh starts them).
 static class Web

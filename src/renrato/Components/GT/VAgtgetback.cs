@@ -252,8 +252,8 @@ namespace renrato.Components.GT
                             command.ExecuteNonQuery();
                             break;
                         case "3":
-                            command.CommandText = "delete agtgetmatibattmp from agtgetmatibattmp a inner join agtgetbacki b on a.seqno=convert(varchar(38),b.seqno) where a.seqno='" + TypeCheck.ChkSeqno(rows.GetAttribute("seqno")) + "';"
-                               + "delete agtgetbackibat from agtgetbackibat a inner join agtgetbacki b on a.seqno=convert(varchar(38),b.seqno) where a.seqno='" + TypeCheck.ChkSeqno(rows.GetAttribute("seqno")) + "';"
+                            command.CommandText = "delete agtgetmatibattmp from agtgetmatibattmp a inner join agtgetbacki b on a.seqno=convert(varchar(38),b.seqno) where '{'+a.seqno+'}'='" + TypeCheck.ChkSeqno(rows.GetAttribute("seqno")) + "';"
+                               + "delete agtgetbackibat from agtgetbackibat a inner join agtgetbacki b on a.seqno=convert(varchar(38),b.seqno) where '{'+a.seqno+'}'='" + TypeCheck.ChkSeqno(rows.GetAttribute("seqno")) + "';"
                                + "delete agtgetbacki where seqno='" + rows.GetAttribute("seqno") + "'";
                             command.ExecuteNonQuery();
                             break;
@@ -655,7 +655,7 @@ namespace renrato.Components.GT
                 command.Parameters.AddWithValue("@seqno", seqno ?? "");
                 switch (typeno) {
                     case "d1":
-                        command.CommandText = "delete agtgetbackchkibat where isnumeric(seqno)>0";
+                        command.CommandText = "delete agtgetbackibat where isnumeric(seqno)>0";
                         command.ExecuteNonQuery();
                         command.CommandText = "delete agtgetmatibattmp from agtgetmatibattmp a inner join agtgetbackibat b on a.seqno=b.seqno inner join agtgetbacki c on b.seqno=convert(varchar(38),c.seqno) where c.getbackno=@getbackno";
                         command.ExecuteNonQuery();

@@ -1,3 +1,4 @@
+using DataAccessLayer = com.midarex.elvavan.DataAccessLayer;
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -1256,8 +1257,8 @@ namespace renrato.Components.GT
 						myCommand.CommandText = "delete agtgetmatibattmp from agtgetmatibattmp a inner join agtgetbackchkibat b on a.seqno=b.seqno inner join agtgetbackchki c on b.seqno=convert(varchar(38),c.seqno) where c.getbackchkno=@getbackno";
 						myCommand.ExecuteNonQuery();
 
-						//复原物料退货单批次
-						myCommand.CommandText = "insert agtgetmatibattmp select a.* from agtgetbackibat a inner join agtgetbackchki b on a.seqno=convert(varchar(38),b.seqno) where b.getbackchkno=@getbackno";
+						//复原入厂点退单批次
+						myCommand.CommandText = "insert agtgetmatibattmp select a.* from agtgetbackchkibat a inner join agtgetbackchki b on a.seqno=convert(varchar(38),b.seqno) where b.getbackchkno=@getbackno";
 						myCommand.ExecuteNonQuery();
 
 						break;
@@ -1282,7 +1283,7 @@ namespace renrato.Components.GT
 						myCommand.ExecuteNonQuery();
 
 						//复原物料退料单批次
-						myCommand.CommandText = "insert agtgetbackibat select * from agtgetmatibattmp where seqno=@seqno";
+						myCommand.CommandText = "insert agtgetbackchkibat select * from agtgetmatibattmp where seqno=@seqno";
 						myCommand.ExecuteNonQuery();
 
 						break;
