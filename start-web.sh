@@ -10,17 +10,9 @@ port=${GT_WEB_PORT:-8080}
 fcgi=${GT_FCGI_PORT:-9080}
 mkdir -p "$run"
 
-if [ -f "$root/scripts/start-db.sh" ]; then
-  bash "$root/scripts/start-db.sh" || { echo "start-db.sh failed" >&2; exit 1; }
-else
-  echo "scripts/start-db.sh missing: database not started"
-fi
+bash "$root/scripts/start-db.sh" || { echo "start-db.sh failed" >&2; exit 1; }
 
-if [ -f "$root/src/renrato/renrato.csproj" ]; then
-  dotnet build -nologo -v q "$root/src/renrato/renrato.csproj" || { echo "web build failed" >&2; exit 1; }
-else
-  echo "src/renrato/renrato.csproj missing: web assembly not built"
-fi
+dotnet build -nologo -v q "$root/src/renrato/renrato.csproj" || { echo "web build failed" >&2; exit 1; }
 
 alive() { [ -f "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
 

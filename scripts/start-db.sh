@@ -51,9 +51,6 @@ fi
 
 # 3. SQL Server stand-in
 if ! listens 1433; then
-  if [ ! -f "$STUB/SqlServer.csproj" ]; then
-    echo "stubs/SqlServer is not there yet: SQL Server stand-in not started" >&2; exit 0
-  fi
   if [ ! -f "$DLL" ] || [ -n "$(find "$STUB" \( -path "$STUB/bin" -o -path "$STUB/obj" \) -prune -o -type f -newer "$DLL" -print)" ]; then
     dotnet build -c Release "$STUB/SqlServer.csproj" >"$DIR/sqlserver-build.log" 2>&1 \
       || { echo "stand-in build failed; see $DIR/sqlserver-build.log" >&2; exit 1; }
