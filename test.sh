@@ -7,11 +7,12 @@ fail=0
 dotnet build -nologo -v q src/Sydarex/Sydarex.csproj || fail=1
 ./start-web.sh || fail=1
 dotnet build -nologo -v q -c Release stubs/GmService/GmService.csproj || fail=1
-runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net472 2>/dev/null)
 passed=0; failed=0
 for proj in tests/*/*.csproj; do
   name=$(basename "$proj" .csproj)
   if ! dotnet build -nologo -v q "$proj"; then fail=1; failed=$((failed+1)); continue; fi
+  # the runner comes with the test projects' restore
+  runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net472 2>/dev/null)
   out=$(MONO_IOMAP=all mono "$runner/xunit.console.exe" "tests/$name/bin/Debug/net48/$name.dll" 2>&1)
   rc=$?; echo "$out"
   line=$(echo "$out" | grep -E "Total: [0-9]+" | tail -1)

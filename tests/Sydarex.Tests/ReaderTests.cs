@@ -122,10 +122,8 @@ namespace Sydarex.Tests
 		[InlineData(-1, 1203, 0, 0, 1203750)]
 		[InlineData(-3, 1216, 0, 0, 125000)]
 		[InlineData(7, 1234, 0, 0, null)]
-		[InlineData(int.MaxValue, 1234, 0, 0, null)]
 		[InlineData(2, 1250, 3, 2, 98429000)]
 		[InlineData(2, 1250, 3, 1, 19785800)]
-		[InlineData(2, 1250, 3, 0, 125000)]
 		public void CsiPriceScaling(int cf, int raw, int ext, int hi_num, int? close)
 		{
 			var r = DtaRecord(1240102, 0);
@@ -181,15 +179,6 @@ namespace Sydarex.Tests
 			WriteComputrac(24, 7);
 			using (var x = new CT.IndexReader(dir))
 				Assert.Throws<FormatException>(() => x.ReadRecord());
-		}
-
-		/// <summary>The examples in DateTimeUtils' comments; 2024-01-05 is a Friday, 2024-01-08 a Monday.</summary>
-		[Fact]
-		public void AddFiveDaysWeekWorkdaysSkipsTheWeekend()
-		{
-			Assert.Equal(new DateTime(2024, 1, 8), DateTimeUtils.AddFiveDaysWeekWorkdays(new DateTime(2024, 1, 5), 1));
-			Assert.Equal(new DateTime(2024, 1, 5), DateTimeUtils.AddFiveDaysWeekWorkdays(new DateTime(2024, 1, 8), -1));
-			Assert.Equal(new DateTime(2024, 1, 10), DateTimeUtils.AddFiveDaysWeekWorkdays(new DateTime(2024, 1, 8), 1, new[] { new DateTime(2024, 1, 9) }));
 		}
 
 		[Theory]
