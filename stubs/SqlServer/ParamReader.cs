@@ -24,32 +24,21 @@ sealed class ParamReader
         int t = B();
         switch (t)
         {
-            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24: // INTN BITN FLTN MONEYN DATETIMN GUID
+            case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24: // INTN BITN FLTN DATETIMN GUID
                 { B(); int n = B(); return n == 0 ? null : Fixed(t, n); }
-            case 0x30: return Fixed(0x26, 1);
-            case 0x32: return Fixed(0x68, 1);
-            case 0x34: return Fixed(0x26, 2);
-            case 0x38: return Fixed(0x26, 4);
-            case 0x7F: return Fixed(0x26, 8);
-            case 0x3B: return Fixed(0x6D, 4);
-            case 0x3E: return Fixed(0x6D, 8);
-            case 0x3D: return Fixed(0x6F, 8);
             case 0x6A: case 0x6C: // DECIMALN NUMERICN
                 {
                     B(); B(); int scale = B(), n = B(); if (n == 0) return null;
                     int sign = B(); var mant = new BigInteger(Take(n - 1), true);
                     var d = (decimal)mant / (decimal)BigInteger.Pow(10, scale); return sign == 0 ? -d : d;
                 }
-            case 0x28: { int n = B(); return n == 0 ? null : Date(); }                             // DATE
-            case 0x2A: { int sc = B(), n = B(); if (n == 0) return null; var tm = Time(sc, n - 3); return Date().Add(tm); } // DATETIME2
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF: // NVARCHAR NCHAR VARCHAR CHAR
+            case 0xE7: case 0xEF: // NVARCHAR NCHAR
                 {
                     int max = U16(); p += 5;
-                    var enc = t is 0xE7 or 0xEF ? Encoding.Unicode : Encoding.Latin1;
                     var b = max == 0xFFFF ? Plp() : Short();
-                    return b == null ? null : enc.GetString(b);
+                    return b == null ? null : Encoding.Unicode.GetString(b);
                 }
-            case 0xA5: case 0xAD: { int max = U16(); return max == 0xFFFF ? Plp() : Short(); } // VARBINARY BINARY
+            case 0xA5: { int max = U16(); return max == 0xFFFF ? Plp() : Short(); } // VARBINARY
             default: throw new NotSupportedException($"parameter type 0x{t:X2}");
         }
     }
@@ -73,21 +62,11 @@ sealed class ParamReader
             case 0x26: return n switch { 1 => (object)(int)s[0], 2 => (int)BinaryPrimitives.ReadInt16LittleEndian(s), 4 => BinaryPrimitives.ReadInt32LittleEndian(s), _ => BinaryPrimitives.ReadInt64LittleEndian(s) };
             case 0x68: return s[0] != 0;
             case 0x6D: return n == 4 ? BinaryPrimitives.ReadSingleLittleEndian(s) : BinaryPrimitives.ReadDoubleLittleEndian(s);
-            case 0x6E: return n == 4 ? BinaryPrimitives.ReadInt32LittleEndian(s) / 10000m
-                : (((long)BinaryPrimitives.ReadInt32LittleEndian(s) << 32) | BinaryPrimitives.ReadUInt32LittleEndian(s[4..])) / 10000m;
             case 0x24: return new Guid(s);
             default: // DATETIMN
                 if (n == 4) return new DateTime(1900, 1, 1).AddDays(BinaryPrimitives.ReadUInt16LittleEndian(s)).AddMinutes(BinaryPrimitives.ReadUInt16LittleEndian(s[2..]));
                 return new DateTime(1900, 1, 1).AddDays(BinaryPrimitives.ReadInt32LittleEndian(s))
                     .AddTicks((long)Math.Round(BinaryPrimitives.ReadUInt32LittleEndian(s[4..]) * (TimeSpan.TicksPerSecond / 300.0)));
         }
-    }
-
-    DateTime Date() { int d = m[p] | m[p + 1] << 8 | m[p + 2] << 16; p += 3; return DateTime.MinValue.AddDays(d); }
-
-    TimeSpan Time(int scale, int n)
-    {
-        long v = 0; for (int i = n - 1; i >= 0; i--) v = v << 8 | m[p + i]; p += n;
-        for (int i = scale; i < 7; i++) v *= 10; return TimeSpan.FromTicks(v);
     }
 }

@@ -18,10 +18,10 @@ sealed class Rewriter
         "select","from","where","inner","left","right","outer","full","cross","join","on","and","or","not","set","values","group",
         "order","by","having","union","as","into","delete","update","insert","exec","execute","top","distinct","is","null","in",
         "like","between","case","when","then","else","end","limit","with" };
-    readonly HashSet<string> uuidCols; // "table.column" of MariaDB UUID columns (lower case)
+    readonly Dictionary<string, char> kinds; // "table.column" (lower case): u UUID, n number, d date column
     Dictionary<string, string> alias = new(StringComparer.OrdinalIgnoreCase);
 
-    public Rewriter(HashSet<string> uuidColumns) { uuidCols = uuidColumns; }
+    public Rewriter(Dictionary<string, char> columnKinds) { kinds = columnKinds; }
 
     public static List<Tok> Tokenize(string s)
     {
@@ -46,7 +46,6 @@ sealed class Rewriter
                 while (i < n) { if (s[i] == '\'') { if (i + 1 < n && s[i + 1] == '\'') i += 2; else break; } else i++; }
                 i = Math.Min(i + 1, n); r.Add(new Tok('s', s[st..i], ws));
             }
-            else if (c == '[') { int e = s.IndexOf(']', i); i = e < 0 ? n : e + 1; r.Add(new Tok('w', "`" + s[(st + 1)..(i - 1)] + "`", ws)); }
             else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(s[i + 1])))
             {
                 while (i < n && (char.IsDigit(s[i]) || s[i] == '.')) i++;
@@ -182,7 +181,7 @@ sealed class Rewriter
         return res;
     }
 
-    // insert t (c1,…) values (v1,…): strip braces from values going into UUID columns
+    // insert t (c1,…) values (v1,…): strip braces from values going into UUID columns, '' into number and date columns
     void InsertValues(List<Tok> s)
     {
         if (s.Count < 4 || !s[3].Op("(")) return;
@@ -193,23 +192,35 @@ sealed class Rewriter
         for (int k = 0; k < vals.Count; k++)
         {
             if (k > 0) outv.Add(new Tok('o', ","));
-            bool u = k < cols.Count && cols[k].Count == 1 && IsUuid(s[2].T, cols[k][0].T);
-            outv.AddRange(u ? Debrace(vals[k]) : vals[k]);
+            char kind = k < cols.Count && cols[k].Count == 1 ? Kind(s[2].T, cols[k][0].T) : '\0';
+            outv.AddRange(kind == 'u' ? Debrace(vals[k]) : Blank(vals[k], kind));
         }
         int e = Close(s, v + 1); s.RemoveRange(v + 2, e - v - 2); s.InsertRange(v + 2, outv);
     }
 
-    bool IsUuid(string table, string col) => uuidCols.Contains((table + "." + col).ToLowerInvariant().Replace("`", ""));
+    char Kind(string table, string col) => kinds.GetValueOrDefault((table + "." + col).ToLowerInvariant());
 
-    // a unit that is a plain column reference [q.]col resolving to a UUID column
-    bool UuidRef(List<Tok> u)
+    // the kind of a unit that is a plain column reference [q.]col ('\0' for anything else)
+    char RefKind(List<Tok> u)
     {
         string q = null, c;
         if (u.Count == 1 && u[0].K == 'w' && !Kw.Contains(u[0].T)) c = u[0].T;
         else if (u.Count == 3 && u[0].K == 'w' && u[1].Op(".") && u[2].K == 'w') { q = u[0].T; c = u[2].T; }
-        else return false;
-        if (q != null) return IsUuid(alias.TryGetValue(q, out var t) ? t : q, c);
-        return alias.Values.Any(t => IsUuid(t, c));
+        else return '\0';
+        if (q != null) return Kind(alias.TryGetValue(q, out var t) ? t : q, c);
+        return alias.Values.Select(t => Kind(t, c)).FirstOrDefault(k => k != '\0');
+    }
+
+    bool UuidRef(List<Tok> u) => RefKind(u) == 'u';
+
+    // SQL Server reads '' as 0 for a number column and as 1900-01-01 for a date column
+    static List<Tok> Blank(List<Tok> u, char kind)
+    {
+        if (kind is not ('n' or 'd') || u.Count != 1) return u;
+        string z = kind == 'n' ? "0" : "'1900-01-01'";
+        if (u[0].K == 's' && u[0].T == "''") return new() { new Tok(kind == 'n' ? 'n' : 's', z, u[0].Ws) };
+        if (u[0].K != 'p') return u;
+        var r = T($"if(concat({u[0].T})='',{z},{u[0].T})"); r[0].Ws = u[0].Ws; return r;
     }
 
     static List<Tok> Debrace(List<Tok> u)
@@ -286,14 +297,15 @@ sealed class Rewriter
             }
             u.RemoveRange(start, j - start); u.InsertRange(start, all); i = start + all.Count - 1;
         }
-        // comparisons with UUID columns: SQL Server accepts '{…}' text for uniqueidentifier
+        // comparisons and assignments: SQL Server accepts '{…}' text for uniqueidentifier, '' for a number or date
         for (int i = 1; i + 1 < u.Count; i++)
         {
             var o = u[i]; if (o.Count != 1) continue;
             if (o[0].K == 'o' && o[0].T is "=" or "<>" or "!=")
             {
-                bool a = UuidRef(u[i - 1]), b = UuidRef(u[i + 1]);
-                if (a && !b) u[i + 1] = Debrace(u[i + 1]); else if (b && !a) u[i - 1] = Debrace(u[i - 1]);
+                char a = RefKind(u[i - 1]), b = RefKind(u[i + 1]);
+                if (a == 'u' && b != 'u') u[i + 1] = Debrace(u[i + 1]); else if (b == 'u' && a != 'u') u[i - 1] = Debrace(u[i - 1]);
+                else { u[i + 1] = Blank(u[i + 1], a); u[i - 1] = Blank(u[i - 1], b); }
             }
             else if (o[0].Is("in") && u[i + 1].Count > 3 && u[i + 1][1].Is("select") && !UuidRef(u[i - 1]))
             {
@@ -312,7 +324,7 @@ sealed class Rewriter
     }
 
     // T-SQL functions → MariaDB
-    static List<Tok> Func(List<Tok> name, List<Tok> args)
+    List<Tok> Func(List<Tok> name, List<Tok> args)
     {
         string n = name.Count == 1 ? name[0].T.ToLowerInvariant() : "", ws = name[0].Ws;
         var a = Split(args);
@@ -331,21 +343,14 @@ sealed class Rewriter
         var t = T(r); t[0].Ws = ws; return t;
     }
 
-    static string Date(List<Tok> x) => x.Count == 1 && x[0].T == "''" ? "'1900-01-01'" : Join(x);
+    static string Date(List<Tok> x) => Join(Blank(x, 'd'));
 
-    static string Convert(List<List<Tok>> a)
+    // convert(varchar(n), x[, style]): the only conversion this code uses
+    string Convert(List<List<Tok>> a)
     {
-        var ty = a[0]; string t = ty[0].T.ToLowerInvariant(), x = Join(a[1]);
+        var ty = a[0]; string x = Join(a[1]);
         string len = ty.Count >= 4 && ty[2].K == 'n' ? ty[2].T : null;
-        switch (t)
-        {
-            case "varchar": case "nvarchar": case "char": case "nchar":
-                if (a.Count > 2) return $"left(date_format({x},'%Y-%m-%d %H:%i:%s.%f'),{Math.Min(int.Parse(len ?? "30"), 23)})";
-                return len == "38" ? $"upper(cast({x} as char(38)))" : $"cast({x} as char{(len != null ? "(" + len + ")" : "")})";
-            case "int": case "bigint": case "smallint": case "tinyint": return $"cast({x} as signed)";
-            case "float": case "real": return $"cast({x} as double)";
-            case "datetime": case "date": case "smalldatetime": return $"cast({x} as {(t == "date" ? "date" : "datetime(3)")})";
-            default: return $"cast({x} as {Join(ty)})";
-        }
+        if (a.Count > 2) return $"left(date_format({x},'%Y-%m-%d %H:%i:%s.%f'),{Math.Min(int.Parse(len ?? "30"), 23)})";
+        return UuidRef(a[1]) ? $"upper(cast({x} as char(38)))" : $"cast({x} as char{(len != null ? "(" + len + ")" : "")})";
     }
 }

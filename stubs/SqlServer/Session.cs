@@ -4,6 +4,7 @@ using System.Buffers.Binary;
 using System.Net.Sockets;
 using System.Numerics;
 using System.Text;
+using System.Text.RegularExpressions;
 using MySqlConnector;
 
 namespace SqlServer;
@@ -126,17 +127,20 @@ sealed class Session
         {
             var cs = new MySqlConnectionStringBuilder(maria)
             {
-                GuidFormat = MySqlGuidFormat.None, AllowUserVariables = true, ConvertZeroDateTime = true, Pooling = false,
+                GuidFormat = MySqlGuidFormat.None, ConvertZeroDateTime = true, Pooling = false,
                 IgnoreCommandTransaction = true, AllowZeroDateTime = false, CharacterSet = "utf8mb4"
             };
             if (dbName != "") cs.Database = dbName;
             db = new MySqlConnection(cs.ConnectionString); db.Open();
             Exec("set names utf8mb4 collate utf8mb4_general_ci");
-            Exec("set session sql_mode='NO_BACKSLASH_ESCAPES,NO_ENGINE_SUBSTITUTION', div_precision_increment=6, session tx_isolation='READ-COMMITTED'");
-            var uu = new HashSet<string>();
-            using (var c = new MySqlCommand("select lower(concat(table_name,'.',column_name)) from information_schema.columns where table_schema=database() and data_type='uuid'", db))
-            using (var r = c.ExecuteReader()) while (r.Read()) uu.Add(r.GetString(0));
-            rw = new Rewriter(uu);
+            // strict: a value the column can't take is an error, as on SQL Server; SET a=a+1, b=a gives b the old a
+            Exec("set session sql_mode='STRICT_ALL_TABLES,SIMULTANEOUS_ASSIGNMENT,NO_BACKSLASH_ESCAPES,NO_ENGINE_SUBSTITUTION', div_precision_increment=6, session tx_isolation='READ-COMMITTED'");
+            var kinds = new Dictionary<string, char>();
+            using (var c = new MySqlCommand("select lower(concat(table_name,'.',column_name)), data_type from information_schema.columns where table_schema=database() " +
+                "and data_type in ('uuid','int','smallint','tinyint','bigint','decimal','double','float','datetime','date')", db))
+            using (var r = c.ExecuteReader())
+                while (r.Read()) kinds[r.GetString(0)] = r.GetString(1) switch { "uuid" => 'u', "datetime" or "date" => 'd', _ => 'n' };
+            rw = new Rewriter(kinds);
             dbName = db.Database;
         }
         catch (Exception e) { Error("Login failed: " + e.Message, 18456); Done(0xFD, 2, 0); Send(); throw new IOException(); }
@@ -162,8 +166,7 @@ sealed class Session
             var old = BitConverter.GetBytes(tx);
             if (req == 5) // begin
             {
-                string iso = m[p] switch { 1 => "read uncommitted", 3 => "repeatable read", 4 or 5 => "serializable", _ => "read committed" };
-                Exec($"set transaction isolation level {iso}"); Exec("start transaction");
+                Exec("start transaction"); // read committed, the session's level
                 tx = Interlocked.Increment(ref nextTx);
                 EnvChange(8, BitConverter.GetBytes(tx), Array.Empty<byte>());
             }
@@ -262,10 +265,31 @@ sealed class Session
         {
             o.SetLength(mark); o.Position = mark;
             Console.Error.WriteLine($"error {e.Number}: {e.Message}\n  in: {sql}");
-            var msg = e.Message.StartsWith("Unknown column") ? "Invalid column name " + e.Message.Split(' ')[2] + "." : e.Message;
-            Error(msg, e.Number); Done(tok, rpc ? 3 : 2, 0);
+            var (msg, number) = SqlServerError(e);
+            Error(msg, number); Done(tok, rpc ? 3 : 2, 0);
             return false;
         }
+    }
+
+    // SQL Server's message and number for what MariaDB refuses
+    static (string, int) SqlServerError(MySqlException e)
+    {
+        var m = Regex.Match(e.Message, @"^(?:Truncated )?[Ii]ncorrect (\w+) value: '(.*?)'(?: for column|$)");
+        string type = m.Groups[1].Value.ToLowerInvariant(), v = m.Groups[2].Value;
+        if (e.Message.StartsWith("Unknown column")) return ("Invalid column name " + e.Message.Split(' ')[2] + ".", 207);
+        if (e.Message.StartsWith("Parameter '@")) return ($"Must declare the scalar variable \"{e.Message.Split('\'')[1]}\".", 137);
+        if (e.Number == 1406) return ("String or binary data would be truncated.", 8152);
+        if (!m.Success) return (e.Message, e.Number);
+        return type switch
+        {
+            "datetime" or "date" => Regex.IsMatch(v, @"^\d{4}-\d{1,2}-\d{1,2}")
+                ? ("The conversion of a nvarchar data type to a datetime data type resulted in an out-of-range value.", 242)
+                : ("Conversion failed when converting date and/or time from character string.", 241),
+            "integer" => ($"Conversion failed when converting the nvarchar value '{v}' to data type int.", 245),
+            "double" => ("Error converting data type nvarchar to float.", 8114),
+            "decimal" => ("Error converting data type nvarchar to numeric.", 8114),
+            _ => (e.Message, e.Number)
+        };
     }
 
     // the last DONE of a statement with result sets carries the batch's MORE flag

@@ -147,6 +147,7 @@ public class BackJobs
 	public void Getback_save_refuses_closed_periods_unknown_orders_and_own_store_vendors()
 	{
 		Assert.Equal("er:01", Save("back", Doc(Head("getbackno", "", "1", "", "1990-01-10"), Line(1, "1", "BJP1", 1))));
+		Assert.Equal("20", Save("back", Doc(Head("getbackno", "", "1", "", "2026-02-30"), Line(1, "1", "BJP1", 1))));  // the database refuses the date
 		Assert.Equal("40:1", Save("back", Doc(Head("getbackno", "", "1"), Line(1, "1", "BJP1", 1, "", "BJNOPD"))));
 		Assert.Equal("92:2", Save("back", Doc(Head("getbackno", "", "1"), Line(1, "1", "BJP2", 1), Line(2, "1", "BJP1", 1, "", "", "$", "BJV2"))));
 		Assert.Equal(0L, Convert.ToInt64(Web.Scalar("select count(*) from agtgetbackh where refno like 'BJ%'")));

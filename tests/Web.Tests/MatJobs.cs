@@ -168,7 +168,8 @@ public class MatJobs
 	[Fact]
 	public void BomOfSemiFinishedPart()
 	{
-		Web.Sql("insert ababomi(partno,cpartno,sortno,[usage],qty,routetype) values('MJSEMI','MJP2',2,'',2,''),('MJSEMI','MJP3',1,'/',4,''),('MJSEMI','MJP4',3,'',1,'#')");
+		Web.Sql("insert ababomi(partno,cpartno,sortno,qty,routetype) values('MJSEMI','MJP2',2,2,''),('MJSEMI','MJP3',1,4,''),('MJSEMI','MJP4',3,1,'#');" +
+			"update ababomi set usage='/' from ababomi a where a.partno='MJSEMI' and a.cpartno='MJP3'");
 		var rows = Rows(Web.Get("alroto/GT/AgtGetMatBOM.aspx?partno=MJSEMI&pdqty=10"), "/xml/rs:data/z:row");
 		Assert.Equal(new[] { "MJP3", "MJP2" }, Attr(rows, "partno"));
 		Assert.Equal(new[] { 2.5, 20.0 }, Nums(rows, "qty"));
