@@ -342,7 +342,7 @@ public class BackJobs
 		Web.Sql("insert aotbackh(otbackno,dodt,vendno) values('BJOT1',@p1,'BJV1');insert aotbacki(seqno,otbackno,sortno,partno,qty,unitrate) values(@p0,'BJOT1',1,'BJP1',7,1)", seq, DateTime.Today);
 		XmlElement h;
 		var prop = Rows(Web.Post(G + "agtgetbackbatqtyitemXML.aspx?typeno=otback", Search("BJP1", "False", seq, 7)), "//z:row/z:row", out h).Cast<XmlElement>();
-		Assert.Equal(new[] { "BJB3:0", "BJB1:5", "BJB2:2" }, prop.Select(r => r.GetAttribute("stbatno") + ":" + Num(r.GetAttribute("bqty"))));
+		Assert.Equal(new[] { "BJB1:5", "BJB3:0", "BJB2:2" }, prop.Select(r => r.GetAttribute("stbatno") + ":" + Num(r.GetAttribute("bqty"))));
 		Assert.Equal("True", Web.Post(G + "agtgetbackbatqtysaveXML.aspx?typeno=otback", BatDoc(Bat(seq, B1, 5, "1"), Bat(seq, B2, 2, "1"))));
 		var picks = Rows(Web.Post(G + "agtgetbackbatqtyitemXML.aspx?typeno=otback", Search("BJOT1", "True")), "//z:row/z:row", out h).Cast<XmlElement>();
 		Assert.Equal("BJOT1", h.GetAttribute("otbackno"));

@@ -319,10 +319,10 @@ public class MatJobs
 			Assert.Equal($"{port}|er:requisition {no} has no lines", bad(no));
 		}
 		finally { gm.Kill(); gm.WaitForExit(); }
-		// nothing listening
-		no = Web.Post(Save, Doc(Head("", "1", tsetid: "MJSET"), Line("MJP1", 1, "1", "1"))).Substring(3);
-		Assert.StartsWith(port + "|er:", bad(no));
-		Assert.True(Convert.ToBoolean(Web.Scalar("select dook from agtgetmath where getmatno=@p0", no)));
+		// nothing listening: the save fails and nothing of it is kept
+		Assert.StartsWith("er:", Web.Post(Save, Doc(Head("", "1", tsetid: "MJSET"), Line("MJP1", 1, "1", "1"))));
+		Assert.Equal(2, Count("select count(*) from agtgetmath where tsetid='MJSET'"));
+		Assert.Equal(96.0, Good("MJP1"));
 	}
 
 	[Fact]

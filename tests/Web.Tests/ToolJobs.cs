@@ -93,6 +93,7 @@ public class ToolJobs
 		Assert.Equal("ok:" + no, r);
 		Assert.Equal(new[] { 5.0, 10 }, new[] { Stock("T8V1", "T8P1"), Stock("T8V2", "T8P1") });
 		Assert.Equal(100.0, Convert.ToDouble(Web.Scalar("select goodqty from astinstore where partno='T8P1'")));
+		Assert.Equal(new[] { 100.0, 100 }, Web.Sql("select netqty from astinstore where partno in ('T8P1','T8P2') order by partno").Rows.Cast<System.Data.DataRow>().Select(x => Convert.ToDouble(x[0])));
 		Assert.Null(Web.Scalar("select toolinno from agttoolinh where toolinno=@p0", no));
 		Assert.Equal("T8U", Web.Scalar("select userno from asydellog where refno=@p0 and funcno='GT_MANAGE_TOOLIN'", no));
 	}
@@ -120,8 +121,12 @@ public class ToolJobs
 		Assert.Contains(no, Web.Get("alroto/GT/agttooloutEdit.aspx?editmode=2&flowtype=&tooloutno=" + no));
 		Web.Get("alroto/GT/agttooloutlist.aspx");
 
-		// the line vendor has 8 of T8P2 left: issuing 9 more is refused and nothing is kept
+		// the line vendor has 7 of T8P2 left: issuing 9 more is refused, as are a date the database refuses and a
+		// quantity that is no number; nothing is kept
 		Assert.Equal("er:212", Save(Out, Doc(Head("tooloutno", "", "1"), Line("T8P1", 1, 1, "1"), Line("T8P2", 2, 9, "1"))));
+		Assert.Equal("20", Save(Out, Doc(Head("tooloutno", "", "1").Replace(Today, "2026-02-30"), Line("T8P1", 1, 1, "1"))));
+		Assert.Equal("Input string was not in a correct format.", Save(Out, Doc(Head("tooloutno", "", "1"), Line("T8P1", 1, 1, "1").Replace("qty=\"1\"", "qty=\"2x\""))));
+		Assert.Equal(1, Convert.ToInt32(Web.Scalar("select count(*) from agttoolouth where vendno='T8V1'")));
 		Assert.Equal(new[] { 8.0, 7 }, new[] { Stock("T8V2", "T8P1"), Stock("T8V2", "T8P2") });
 
 		Assert.Equal("ok:" + no, Save(Out, Doc(Head("tooloutno", no, "3"))));

@@ -12,14 +12,12 @@ namespace renrato.Components.GM
 			Url = url;
 		}
 
-		/// <summary>Sends a rowset document; the answer starts with "ok" on success, else it is the error text
-		/// (also when the service cannot be reached, so that the caller logs it in agmbadtran).</summary>
+		/// <summary>Sends a rowset document; the answer starts with "ok" on success, else it is the error text.</summary>
 		[SoapDocumentMethod("http://tempuri.org/SendXml", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/",
 			Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
 		public string SendXml(string xml, string method, string compid, string host, string port)
 		{
-			try { return (string)Invoke("SendXml", new object[] { xml, method, compid, host, port })[0]; }
-			catch (System.Net.WebException e) { return "er:" + e.Message; }
+			return (string)Invoke("SendXml", new object[] { xml, method, compid, host, port })[0];
 		}
 	}
 }

@@ -549,7 +549,7 @@ namespace renrato.Components.GT
                         if (Strstoretpno == "2" || Strpstoretpno == "2")
                             if ((xemo.GetAttribute("storetype").Trim() != "2") && (xemo.GetAttribute("pstoretype").Trim() != "2"))
                             {
-                                command.CommandText = "update astinstore set goodqty=goodqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),onpdqty=onpdqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),netqty=netqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),lasteditdt=getdate() where partno='" + xemo.GetAttribute("partno") + "'";
+                                command.CommandText = "update astinstore set goodqty=goodqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),onpdqty=onpdqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),netqty=netqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),lasteditdt=getdate() where partno='" + xemo.GetAttribute("partno") + "'";
                            
                                 command.ExecuteNonQuery();
                             }
@@ -559,7 +559,7 @@ namespace renrato.Components.GT
                             if ((xemo.GetAttribute("storetype").Trim() == "2") || (xemo.GetAttribute("pstoretype").Trim() == "2"))
                             {
 
-                                command.CommandText = "update astinstore set goodqty=goodqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),onpdqty=onpdqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),netqty=netqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),lasteditdt=getdate() where partno='" + xemo.GetAttribute("partno") + "'";
+                                command.CommandText = "update astinstore set goodqty=goodqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),onpdqty=onpdqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),netqty=netqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),lasteditdt=getdate() where partno='" + xemo.GetAttribute("partno") + "'";
                                 command.ExecuteNonQuery();
                             }
                     }

@@ -9,194 +9,492 @@ using renrato.Components.SY;
 namespace renrato.Components.GT
 {
 	/// <summary>
-	/// 工具发出单 (agttoolouth/agttoolouti/agttoolouthist): the tool-issue counterpart of Vagttoolin; on
-	/// confirmation the stock moves from the line store to the header store.
+	/// 工具发出单 (agttoolouth/agttoolouti/agttoolouthist): 报工单登 (Vagttoolin) 的反向, 生效时库存由单身供应商移到单头库位
 	/// </summary>
 	public class Vagttoolout
 	{
-		private const string Funcno = "GT_MANAGE_TOOLOUT";
-		private static readonly string[] LineCols = { "partno", "osortno", "qty", "unit", "unitrate", "orefno", "oseqno", "batno", "vendno", "matseqno", "matsortno", "remark", "createby", "lasteditby", "partdesc", "sizes", "ppartno", "routetype", "pdpartno", "dyrate", "sizeof", "dealno", "badno" };
-		private const string NumCols = ",osortno,qty,unitrate,matsortno,dyrate,dealno,";
+		#region  变量
+		private const string Funcno="GT_MANAGE_TOOLOUT";
+		#endregion
 
-		/// <summary>表头 with the lines nested under it and each line's units under the line.</summary>
-		public static string GetItem(string tooloutno, string DBStr)
+		#region 工具发出单取项次
+		/// <summary>
+		///  工具发出单取项次
+		/// </summary>
+		/// <param name="tooloutno">发出单号</param>
+		/// <param name="DBStr">DBStr是数据库连接字符</param>
+		/// <returns>agttoolout.aspx适用</returns>
+		public static string GetItem(string tooloutno,string DBStr)
 		{
+			//建立空白XML文档对象
+			XmlDocument XmlTeacher = new XmlDocument();
 			try
 			{
-				XmlDocument doc = ConvertXml.AddChildNodes(
-					SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select a.*,b.lname,d.vendname,c.partdesc from agttoolouth a left outer join asyuser b on a.doby=b.userno left outer join abaproddocu c on a.partno=c.partno left outer join aacvend d on a.vendno=d.vendno where tooloutno=@tooloutno", new SqlParameter("@tooloutno", tooloutno ?? "")),
-					SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select a.*,coalesce(b.goodqty,0) as goodqty,coalesce(b.onpdqty,0) as onpdqty,d.vendname,c.unit as baunit,c.unitdesc as baunitdesc,c.gooddays,c.stbat,e.badreason,c.shortdesc,c.daino from agttoolouti a left outer join astinstore b on a.partno=b.partno and (a.ppartno=b.ppartno or a.routetype='') inner join abaproddocu_v c on a.partno=c.partno left outer join aacvend d on a.vendno=d.vendno left outer join ababadreason e on a.badno=e.badno where tooloutno=@tooloutno order by sortno", new SqlParameter("@tooloutno", tooloutno ?? "")));
-				XmlNamespaceManager ns = ConvertXml.getNamespaceManager_rsz(doc.NameTable);
-				foreach (XmlElement line in doc.SelectNodes("//rs:data/z:row/z:row", ns))
+				string strsql="";
+
+				strsql = "select a.*,b.lname,d.vendname,c.partdesc from agttoolouth a left outer join asyuser b on a.doby=b.userno left outer join abaproddocu c on a.partno=c.partno  left outer join aacvend d on a.vendno=d.vendno where tooloutno=@tooloutno";
+				//执行SQL指令，返回DataSet对象
+				DataSet Resultds = SqlHelper.ExecuteDataset(DBStr,CommandType.Text,strsql,new SqlParameter("@tooloutno",tooloutno ?? ""));
+				strsql="select a.*,goodqty=isnull(b.goodqty,0),onpdqty=isnull(b.onpdqty,0),d.vendname,baunit=c.unit,baunitdesc=c.unitdesc,c.gooddays,c.stbat,e.badreason,c.shortdesc,c.daino from agttoolouti a left outer join astinstore b on a.partno=b.partno  and (a.ppartno=b.ppartno or a.routetype='') inner join abaproddocu_v c on a.partno=c.partno left outer join aacvend d on a.vendno=d.vendno left outer join ababadreason e on a.badno=e.badno where tooloutno=@tooloutno order by sortno";
+
+				DataSet Resultds_detail =  SqlHelper.ExecuteDataset(DBStr,CommandType.Text ,strsql,new SqlParameter("@tooloutno",tooloutno ?? ""));
+				XmlTeacher=ConvertXml.AddChildNodes(Resultds,Resultds_detail);
+
+				Resultds.Dispose();
+				//1.建立NamespaceManager对象，2.赋予默认命名空间的名字
+				XmlNamespaceManager ns1 = ConvertXml.getNamespaceManager_rsz(XmlTeacher.NameTable);
+
+				XmlNodeList rowList = XmlTeacher.SelectNodes("//rs:data/z:row/z:row",ns1);
+				XmlElement rowlist;
+				for(int k=0;k<rowList.Count;k++)
 				{
-					XmlDocument units = ConvertXml.NodesToAttributes(SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select * from abaprodunit_v where partno=@partno", new SqlParameter("@partno", line.GetAttribute("partno"))));
-					line.AppendChild(doc.ImportNode(units.SelectSingleNode("//rs:data", ns), true));
+					rowlist = (XmlElement)rowList[k];
+					strsql="select * from abaprodunit_v where partno=@partno";
+					Resultds=SqlHelper.ExecuteDataset(DBStr,CommandType.Text ,strsql,new SqlParameter("@partno",rowlist.GetAttribute("partno")));
+
+					XmlDocument xmltmp = ConvertXml.NodesToAttributes(Resultds);
+
+					//加命名空间
+					XmlNamespaceManager ns2 = ConvertXml.getNamespaceManager_rsz(xmltmp.NameTable);
+					//创建节点到指定路径，取节点
+					XmlElement xemp = (XmlElement)xmltmp.SelectSingleNode("//rs:data", ns2);
+
+					//把需要添加的XMl节点做为节点添加到某节点的未尾
+					XmlNode impNode = XmlTeacher.ImportNode(xemp, true);
+					rowlist.AppendChild(impNode);
 				}
-				return doc.InnerXml;
+
+				return XmlTeacher.InnerXml;
 			}
 			catch
 			{
 				return "error";
 			}
 		}
+		#endregion
 
-		/// <summary>保存工具发出单: "ok:"+tooloutno or an error code (er:01 closed period, 20/30/40, er:21+sortno, err) or message.</summary>
-		public static string SaveItem(XmlDocument lDom, string DBStr)
+		#region 保存工具发出单
+		/// <summary>
+		/// 保存工具发出单
+		/// </summary>
+		/// <param name="lDom">XMLDOCUMENT</param>
+		/// <param name="DBStr">DBStr是数据库连接字符</param>
+		/// <returns>"ok:" + 发出单号 或者是错误原因</returns>
+		public static string SaveItem(System.Xml.XmlDocument lDom,string DBStr)
 		{
-			string returnmsg;
-			SqlCommand cmd = SqlHelper.GetTranCommand1(DBStr);
-			XmlNamespaceManager ns = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
-			XmlElement head = (XmlElement)lDom.SelectSingleNode("//z:row", ns);
+			string tooloutno="";
+			string returnmsg = "ERROR";
+			bool isflow=false;
+			bool isdelete=false;
+			SqlCommand myCommand = SqlHelper.GetTranCommand1(DBStr);
+			System.Xml.XmlNamespaceManager ns1 = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
+
+			XmlElement rowhead = (XmlElement)lDom.SelectSingleNode("//z:row",ns1);
+			XmlElement rowlist;
 			try
 			{
-				if (head.GetAttribute("vendno").Trim() == "") head.SetAttribute("vendno", "ZZZZ");
-				DateTime dodt = TypeCheck.IsDate(head.GetAttribute("dodt")) ? Convert.ToDateTime(TypeCheck.SubString(head.GetAttribute("dodt"), 0, 10)) : DateTime.Today;
-				//料帐已关帐
-				if (head.GetAttribute("editmode") != "3" && cmd.Scalar("select dodt from asttotstofh where dodt>=@dodt", "@dodt", dodt) != null)
+				myCommand.CommandType = CommandType.Text;
+				if(rowhead.GetAttribute("vendno").Trim() == "")
 				{
-					SqlHelper.SqlRollback(cmd);
-					return "er:01";
+					rowhead.SetAttribute("vendno","ZZZZ");
 				}
-				string tooloutno = head.GetAttribute("tooloutno").Trim().Length == 0 ? new VasySeqNo().NextSeqno("agttoolout", dodt, cmd) : head.GetAttribute("tooloutno");
-				byte recordNoType = Convert.ToByte(head.GetAttribute("editmode"));
-				cmd.Set("@tooloutno", tooloutno, "@funcno", Funcno);
-				//已生效的单据先反扣
-				if (recordNoType != 1 && DataTools.IsNoByFlow(Funcno, DBStr, "tooloutno=@tooloutno", "agttoolouth", cmd) && (returnmsg = FlowConfirm(tooloutno, 0, cmd)) != "")
+
+				if(rowhead.GetAttribute("editmode") != "3")
 				{
-					SqlHelper.SqlRollback(cmd);
-					return returnmsg;
-				}
-				cmd.Set("@refno", head.GetAttribute("refno"), "@dodt", dodt, "@doby", head.GetAttribute("doby"), "@vendno", head.GetAttribute("vendno"), "@partno", head.GetAttribute("partno"),
-					"@pdqty", TypeCheck.ToDouble(head.GetAttribute("pdqty")), "@remark", head.GetAttribute("remark"), "@note1", head.GetAttribute("note1"), "@createby", head.GetAttribute("createby"), "@lasteditby", head.GetAttribute("lasteditby"));
-				switch (recordNoType)
-				{
-					case 1:
-						cmd.Exec("insert into agttoolouth (tooloutno,refno,dodt,doby,vendno,partno,pdqty,remark,note1,createby,lasteditby) values (@tooloutno,@refno,@dodt,@doby,@vendno,@partno,@pdqty,@remark,@note1,@createby,@lasteditby)");
-						break;
-					case 2:
-						cmd.Exec("update agttoolouth set refno=@refno,dodt=@dodt,doby=@doby,vendno=@vendno,partno=@partno,pdqty=@pdqty,remark=@remark,note1=@note1,lasteditby=@lasteditby,lasteditdt=current_timestamp where tooloutno=@tooloutno");
-						break;
-					case 3:
-						cmd.Exec("delete from asyalert where refno=@tooloutno and funcno=@funcno;delete from agttoolouti where tooloutno=@tooloutno;delete from agttoolouthist where tooloutno=@tooloutno;delete from agttoolouth where tooloutno=@tooloutno");
-						cmd.Exec("insert into asydellog (refno,funcno,userno,remark) values (@tooloutno,@funcno,@deldoby,@delremark)", "@deldoby", head.GetAttribute("deldoby"), "@delremark", "单身供应商:" + head.GetAttribute("vendno"));
-						break;
-				}
-				if (recordNoType != 3)
-				{
-					foreach (XmlElement line in lDom.SelectNodes("//z:row/z:row", ns))
+					//发出单日期与料帐日期比较
+					myCommand.CommandText = "select top 1 dodt from asttotstofh where datediff(day,dodt,@dodt)<=0 order by dodt desc";
+					myCommand.Parameters.AddWithValue("@dodt", TypeCheck.SubString(rowhead.GetAttribute("dodt"),0,10));
+					if(myCommand.ExecuteScalar() != null)
 					{
-						line.SetAttribute("dyrate", "1");
-						if (line.GetAttribute("vendno").Trim() == "") line.SetAttribute("vendno", "ZZZZ");
-						cmd.Set("@seqno", line.GetAttribute("seqno"), "@sortno", Convert.ToInt32(line.GetAttribute("sortno")));
-						foreach (string c in LineCols)
-							cmd.Set("@" + c, NumCols.Contains("," + c + ",") ? (object)TypeCheck.ToDouble(line.GetAttribute(c)) : line.GetAttribute(c));
-						switch (line.GetAttribute("editmode"))
-						{
-							case "0"://重排项次
-								cmd.Exec("update agttoolouti set sortno=@sortno where seqno=@seqno");
-								break;
-							case "1":
-								cmd.Exec("insert into agttoolouti (tooloutno,sortno," + string.Join(",", LineCols) + ") values (@tooloutno,@sortno,@" + string.Join(",@", LineCols) + ")");
-								break;
-							case "2":
-								cmd.Exec("update agttoolouti set sortno=@sortno," + string.Join(",", Array.ConvertAll(LineCols, c => c + "=@" + c)) + " where seqno=@seqno");
-								break;
-							case "3":
-								cmd.Exec("delete from agttoolouti where seqno=@seqno");
-								break;
-						}
+						returnmsg = "er:01";
+						SqlHelper.SqlRollback(myCommand);
+						return returnmsg;
 					}
-					cmd.Exec("delete from asyalert where funcno=@funcno and refno=@tooloutno");
-					if (DataTools.IsNoByFlow(Funcno, DBStr, "tooloutno=@tooloutno", "agttoolouth", cmd))//自动签核条件符合
+				}
+
+				VasySeqNo GeneralSeqNo=new VasySeqNo();
+				GeneralSeqNo.setDBStr=DBStr;
+				//alert
+				VasyAlert GeneralAlert=new VasyAlert();
+				GeneralAlert.setDBStr=DBStr;
+
+				//tooloutno流水号
+				if (rowhead.GetAttribute("tooloutno").Trim().Length==0)
+				{
+					DateTime dodt;
+					if (!TypeCheck.IsDate(rowhead.GetAttribute("dodt")))
 					{
-						if ((returnmsg = FlowConfirm(tooloutno, 1, cmd)) != "")
-						{
-							SqlHelper.SqlRollback(cmd);
-							return returnmsg;
-						}
+						dodt=System.DateTime.Today;
 					}
 					else
-						cmd.Exec("insert into asyalert (refno,funcno,reffld,dotype,refby,refcreateby,remark) values (@tooloutno,@funcno,'tooloutno',@dotype,@createby,@createby,@alertremark)",
-							"@dotype", new VasyAlert().GetNextFlow(cmd, Funcno, "m"), "@createby", head.GetAttribute("createby"),
-							"@alertremark", recordNoType == 1 ? ERPConfig.GetString("addno") : head.GetAttribute("lasteditby") + ERPConfig.GetString("modifyno"));
+					{
+						dodt=System.Convert.ToDateTime(TypeCheck.SubString(rowhead.GetAttribute("dodt"),0,10));
+					}
+					tooloutno=GeneralSeqNo.NextSeqno("agttoolout",dodt,myCommand);
 				}
-				SqlHelper.SqlCommit(cmd);
-				new VasyDoFlow(Funcno, DBStr, "agttoolouth", "tooloutno", tooloutno, "m", recordNoType.ToString()).DoWithFlow();
-				return "ok:" + tooloutno;
+				else
+				{
+					tooloutno = rowhead.GetAttribute("tooloutno");
+				}
+				//记录类型 1新增 2修改 3删除
+				byte recordNoType = System.Convert.ToByte(rowhead.GetAttribute("editmode"));
+				HeadParams(myCommand, tooloutno, rowhead);
+				if(recordNoType!=1)
+				{
+					isflow=!DataTools.IsNoByFlow(Funcno,DBStr,"tooloutno=@tooloutno","agttoolouth",myCommand);
+					//修改或删除已生效的单据先反扣
+					if(!isflow && (recordNoType==2 || recordNoType==3))
+					{
+						returnmsg=FlowConfirm(tooloutno,0,myCommand);
+						if(returnmsg != "")
+						{
+							SqlHelper.SqlRollback(myCommand);
+							return returnmsg;
+						}
+						HeadParams(myCommand, tooloutno, rowhead);
+					}
+				}
+
+				switch(rowhead.GetAttribute("editmode"))
+				{
+					case "1":
+						myCommand.Parameters.AddWithValue("@pdqty", Convert.ToDouble(rowhead.GetAttribute("pdqty")));
+						myCommand.CommandText="insert agttoolouth (tooloutno,refno,dodt,doby,vendno,partno,pdqty,remark,note1,createby,lasteditby) values (@tooloutno,@refno,@dodt,@doby,@vendno,@partno,@pdqty,@remark,@note1,@createby,@lasteditby)";
+						myCommand.ExecuteNonQuery();
+						break;
+
+					case "2":
+						myCommand.Parameters.AddWithValue("@pdqty", Convert.ToDouble(rowhead.GetAttribute("pdqty")));
+						myCommand.CommandText="update agttoolouth set refno=@refno,dodt=@dodt,doby=@doby,vendno=@vendno,partno=@partno,pdqty=@pdqty,remark=@remark,note1=@note1,lasteditby=@lasteditby,lasteditdt=getdate() where tooloutno=@tooloutno";
+						myCommand.ExecuteNonQuery();
+						break;
+
+					case "3":
+						myCommand.CommandText="delete asyalert where refno=@tooloutno and funcno='GT_MANAGE_TOOLOUT';delete agttoolouti where tooloutno=@tooloutno;delete agttoolouthist where tooloutno=@tooloutno;delete agttoolouth where tooloutno=@tooloutno";
+						myCommand.ExecuteNonQuery();
+						myCommand.Parameters.AddWithValue("@deldoby", rowhead.GetAttribute("deldoby"));
+						myCommand.Parameters.AddWithValue("@delremark", "单身供应商:" + rowhead.GetAttribute("vendno"));
+						myCommand.CommandText="insert into asydellog (refno,funcno,userno,remark) values(@tooloutno,'GT_MANAGE_TOOLOUT',@deldoby,@delremark)";
+						myCommand.ExecuteNonQuery();
+						isdelete=true;
+						break;
+				}
+
+
+				if(!isdelete)
+				{
+					XmlNodeList rowList = lDom.SelectNodes("//z:row/z:row",ns1);
+
+					int sortno;
+					for(int i=0;i<rowList.Count;i++)
+					{
+						rowlist = (XmlElement)rowList[i];
+						sortno=Convert.ToInt32(rowlist.GetAttribute("sortno"));
+						rowlist.SetAttribute("dyrate","1");
+						if(rowlist.GetAttribute("vendno").Trim() == "")
+						{
+							rowlist.SetAttribute("vendno","ZZZZ");
+						}
+
+						switch(rowlist.GetAttribute("editmode"))
+						{
+							case "0"://重排项次
+								myCommand.Parameters.Clear();
+								myCommand.Parameters.AddWithValue("@sortno", sortno);
+								myCommand.Parameters.AddWithValue("@seqno", rowlist.GetAttribute("seqno"));
+								myCommand.CommandText="update agttoolouti set sortno=@sortno where seqno=@seqno";
+								myCommand.ExecuteNonQuery();
+								break;
+
+							case "1":
+								LineParams(myCommand, tooloutno, sortno, rowlist);
+								myCommand.CommandText="insert agttoolouti (tooloutno,partno,sortno,osortno,qty,unit,unitrate,orefno,oseqno,batno,vendno,matseqno,matsortno,remark,createby,lasteditby,partdesc,sizes,ppartno,routetype,pdpartno,dyrate,sizeof,dealno,badno) values (@tooloutno,@partno,@sortno,@osortno,@qty,@unit,@unitrate,@orefno,@oseqno,@batno,@vendno,@matseqno,@matsortno,@remark,@createby,@lasteditby,@partdesc,@sizes,@ppartno,@routetype,@pdpartno,@dyrate,@sizeof,@dealno,@badno)";
+								myCommand.ExecuteNonQuery();
+								break;
+
+							case "2":
+								LineParams(myCommand, tooloutno, sortno, rowlist);
+								myCommand.Parameters["@osortno"].Value = Convert.ToDouble(rowlist.GetAttribute("osortno"));
+								myCommand.CommandText="update agttoolouti set partno=@partno,sortno=@sortno,osortno=@osortno,qty=@qty,unit=@unit,unitrate=@unitrate,orefno=@orefno,oseqno=@oseqno,batno=@batno,vendno=@vendno,matseqno=@matseqno,matsortno=@matsortno,remark=@remark,createby=@createby,lasteditby=@lasteditby,partdesc=@partdesc,sizes=@sizes,ppartno=@ppartno,routetype=@routetype,pdpartno=@pdpartno,dyrate=@dyrate,sizeof=@sizeof,dealno=@dealno,badno=@badno where seqno=@seqno";
+								myCommand.ExecuteNonQuery();
+								break;
+
+							case "3":
+								myCommand.Parameters.Clear();
+								myCommand.Parameters.AddWithValue("@seqno", rowlist.GetAttribute("seqno"));
+								myCommand.CommandText="delete agttoolouti where seqno=@seqno";
+								myCommand.ExecuteNonQuery();
+								break;
+						}
+					}
+
+					HeadParams(myCommand, tooloutno, rowhead);
+					switch (recordNoType)
+					{
+						case 1://新增
+						case 2://修改
+							isflow=!DataTools.IsNoByFlow(Funcno,DBStr,"tooloutno=@tooloutno","agttoolouth",myCommand);
+							if(!isflow)//自动签核条件符合
+							{
+								myCommand.CommandText="delete asyalert where funcno='GT_MANAGE_TOOLOUT' and refno=@tooloutno;update agttoolouth set dook=1 where tooloutno=@tooloutno";
+								myCommand.ExecuteNonQuery();
+								returnmsg=FlowConfirm(tooloutno,1,myCommand);
+								if(returnmsg != "")
+								{
+									SqlHelper.SqlRollback(myCommand);
+									return returnmsg;
+								}
+							}
+							else
+							{
+								myCommand.CommandText="delete asyalert where funcno='GT_MANAGE_TOOLOUT' and refno=@tooloutno";
+								myCommand.ExecuteNonQuery();
+
+								myCommand.Parameters.AddWithValue("@dotype", GeneralAlert.GetNextFlow(myCommand,Funcno,"m"));
+								myCommand.Parameters.AddWithValue("@alertremark", recordNoType == 1 ? ERPConfig.GetString("addno") : rowhead.GetAttribute("lasteditby")+ERPConfig.GetString("modifyno"));
+								myCommand.CommandText="insert asyalert(refno,funcno,reffld,dotype,refby,refcreateby,remark)values(@tooloutno,'GT_MANAGE_TOOLOUT','tooloutno',@dotype,@createby,@createby,@alertremark)";
+								myCommand.ExecuteNonQuery();
+							}
+							break;
+					}
+				}
+
+				SqlHelper.SqlCommit(myCommand);
+				VasyDoFlow GeneralDo=new VasyDoFlow(Funcno,DBStr,"agttoolouth","tooloutno",tooloutno,"m",recordNoType.ToString());
+				GeneralDo.DoWithFlow();
+				returnmsg = "ok:" + tooloutno;
 			}
-			catch (Exception e)
+			catch (Exception ErrMsg)
 			{
-				SqlHelper.SqlRollback(cmd);
-				return e.Message.IndexOf("datetime") != -1 ? "20" : e.Message.IndexOf("column name") != -1 ? "30" : e.Message.IndexOf("float") != -1 ? "40" : e.Message;
+				SqlHelper.SqlRollback(myCommand);
+
+				string msg=ErrMsg.Message;
+				if (msg.IndexOf("datetime")!=-1)
+				{
+					returnmsg="20";
+				}
+				else if (msg.IndexOf("column name")!=-1)
+				{
+					returnmsg="30";
+				}
+				else if (msg.IndexOf("float")!=-1)
+				{
+					returnmsg="40";
+				}
+				else
+				{
+					returnmsg=msg;
+				}
 			}
+			return returnmsg;
 		}
 
+		//单头的参数
+		private static void HeadParams(SqlCommand command, string tooloutno, XmlElement rowhead)
+		{
+			command.Parameters.Clear();
+			command.Parameters.AddWithValue("@tooloutno", tooloutno);
+			command.Parameters.AddWithValue("@refno", rowhead.GetAttribute("refno"));
+			command.Parameters.AddWithValue("@dodt", TypeCheck.SubString(rowhead.GetAttribute("dodt"),0,10));
+			command.Parameters.AddWithValue("@doby", rowhead.GetAttribute("doby"));
+			command.Parameters.AddWithValue("@vendno", rowhead.GetAttribute("vendno"));
+			command.Parameters.AddWithValue("@partno", rowhead.GetAttribute("partno"));
+			command.Parameters.AddWithValue("@remark", rowhead.GetAttribute("remark"));
+			command.Parameters.AddWithValue("@note1", rowhead.GetAttribute("note1"));
+			command.Parameters.AddWithValue("@createby", rowhead.GetAttribute("createby"));
+			command.Parameters.AddWithValue("@lasteditby", rowhead.GetAttribute("lasteditby"));
+		}
+
+		//单身的参数: 数量按报工单的方式转换
+		private static void LineParams(SqlCommand command, string tooloutno, int sortno, XmlElement rowlist)
+		{
+			command.Parameters.Clear();
+			command.Parameters.AddWithValue("@tooloutno", tooloutno);
+			command.Parameters.AddWithValue("@seqno", rowlist.GetAttribute("seqno"));
+			command.Parameters.AddWithValue("@partno", rowlist.GetAttribute("partno"));
+			command.Parameters.AddWithValue("@sortno", sortno);
+			command.Parameters.AddWithValue("@osortno", rowlist.GetAttribute("osortno"));
+			command.Parameters.AddWithValue("@qty", Convert.ToDouble(rowlist.GetAttribute("qty")));
+			command.Parameters.AddWithValue("@unit", rowlist.GetAttribute("unit"));
+			command.Parameters.AddWithValue("@unitrate", Convert.ToDouble(rowlist.GetAttribute("unitrate")));
+			command.Parameters.AddWithValue("@orefno", rowlist.GetAttribute("orefno"));
+			command.Parameters.AddWithValue("@oseqno", rowlist.GetAttribute("oseqno"));
+			command.Parameters.AddWithValue("@batno", rowlist.GetAttribute("batno"));
+			command.Parameters.AddWithValue("@vendno", rowlist.GetAttribute("vendno"));
+			command.Parameters.AddWithValue("@matseqno", rowlist.GetAttribute("matseqno"));
+			command.Parameters.AddWithValue("@matsortno", rowlist.GetAttribute("matsortno"));
+			command.Parameters.AddWithValue("@remark", rowlist.GetAttribute("remark"));
+			command.Parameters.AddWithValue("@createby", rowlist.GetAttribute("createby"));
+			command.Parameters.AddWithValue("@lasteditby", rowlist.GetAttribute("lasteditby"));
+			command.Parameters.AddWithValue("@partdesc", rowlist.GetAttribute("partdesc"));
+			command.Parameters.AddWithValue("@sizes", rowlist.GetAttribute("sizes"));
+			command.Parameters.AddWithValue("@ppartno", rowlist.GetAttribute("ppartno"));
+			command.Parameters.AddWithValue("@routetype", rowlist.GetAttribute("routetype"));
+			command.Parameters.AddWithValue("@pdpartno", rowlist.GetAttribute("pdpartno"));
+			command.Parameters.AddWithValue("@dyrate", Convert.ToDouble(rowlist.GetAttribute("dyrate")));
+			command.Parameters.AddWithValue("@sizeof", rowlist.GetAttribute("sizeof"));
+			command.Parameters.AddWithValue("@dealno", Convert.ToDouble(rowlist.GetAttribute("dealno")));
+			command.Parameters.AddWithValue("@badno", rowlist.GetAttribute("badno"));
+		}
+		#endregion
+
+
+		#region 根据工具发出单更新库存
 		/// <summary>
-		/// 根据工具发出单更新库存: doType 1 moves each line's qty*unitrate from the line store to the header store
-		/// (the line store must hold it, else "er:21"+sortno) and sets dook; doType 0 moves it back from a confirmed document and clears dook.
-		/// "" on success, "err" on a failure.
+		/// 根据工具发出单更新库存
 		/// </summary>
+		/// <param name="tooloutno">发出单号</param>
+		/// <param name="doType">0反扣 其它扣减</param>
+		/// <param name="command">事务中的SqlCommand</param>
+		/// <returns>空字符串表示成功，否则为错误代码</returns>
 		public static string FlowConfirm(string tooloutno, byte doType, SqlCommand command)
 		{
+			XmlDocument lDom = new XmlDocument();
+			XmlNamespaceManager ns;
+			XmlNodeList rowList;
+			DataSet ds = null;
+			string sql, Strvendno = "", Strstoretpno = "", Strpstoretpno = "";
+			object getqty = null;
+			string strret;
+			double getdoqty = 0, outqty;
+			//扣减: 单身供应商减, 单头库位加; 反扣相反
+			double sign = doType == 0 ? -1 : 1;
+
+			Hashtable htDotLength;
+
+			SqlDataReader Sdr;
+			SqlDataAdapter dataAdapter;
+
 			try
 			{
-				Hashtable htDotLength = VasyCompanyPara.GetDotLength(command);
-				command.Set("@tooloutno", tooloutno);
-				DataTable h = command.Table("select a.vendno,b.storetype,c.pstoretpno,a.dook from agttoolouth a left outer join aacvend b on a.vendno=b.vendno left outer join aststoretype c on b.storetype=c.storetpno where a.tooloutno=@tooloutno");
-				if (h.Rows.Count == 0 || doType == 0 && !Convert.ToBoolean(h.Rows[0][3])) return "";  //未生效的单据无需反扣
-				string hvendno = h.Rows[0][0].ToString();
-				bool hout = h.Rows[0][1].ToString().Trim() == "2" || h.Rows[0][2].ToString().Trim() == "2";
-				double sign = doType == 0 ? -1 : 1;
-				foreach (DataRow l in command.Table("select a.qty*a.unitrate as qty,a.partno,a.ppartno,a.sortno,a.vendno,a.routetype,b.storetype,c.pstoretpno from agttoolouti a left outer join aacvend b on a.vendno=b.vendno left outer join aststoretype c on b.storetype=c.storetpno where a.tooloutno=@tooloutno").Rows)
+				htDotLength = VasyCompanyPara.GetDotLength(command);
+				command.Parameters.Clear();
+				command.Parameters.AddWithValue("@tooloutno", tooloutno);
+				//找库位
+				command.CommandText = "select a.vendno,b.storetype,c.pstoretpno from agttoolouth a left outer join aacvend b on a.vendno=b.vendno left outer join aststoretype c on b.storetype=c.storetpno where a.tooloutno=@tooloutno";
+				Sdr = command.ExecuteReader();
+				if (Sdr.Read())
 				{
-					double qty = Convert.ToDouble(l["qty"]);
-					string rt = l["routetype"].ToString().Trim();
-					command.Set("@partno", l["partno"].ToString(), "@ppartno", rt == "$" || rt == "#" ? l["ppartno"].ToString() : "");
-					if (doType != 0 && Convert.ToDouble(command.Scalar("select qty from astxlstore where partno=@partno and ppartno=@ppartno and vendno=@vendno", "@vendno", l["vendno"].ToString()) ?? 0.0) - qty
-						< TypeCheck.PrecisionFormat("1", Convert.ToByte(htDotLength["stqtydotlen"])))
-						return "er:21" + l["sortno"];
-					MoveStore(command, l["vendno"].ToString(), -sign * qty);
-					MoveStore(command, hvendno, sign * qty);
-					//料帐: 只有一方是外仓(2)时才变动
-					bool lout = l["storetype"].ToString().Trim() == "2" || l["pstoretpno"].ToString().Trim() == "2";
-					if (hout != lout)
-						command.Exec("update astinstore set goodqty=goodqty+@outqty,onpdqty=onpdqty-@outqty,netqty=netqty+@outqty,lasteditdt=current_timestamp where partno=@partno", "@outqty", (hout ? sign : -sign) * qty);
+					Strvendno = Sdr.GetString(0);
+					if (!Sdr.IsDBNull(1))
+					{
+						Strstoretpno = Sdr.GetString(1).Trim();
+					}
+					if (!Sdr.IsDBNull(2))
+					{
+						Strpstoretpno = Sdr.GetString(2).Trim();
+					}
 				}
-				command.Exec("update agttoolouth set dook=@dook where tooloutno=@tooloutno", "@dook", doType != 0);
-				return "";
+				Sdr.Close();
+				Sdr = null;
+
+				sql = "select qty=a.qty*a.unitrate,a.partno,a.ppartno,a.sortno,a.vendno,a.routetype,b.storetype,c.pstoretpno as pstoretype,a.pdpartno,a.dyrate from agttoolouti a left outer join aacvend b on a.vendno=b.vendno left outer join aststoretype c on b.storetype=c.storetpno where a.tooloutno=@tooloutno";
+				command.CommandText = sql;
+
+				ds = new DataSet();
+				dataAdapter = new SqlDataAdapter(command);
+				dataAdapter.Fill(ds);
+				lDom.LoadXml(ConvertXml.NodesToAttributes2(ds));
+				ds.Dispose();
+				ns = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
+				rowList = lDom.SelectNodes("//z:row", ns);
+
+				//更新  astxlstore
+				for (int i = 0; i < rowList.Count; i++)
+				{
+					XmlElement xeroute = (XmlElement)rowList[i];
+					command.Parameters.Clear();
+					command.Parameters.AddWithValue("@partno", xeroute.GetAttribute("partno"));
+					command.Parameters.AddWithValue("@vendno", xeroute.GetAttribute("vendno"));
+					if (doType != 0)
+					{
+						//单身供应商的库存须够发出
+						command.Parameters.AddWithValue("@ppartno", xeroute.GetAttribute("ppartno"));
+						command.CommandText = "select qty  from astxlstore where partno=@partno and vendno=@vendno" + (xeroute.GetAttribute("routetype").Trim() != "" ? " and ppartno=@ppartno" : "");
+						getqty = command.ExecuteScalar();
+						if (getqty == null)
+						{
+							getdoqty = 0;
+						}
+						else
+						{
+							getdoqty = Convert.ToDouble(getqty);
+						}
+						if (getdoqty - Convert.ToDouble(xeroute.GetAttribute("qty")) < TypeCheck.PrecisionFormat("1", Convert.ToByte(htDotLength["stqtydotlen"])))
+						{
+							strret = "er:21" + xeroute.GetAttribute("sortno");
+							return strret;
+						}
+						command.Parameters.RemoveAt("@ppartno");
+					}
+
+					//如果是线路类型,按成品记库存
+					if ((xeroute.GetAttribute("routetype").Trim() == "$") || (xeroute.GetAttribute("routetype").Trim() == "#"))
+					{
+						command.Parameters.AddWithValue("@ppartno", xeroute.GetAttribute("ppartno"));
+					}
+					else
+					{
+						command.Parameters.AddWithValue("@ppartno", "");
+					}
+					outqty = sign * Double.Parse(xeroute.GetAttribute("qty"));
+					AddStore(command, xeroute.GetAttribute("vendno"), -outqty);
+					AddStore(command, Strvendno, outqty);
+
+					//更新料帐用料量
+					//只有一方是外仓时才考量
+					command.Parameters.AddWithValue("@outqty", outqty);
+					if (Strstoretpno == "2" || Strpstoretpno == "2")
+						if ((xeroute.GetAttribute("storetype").Trim() != "2") && (xeroute.GetAttribute("pstoretype").Trim() != "2"))
+						{
+							command.CommandText = "update astinstore set goodqty=goodqty+@outqty,onpdqty=onpdqty-@outqty,netqty=netqty+@outqty,lasteditdt=getdate() where partno=@partno";
+							command.ExecuteNonQuery();
+						}
+
+					//是否外仓OUT
+					if ((Strstoretpno != "2") && (Strpstoretpno != "2"))
+						if ((xeroute.GetAttribute("storetype").Trim() == "2") || (xeroute.GetAttribute("pstoretype").Trim() == "2"))
+						{
+							command.CommandText = "update astinstore set goodqty=goodqty-@outqty,onpdqty=onpdqty+@outqty,netqty=netqty-@outqty,lasteditdt=getdate() where partno=@partno";
+							command.ExecuteNonQuery();
+						}
+				}
 			}
 			catch (Exception)
 			{
-				return "err";
+				strret = "err";
+				return strret;
 			}
+			return "";
 		}
 
-		private static void MoveStore(SqlCommand command, string vendno, double qty)
+		//库位 vendno 的库存加 qty (没有记录时先建)
+		private static void AddStore(SqlCommand command, string vendno, double qty)
 		{
-			if (command.Scalar("select partno from astxlstore where partno=@partno and ppartno=@ppartno and vendno=@vendno", "@vendno", vendno) == null)
-				command.Exec("insert into astxlstore (vendno,partno,ppartno) values (@vendno,@partno,@ppartno)");
-			command.Exec("update astxlstore set qty=qty+@addqty where partno=@partno and ppartno=@ppartno and vendno=@vendno", "@addqty", qty);
+			command.Parameters.AddWithValue("@stvendno", vendno);
+			command.Parameters.AddWithValue("@addqty", qty);
+			command.CommandText = "select partno from astxlstore where partno=@partno and ppartno=@ppartno and vendno=@stvendno";
+			if (command.ExecuteScalar() == null)
+			{
+				command.CommandText = "insert astxlstore (vendno,partno,ppartno) values(@stvendno,@partno,@ppartno)";
+				command.ExecuteNonQuery();
+			}
+			command.CommandText = "update astxlstore set qty=qty+@addqty where partno=@partno and ppartno=@ppartno and vendno=@stvendno";
+			command.ExecuteNonQuery();
+			command.Parameters.RemoveAt("@stvendno");
+			command.Parameters.RemoveAt("@addqty");
 		}
+		#endregion
 
-		/// <summary>取工具: the tools (abaprodtool, tooldesc) of every selected row (partno, cpartno) of the posted document, from vendor rs:data@fvendno on.</summary>
+		/// <summary>
+		/// 取工具: 与报工单相同
+		/// </summary>
+		/// <param name="lDom"></param>
+		/// <param name="DBStr"></param>
+		/// <returns></returns>
 		public static string GetToolXML(XmlDocument lDom, string DBStr)
 		{
-			try
-			{
-				XmlDocument result = ConvertXml.NodesToAttributes(new DataSet());
-				XmlNode data = result.DocumentElement.FirstChild;
-				XmlNamespaceManager ns = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
-				string fvendno = ((XmlElement)lDom.SelectSingleNode("//rs:data", ns)).GetAttribute("fvendno");
-				foreach (XmlElement r in lDom.SelectNodes("//z:row[@selected='1']", ns))
-					foreach (XmlNode tool in ConvertXml.NodesToAttributes(SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select a.*,b.partdesc as tooldesc from abaprodtool a left outer join abaproddocu_v b on a.toolno=b.partno where a.partno=@partno and a.cpartno=@cpartno" + (fvendno != "" ? " and a.shiptono>=@fvendno" : ""),
-						new SqlParameter("@partno", r.GetAttribute("partno")), new SqlParameter("@cpartno", r.GetAttribute("cpartno")), new SqlParameter("@fvendno", fvendno))).DocumentElement.FirstChild.ChildNodes)
-						data.AppendChild(result.ImportNode(tool, true));
-				return result.InnerXml;
-			}
-			catch (Exception e)
-			{
-				return e.Message;
-			}
+			return Vagttoolin.GetToolXML(lDom, DBStr);
 		}
 	}
 }

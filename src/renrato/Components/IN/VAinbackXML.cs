@@ -1,14 +1,15 @@
 using System;
-using System.Data.SqlClient;
 using System.Xml;
+using System.Data.SqlClient;
+using System.Data;
 using com.midarex.elvavan.DataAccessLayer;
-using renrato.Components.common;
 using renrato.Components.SY;
+using renrato.Components.common;
 
 namespace renrato.Components.IN
 {
 	/// <summary>Return documents of the IN module (ainbackh/ainbacki).</summary>
-	public static class VAinbackXML
+	public class VAinbackXML
 	{
 		private const string Funcno = "IN_MANAGE_AINBACK";
 
@@ -17,34 +18,77 @@ namespace renrato.Components.IN
 		/// type para[0] dated today, the source number and line seqnos as references. Returns "ok:"+inbackno
 		/// or the error message.
 		/// </summary>
-		public static string SaveItem(string DBStr, XmlDocument lDom, string[] para)
-		{
-			XmlNamespaceManager ns = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
-			XmlElement head = (XmlElement)lDom.SelectSingleNode("//rs:data/z:row", ns);
-			SqlCommand cmd = SqlHelper.GetTranCommand1(DBStr);
-			try
-			{
-				string inbackno = new VasySeqNo().NextSeqno("inbackno", DateTime.Today, cmd);
-				string orefno = head.GetAttribute("getbackno");
-				cmd.Exec("insert into ainbackh (inbackno,backtype,refno,dodt,vendno,doby,remark,createby,lasteditby) values (@inbackno,@backtype,@refno,@dodt,@vendno,@doby,@remark,@createby,@lasteditby)",
-					"@inbackno", inbackno, "@backtype", para[0], "@refno", orefno, "@dodt", DateTime.Today, "@vendno", head.GetAttribute("vendno"),
-					"@doby", head.GetAttribute("doby"), "@remark", head.GetAttribute("remark"), "@createby", head.GetAttribute("lasteditby"), "@lasteditby", head.GetAttribute("lasteditby"));
-				int sortno = 0;
-				foreach (XmlElement l in lDom.SelectNodes("//z:row/z:row", ns))
-					cmd.Exec("insert into ainbacki (inbackno,sortno,partno,qty,unit,unitrate,vendno,orefno,oseqno) values (@inbackno,@sortno,@partno,@qty,@unit,@unitrate,@lvendno,@refno,@oseqno)",
-						"@sortno", ++sortno, "@partno", l.GetAttribute("partno"), "@qty", TypeCheck.ToDouble(l.GetAttribute("qty")), "@unit", l.GetAttribute("unit"),
-						"@unitrate", TypeCheck.ToDouble(l.GetAttribute("unitrate")), "@lvendno", l.GetAttribute("vendno"), "@oseqno", l.GetAttribute("seqno"));
-				if (DataTools.IsNoByFlow(Funcno, DBStr, "inbackno=@inbackno", "ainbackh", cmd))
-					cmd.Exec("update ainbackh set dook=1 where inbackno=@inbackno");
-				else
-					cmd.Exec("insert into asyalert (refno,funcno,reffld,dotype,refby,refcreateby,remark) values (@inbackno,@funcno,'inbackno',@dotype,@createby,@createby,@addno)",
-						"@funcno", Funcno, "@dotype", new VasyAlert().GetNextFlow(cmd, Funcno, "m"), "@addno", ERPConfig.GetString("addno"));
-				SqlHelper.SqlCommit(cmd);
+		public static string SaveItem(string DBStr, XmlDocument lDom, string[] para) {
+			string inbackno = "", refno, createby;
+			XmlElement rows;
+			int sortno = 0;
+
+			SqlCommand command = SqlHelper.GetTranCommand1(DBStr);
+			command.CommandType = CommandType.Text;
+			XmlNamespaceManager lNsmg = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
+			rows = (XmlElement)lDom.SelectSingleNode("//rs:data/z:row", lNsmg);
+			try {
+				refno = rows.GetAttribute("getbackno");
+				createby = rows.GetAttribute("lasteditby");
+				VasySeqNo myVasySeqNo = new VasySeqNo();
+				myVasySeqNo.setDBStr = DBStr;
+				VasyAlert MyvasyAlert = new VasyAlert();
+				MyvasyAlert.setDBStr = DBStr;
+
+				//生成憑證號
+				inbackno = myVasySeqNo.NextSeqno("inbackno", DateTime.Today, command);
+
+				command.CommandText = "insert ainbackh (inbackno,backtype,refno,dodt,vendno,doby,remark,createby,lasteditby) "
+					+ "values (@inbackno,@backtype,@refno,@dodt,@vendno,@doby,@remark,@createby,@createby)";
+				command.Parameters.AddWithValue("@inbackno", inbackno);
+				command.Parameters.AddWithValue("@backtype", para[0]);
+				command.Parameters.AddWithValue("@refno", refno);
+				command.Parameters.AddWithValue("@dodt", DateTime.Today);
+				command.Parameters.AddWithValue("@vendno", rows.GetAttribute("vendno"));
+				command.Parameters.AddWithValue("@doby", rows.GetAttribute("doby"));
+				command.Parameters.AddWithValue("@remark", rows.GetAttribute("remark"));
+				command.Parameters.AddWithValue("@createby", createby);
+				command.ExecuteNonQuery();
+
+				XmlNodeList rows_i = lDom.SelectNodes("//z:row/z:row", lNsmg);
+				for (int i = 0; i < rows_i.Count; i++) {
+					rows = (XmlElement)rows_i[i];
+					sortno++;
+					command.Parameters.Clear();
+					command.Parameters.AddWithValue("@inbackno", inbackno);
+					command.Parameters.AddWithValue("@refno", refno);
+					command.Parameters.AddWithValue("@sortno", sortno);
+					command.Parameters.AddWithValue("@partno", rows.GetAttribute("partno"));
+					command.Parameters.AddWithValue("@qty", TypeCheck.ToDouble(rows.GetAttribute("qty")));
+					command.Parameters.AddWithValue("@unit", rows.GetAttribute("unit"));
+					command.Parameters.AddWithValue("@unitrate", TypeCheck.ToDouble(rows.GetAttribute("unitrate")));
+					command.Parameters.AddWithValue("@vendno", rows.GetAttribute("vendno"));
+					command.Parameters.AddWithValue("@oseqno", rows.GetAttribute("seqno"));
+					command.CommandText = "insert ainbacki (inbackno,sortno,partno,qty,unit,unitrate,vendno,orefno,oseqno) "
+						+ "values (@inbackno,@sortno,@partno,@qty,@unit,@unitrate,@vendno,@refno,@oseqno)";
+					command.ExecuteNonQuery();
+				}
+
+				//發出處理流程
+				command.Parameters.Clear();
+				command.Parameters.AddWithValue("@inbackno", inbackno);
+				if (DataTools.IsNoByFlow(Funcno, DBStr, "inbackno=@inbackno", "ainbackh", command)) {
+					command.CommandText = "update ainbackh set dook=1 where inbackno=@inbackno";
+					command.ExecuteNonQuery();
+				}
+				else {
+					command.Parameters.AddWithValue("@dotype", MyvasyAlert.GetNextFlow(command, Funcno, "m"));
+					command.Parameters.AddWithValue("@createby", createby);
+					command.Parameters.AddWithValue("@addno", ERPConfig.GetString("addno"));
+					command.CommandText = "insert asyalert(refno,funcno,reffld,dotype,refby,refcreateby,remark) values(@inbackno,'" + Funcno + "','inbackno',@dotype,@createby,@createby,@addno)";
+					command.ExecuteNonQuery();
+				}
+
+				SqlHelper.SqlCommit(command);
 				return "ok:" + inbackno;
 			}
-			catch (Exception e)
-			{
-				SqlHelper.SqlRollback(cmd);
+			catch (Exception e) {
+				SqlHelper.SqlRollback(command);
 				return e.Message;
 			}
 		}

@@ -1,95 +1,139 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Xml;
+using System.Data.SqlClient;
+using System.Data;
 using com.midarex.elvavan.DataAccessLayer;
 using renrato.Components.common;
 
 namespace renrato.Components.OT
 {
 	/// <summary>Batch picks (aotbackibat) of the OT send-for-repair documents (aotbackh/aotbacki), same protocol as VAgtgetback.</summary>
-	public static class VAotbackXML
+	public class VAotbackXML
 	{
-		private const string Source = " left outer join ainstoi d on b.stseqno=convert(varchar(38),d.seqno) left outer join apiprodi e on b.stseqno=convert(varchar(38),e.seqno)";
+		private static SqlParameter[] BatParams(XmlElement lDomE) {
+			return new SqlParameter[] {
+				new SqlParameter("@keyvalue", lDomE.GetAttribute("KEYFIELDVALUE")),
+				new SqlParameter("@seqno", lDomE.GetAttribute("seqno")),
+				new SqlParameter("@qty", TypeCheck.ToDouble(lDomE.GetAttribute("qty"))),
+				new SqlParameter("@unitrate", TypeCheck.ToDouble(lDomE.GetAttribute("unitrate"))),
+				new SqlParameter("@fstbatno", lDomE.GetAttribute("fstbatno")),
+				new SqlParameter("@tstbatno", lDomE.GetAttribute("tstbatno")),
+				new SqlParameter("@fgooddt", lDomE.GetAttribute("fgooddt")),
+				new SqlParameter("@tgooddt", lDomE.GetAttribute("tgooddt"))
+			};
+		}
 
-		/// <summary>
-		/// SEARCH@KEYFIELD="True": the picks of document KEYFIELDVALUE; otherwise the picks of line seqno of part
-		/// KEYFIELDVALUE, or, when it has none, the part's batches in stock proposed first-expiring first for qty.
-		/// </summary>
-		public static string GetbatItem(XmlDocument lDom1, string DBStr)
-		{
-			try
-			{
-				XmlElement s = (XmlElement)lDom1.SelectSingleNode("//SEARCH");
-				if (s.GetAttribute("KEYFIELDVALUE").Trim().Length == 0) return "nokey";
-				double qty = TypeCheck.ToDouble(s.GetAttribute("qty")), unitrate = TypeCheck.ToDouble(s.GetAttribute("unitrate"));
-				SqlParameter[] p = {
-					new SqlParameter("@keyvalue", s.GetAttribute("KEYFIELDVALUE")), new SqlParameter("@seqno", s.GetAttribute("seqno")),
-					new SqlParameter("@qty", qty), new SqlParameter("@unitrate", unitrate),
-					new SqlParameter("@fstbatno", s.GetAttribute("fstbatno")), new SqlParameter("@tstbatno", s.GetAttribute("tstbatno")),
-					new SqlParameter("@fgooddt", s.GetAttribute("fgooddt")), new SqlParameter("@tgooddt", s.GetAttribute("tgooddt")) };
-				if (s.GetAttribute("KEYFIELD") == "True")
-					return ConvertXml.AddChildNodes2(Query(DBStr, "select otbackno from aotbackh where otbackno=@keyvalue", p),
-						Query(DBStr, "select a.*,b.partno,b.stbatno,b.gooddt,c.qty,a.sendqty/c.unitrate as bqty,b.retqty/c.unitrate as stqty,c.unitrate as bunitrate,coalesce(d.orefno,e.orefno) as orefno,coalesce(d.instono,e.pdno) as inno,coalesce(d.sendqty,e.sendqty)/c.unitrate as instqty"
-							+ " from aotbackibat a inner join astxlbat b on a.stseqno=b.stseqno inner join aotbacki c on a.seqno=convert(varchar(38),c.seqno)" + Source + " where c.otbackno=@keyvalue order by c.sortno,b.gooddt", p));
-
-				DataSet part = Query(DBStr, "select partno from abaproddocu where partno=@keyvalue", p);
-				DataSet picks = Query(DBStr, "select a.*,b.partno,b.stbatno,b.gooddt,@qty as qty,a.sendqty/@unitrate as bqty,b.retqty/@unitrate as stqty,@unitrate as bunitrate,coalesce(d.orefno,e.orefno) as orefno,coalesce(d.instono,e.pdno) as inno,coalesce(d.sendqty,e.sendqty)/@unitrate as instqty"
-					+ " from aotbackibat a inner join astxlbat b on a.stseqno=b.stseqno" + Source + " where b.partno=@keyvalue and a.seqno=@seqno order by b.gooddt", p);
-				if (picks.Tables[0].Rows.Count > 0) return ConvertXml.AddChildNodes2(part, picks);
-
-				XmlDocument doc = ConvertXml.AddChildNodes(part, Query(DBStr, "select @seqno as seqno,b.stseqno,b.vendno,b.partno,b.stbatno,b.gooddt,@qty as qty,b.retqty/@unitrate as stqty,@unitrate as bunitrate,coalesce(d.orefno,e.orefno) as orefno,coalesce(d.instono,e.pdno) as inno,coalesce(d.sendqty,e.sendqty)/@unitrate as instqty"
-					+ " from astxlbat b inner join abaproddocu f on b.partno=f.partno" + Source + " where f.stbat=1 and b.partno=@keyvalue and b.retqty>0 and (b.stbatno>=@fstbatno or @fstbatno='') and (b.stbatno<=@tstbatno or @tstbatno='')"
-					+ " and (b.gooddt>=@fgooddt or @fgooddt='') and (b.gooddt<=@tgooddt or @tgooddt='') order by b.gooddt", p));
-				string today = DateTime.Today.ToString("yyyy-MM-dd");
-				foreach (XmlElement r in doc.SelectNodes("//z:row/z:row", ConvertXml.getNamespaceManager_rsz(doc.NameTable)))
-				{
-					// 未过期的批次按效期先后分配, 过期的不分配
-					double bqty = TypeCheck.SubString(r.GetAttribute("gooddt"), 0, 10).CompareTo(today) >= 0 ? Math.Min(qty, TypeCheck.ToDouble(r.GetAttribute("stqty"))) : 0;
-					qty -= bqty;
-					r.SetAttribute("bqty", bqty.ToString(System.Globalization.CultureInfo.InvariantCulture));
-					r.SetAttribute("otbackno", "");
-					r.SetAttribute("today", today);
+		//bat頁面顯示方式: 先成品入庫(apiprodi), 再入庫單(ainstoi)
+		public static string GetbatItem(XmlDocument lDom1, string DBStr) {
+			XmlDocument lDom = new XmlDocument();
+			XmlNamespaceManager nsmgr;
+			XmlNodeList rows;
+			XmlElement lDomE, rowss, rows_o;
+			DataSet objDataSet;
+			string[] source = { "apiprodi", "ainstoi" }, inno = { "pdno", "instono" };
+			double stqty, bqty;
+			try {
+				nsmgr = ConvertXml.getNamespaceManager_rsz(lDom1.NameTable);
+				lDomE = (XmlElement)lDom1.SelectSingleNode("//SEARCH", nsmgr);
+				if (lDomE.GetAttribute("KEYFIELDVALUE").Trim().Length == 0) {
+					return "nokey";
 				}
-				return doc.InnerXml;
-			}
-			catch (Exception e)
-			{
-				return e.Message;
-			}
-		}
+				if (lDomE.GetAttribute("KEYFIELD") == "True") {
+					objDataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select otbackno from aotbackh where otbackno=@keyvalue", BatParams(lDomE));
+				}
+				else {
+					objDataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select partno from abaproddocu where partno=@keyvalue", BatParams(lDomE));
+				}
+				lDom.LoadXml(ConvertXml.NodesToAttributes2(objDataSet));
+				nsmgr = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
+				rows_o = (XmlElement)lDom.SelectSingleNode("//z:row", nsmgr);
 
-		private static DataSet Query(string DBStr, string sql, SqlParameter[] p)
-		{
-			SqlParameter[] copy = new SqlParameter[p.Length];
-			for (int i = 0; i < p.Length; i++) copy[i] = new SqlParameter(p[i].ParameterName, p[i].Value);
-			return SqlHelper.ExecuteDataset(DBStr, CommandType.Text, sql, copy);
-		}
-
-		/// <summary>Rows //z:row/z:row: editmode 1 insert, 2 update, 3 delete (key seqno, stseqno, vendno; sendqty=bqty*bunitrate). "True"/"False".</summary>
-		public static string SavebatItem(XmlDocument lDom, string DBStr)
-		{
-			SqlCommand cmd = SqlHelper.GetTranCommand1(DBStr);
-			try
-			{
-				foreach (XmlElement r in lDom.SelectNodes("//z:row/z:row", ConvertXml.getNamespaceManager_rsz(lDom.NameTable)))
-				{
-					cmd.Set("@seqno", r.GetAttribute("seqno"), "@stseqno", r.GetAttribute("stseqno"), "@vendno", r.GetAttribute("vendno"),
-						"@sendqty", TypeCheck.ToDouble(r.GetAttribute("bqty")) * TypeCheck.ToDouble(r.GetAttribute("bunitrate")),
-						"@createby", r.GetAttribute("createby"), "@lasteditby", r.GetAttribute("lasteditby"));
-					switch (r.GetAttribute("editmode"))
-					{
-						case "1": cmd.Exec("insert into aotbackibat (seqno,stseqno,vendno,sendqty,createby,lasteditby) values (@seqno,@stseqno,@vendno,@sendqty,@createby,@lasteditby)"); break;
-						case "2": cmd.Exec("update aotbackibat set sendqty=@sendqty,lasteditby=@lasteditby,lasteditdt=current_timestamp where seqno=@seqno and stseqno=@stseqno and vendno=@vendno"); break;
-						case "3": cmd.Exec("delete from aotbackibat where seqno=@seqno and stseqno=@stseqno and vendno=@vendno"); break;
+				for (int k = 0; k < source.Length; k++) {
+					if (lDomE.GetAttribute("KEYFIELD") == "True") {
+						objDataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select a.*,b.partno,b.stbatno,b.vendno,b.gooddt,c.qty,bqty=a.sendqty/c.unitrate,stqty=b.retqty/c.unitrate,bunitrate=c.unitrate,d.orefno,inno=d." + inno[k] + ",instqty=d.sendqty/c.unitrate from aotbackibat a inner join astxlbat b on a.stseqno=b.stseqno inner join aotbacki c on a.seqno=convert(varchar(38),c.seqno) inner join " + source[k] + " d on a.stseqno=convert(varchar(38),d.seqno) where c.otbackno=@keyvalue order by c.sortno,b.gooddt", BatParams(lDomE));
+					}
+					else {
+						objDataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select a.*,b.partno,b.stbatno,b.vendno,b.gooddt,qty=@qty,bqty=a.sendqty/@unitrate,stqty=b.retqty/@unitrate,bunitrate=@unitrate,d.orefno,inno=d." + inno[k] + ",instqty=d.sendqty/@unitrate from aotbackibat a inner join astxlbat b on a.stseqno=b.stseqno inner join " + source[k] + " d on a.stseqno=convert(varchar(38),d.seqno) where b.partno=@keyvalue and a.seqno=@seqno order by b.gooddt", BatParams(lDomE));
+					}
+					lDom1.LoadXml(ConvertXml.NodesToAttributes2(objDataSet));
+					nsmgr = ConvertXml.getNamespaceManager_rsz(lDom1.NameTable);
+					rows = lDom1.SelectNodes("//z:row", nsmgr);
+					for (int i = 0; i < rows.Count; i++) {
+						rows_o.AppendChild(lDom.ImportNode(rows[i], true));
 					}
 				}
-				SqlHelper.SqlCommit(cmd);
+
+				nsmgr = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
+				rows = lDom.SelectNodes("//z:row/z:row", nsmgr);
+				if (rows.Count == 0 && lDomE.GetAttribute("KEYFIELD") != "True" && rows_o != null) {
+					#region bat流水號，先進行的先出庫, 過期的不分配
+					stqty = TypeCheck.ToDouble(lDomE.GetAttribute("qty"));
+					for (int k = 0; k < source.Length; k++) {
+						objDataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select seqno=@seqno,a.stseqno,a.vendno,a.partno,a.stbatno,a.gooddt,qty=@qty,stqty=a.retqty/@unitrate,bunitrate=@unitrate,b.orefno,inno=b." + inno[k] + ",instqty=b.sendqty/@unitrate,otbackno='',today=convert(varchar(10),getdate(),121) from astxlbat a inner join abaproddocu f on a.partno=f.partno inner join " + source[k] + " b on a.stseqno=convert(varchar(38),b.seqno) where f.stbat=1 and a.partno=@keyvalue and a.retqty>0"
+							+ " and (a.stbatno>=@fstbatno or @fstbatno='')  and (a.stbatno<=@tstbatno or @tstbatno='')  and (a.gooddt>=@fgooddt or @fgooddt='') and (a.gooddt<=@tgooddt or @tgooddt='') order by a.gooddt", BatParams(lDomE));
+						lDom1.LoadXml(ConvertXml.NodesToAttributes2(objDataSet));
+						nsmgr = ConvertXml.getNamespaceManager_rsz(lDom1.NameTable);
+						rows = lDom1.SelectNodes("//z:row", nsmgr);
+						for (int l = 0; l < rows.Count; l++) {
+							rowss = (XmlElement)rows[l];
+							if (TypeCheck.SubString(rowss.GetAttribute("gooddt"), 0, 10).CompareTo(TypeCheck.SubString(rowss.GetAttribute("today"), 0, 10)) >= 0) {
+								bqty = Math.Min(stqty, TypeCheck.ToDouble(rowss.GetAttribute("stqty")));
+							}
+							else {
+								bqty = 0;
+							}
+							stqty -= bqty;
+							rowss.SetAttribute("bqty", bqty.ToString(System.Globalization.CultureInfo.InvariantCulture));
+							rows_o.AppendChild(lDom.ImportNode(rowss, true));
+						}
+					}
+					#endregion
+				}
+				return lDom.InnerXml;
+			}
+			catch (Exception exp) {
+				return exp.Message;
+			}
+		}
+
+		//bat保存邏輯
+		public static string SavebatItem(XmlDocument lDom, string DBStr) {
+			XmlElement rows;
+
+			SqlCommand command = SqlHelper.GetTranCommand1(DBStr);
+			command.CommandType = CommandType.Text;
+			XmlNamespaceManager lNsmg = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
+			XmlNodeList rows_i = lDom.SelectNodes("//z:row/z:row", lNsmg);
+			try {
+				for (int i = 0; i < rows_i.Count; i++) {
+					rows = (XmlElement)rows_i[i];
+					command.Parameters.Clear();
+					command.Parameters.AddWithValue("@seqno", rows.GetAttribute("seqno"));
+					command.Parameters.AddWithValue("@stseqno", rows.GetAttribute("stseqno"));
+					command.Parameters.AddWithValue("@vendno", rows.GetAttribute("vendno"));
+					command.Parameters.AddWithValue("@sendqty", TypeCheck.ToDouble(rows.GetAttribute("bqty")) * TypeCheck.ToDouble(rows.GetAttribute("bunitrate")));
+					command.Parameters.AddWithValue("@createby", rows.GetAttribute("createby"));
+					command.Parameters.AddWithValue("@lasteditby", rows.GetAttribute("lasteditby"));
+					switch (rows.GetAttribute("editmode")) {
+						case "1":
+							command.CommandText = "insert aotbackibat(seqno,stseqno,vendno,sendqty,createby,lasteditby) values(@seqno,@stseqno,@vendno,@sendqty,@createby,@lasteditby)";
+							command.ExecuteNonQuery();
+							break;
+						case "2":
+							command.CommandText = "update aotbackibat set sendqty=@sendqty,lasteditby=@lasteditby,lasteditdt=getdate() where seqno=@seqno and stseqno=@stseqno and vendno=@vendno";
+							command.ExecuteNonQuery();
+							break;
+						case "3":
+							command.CommandText = "delete aotbackibat where seqno=@seqno and stseqno=@stseqno and vendno=@vendno";
+							command.ExecuteNonQuery();
+							break;
+					}
+				}
+				SqlHelper.SqlCommit(command);
 				return "True";
 			}
-			catch (Exception)
-			{
-				SqlHelper.SqlRollback(cmd);
+			catch (Exception) {
+				SqlHelper.SqlRollback(command);
 				return "False";
 			}
 		}
