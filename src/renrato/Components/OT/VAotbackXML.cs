@@ -65,7 +65,7 @@ namespace renrato.Components.OT
 
 				nsmgr = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
 				rows = lDom.SelectNodes("//z:row/z:row", nsmgr);
-				if (rows.Count == 0 && lDomE.GetAttribute("KEYFIELD") != "True" && rows_o != null) {
+				if (rows.Count == 0 && lDomE.GetAttribute("KEYFIELD") != "True") {
 					#region bat流水號，先進行的先出庫, 過期的不分配
 					stqty = TypeCheck.ToDouble(lDomE.GetAttribute("qty"));
 					for (int k = 0; k < source.Length; k++) {
