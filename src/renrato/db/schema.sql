@@ -167,6 +167,20 @@ create table agttoolinhist (toolinno varchar(20), dotype varchar(40), editmode v
 -- ppartno of a stock row: the line's ppartno for route lines (routetype '$'/'#'), else ''.
 delimiter //
 
+-- Moves the quantities of temporary table gt_q (partno, ppartno, q) out of the store (astinstore) to vendor
+-- p_vendno (astxlstore), or back for p_sign -1, and drops gt_q; shared by the two flow-confirm procedures.
+create procedure gt_movestock_sp(p_vendno varchar(20), p_sign int)
+begin
+  insert ignore astinstore (partno, ppartno) select partno, ppartno from gt_q;
+  update astinstore s join gt_q q on s.partno = q.partno and s.ppartno = q.ppartno
+    set s.goodqty = s.goodqty - p_sign * q.q, s.onpdqty = s.onpdqty + p_sign * q.q,
+        s.netqty = s.netqty - p_sign * q.q, s.lasteditdt = now();
+  insert ignore astxlstore (vendno, partno, ppartno) select p_vendno, partno, ppartno from gt_q;
+  update astxlstore x join gt_q q on x.vendno = p_vendno and x.partno = q.partno and x.ppartno = q.ppartno
+    set x.qty = x.qty + p_sign * q.q;
+  drop temporary table gt_q;
+end //
+
 -- Posts (doType 1) or takes back (doType 0, only when posted: dook=1) a requisition: stock goes out of the store
 -- (astinstore) to the requesting vendor (astxlstore of the header's vendno), the production-order material's
 -- received qty and the picked batches' remaining qty (astxlbat.retqty) follow, and the batch picks are copied to
@@ -190,14 +204,7 @@ begin
     drop temporary table if exists gt_q;
     create temporary table gt_q as select partno, if(routetype = '', '', ppartno) as ppartno, sum(qty * unitrate) as q
       from agtgetmati where getmatno = p_getmatno group by 1, 2;
-    insert ignore astinstore (partno, ppartno) select partno, ppartno from gt_q;
-    update astinstore s join gt_q q on s.partno = q.partno and s.ppartno = q.ppartno
-      set s.goodqty = s.goodqty - v_sign * q.q, s.onpdqty = s.onpdqty + v_sign * q.q,
-          s.netqty = s.netqty - v_sign * q.q, s.lasteditdt = now();
-    insert ignore astxlstore (vendno, partno, ppartno) select v_vendno, partno, ppartno from gt_q;
-    update astxlstore x join gt_q q on x.vendno = v_vendno and x.partno = q.partno and x.ppartno = q.ppartno
-      set x.qty = x.qty + v_sign * q.q;
-    drop temporary table gt_q;
+    call gt_movestock_sp(v_vendno, v_sign);
     update apdprodmat m join (select matseqno, sum(qty * unitrate) as q from agtgetmati
         where getmatno = p_getmatno and matseqno <> '' group by matseqno) i on concat('{', m.seqno, '}') = i.matseqno
       set m.recqty = m.recqty + v_sign * i.q / if(m.unitrate = 0, 1, m.unitrate);
@@ -225,14 +232,7 @@ begin
     drop temporary table if exists gt_q;
     create temporary table gt_q as select partno, if(routetype = '', '', ppartno) as ppartno, sum(qty * unitrate) as q
       from agtgetbacki where getbackno = p_getbackno group by 1, 2;
-    insert ignore astinstore (partno, ppartno) select partno, ppartno from gt_q;
-    update astinstore s join gt_q q on s.partno = q.partno and s.ppartno = q.ppartno
-      set s.goodqty = s.goodqty - v_sign * q.q, s.onpdqty = s.onpdqty + v_sign * q.q,
-          s.netqty = s.netqty - v_sign * q.q, s.lasteditdt = now();
-    insert ignore astxlstore (vendno, partno, ppartno) select v_vendno, partno, ppartno from gt_q;
-    update astxlstore x join gt_q q on x.vendno = v_vendno and x.partno = q.partno and x.ppartno = q.ppartno
-      set x.qty = x.qty + v_sign * q.q;
-    drop temporary table gt_q;
+    call gt_movestock_sp(v_vendno, v_sign);
     update apdprodmat m join (select matseqno, sum(qty * unitrate) as q from agtgetbacki
         where getbackno = p_getbackno and matseqno <> '' group by matseqno) i on concat('{', m.seqno, '}') = i.matseqno
       set m.recqty = m.recqty + v_sign * i.q / if(m.unitrate = 0, 1, m.unitrate);
