@@ -181,6 +181,32 @@ namespace Sydarex.Tests
 				Assert.Throws<FormatException>(() => x.ReadRecord());
 		}
 
+		[Fact]
+		public void ComputracEntryWithBlankDatesIsListedWithoutDates()
+		{
+			WriteComputrac(28, 7);
+			string path = Path.Combine(dir, "MASTER");
+			var b = File.ReadAllBytes(path);
+			Array.Clear(b, 53 + 25, 8);
+			File.WriteAllBytes(path, b);
+			using (var x = new CT.IndexReader(dir))
+			{
+				var f = new CT.DataFileModel(x.ReadRecord(), dir);
+				Assert.Equal(new DateTime?[] { DateTime.MinValue, DateTime.MinValue }, new[] { f.StartDate, f.EndDate });
+			}
+		}
+
+		/// <summary>Thursday 11 Jan 2024 plus one workday is Friday; the weekend is stepped over forward and back.</summary>
+		[Theory]
+		[InlineData("2024-01-11", 1, "2024-01-12")]
+		[InlineData("2024-01-12", 1, "2024-01-15")]
+		[InlineData("2024-01-09", -1, "2024-01-08")]
+		[InlineData("2024-01-08", -1, "2024-01-05")]
+		public void AddFiveDaysWeekWorkdaysSkipsWeekends(string start, double days, string end)
+		{
+			Assert.Equal(DateTime.Parse(end, CultureInfo.InvariantCulture), DateTimeUtils.AddFiveDaysWeekWorkdays(DateTime.Parse(start, CultureInfo.InvariantCulture), days));
+		}
+
 		[Theory]
 		[InlineData("2024-01-08", "2024-01-15", null, 5)]
 		[InlineData("2024-01-15", "2024-01-08", null, -5)]

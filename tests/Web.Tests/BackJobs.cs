@@ -24,9 +24,9 @@ public class BackJobs
 			+ "delete agtgetbackchkchk where backchkno in " + gc + ";delete agtgetbackchkhist where getbackchkno in " + gc + ";delete agtgetbackchki where getbackchkno in " + gc + ";delete agtgetbackchkh where refno like 'BJ%';"
 			+ "delete ainbacki where partno like 'BJ%';delete ainbackh where vendno like 'BJ%';delete aotbacki where otbackno like 'BJ%';delete aotbackh where otbackno like 'BJ%';delete asydellog where remark like '%BJV%';"
 			+ "delete astxlbat where stseqno like 'B7%';delete apiprodi where pdno like 'BJ%';delete ainstoi where instono like 'BJ%';delete astxlstore where partno like 'BJ%';delete astinstore where partno like 'BJ%';"
-			+ "delete abaprodunit where partno like 'BJ%';delete abaproddocu where partno like 'BJ%';delete abaunit where unitno like 'BJ%';delete aacvend where vendno like 'BJ%';delete asyuser where userno like 'BJ%';delete asttotstofh where dodt<'1991-01-01'");
+			+ "delete abaprodunit where partno like 'BJ%';delete apdprodmat where partno like 'BJ%';delete apdprodi where pdno like 'BJ%';delete abaproddocu where partno like 'BJ%';delete abaunit where unitno like 'BJ%';delete aacvend where vendno like 'BJ%';delete asyuser where userno like 'BJ%';delete asttotstofh where dodt<'1991-01-01'");
 		Web.Sql("insert asyuser(userno,lname) values('BJU1','Back Tester');insert aacvend(vendno,vendname,storetype) values('BJV1','Back vendor','1'),('BJV2','Own store','2');"
-			+ "insert abaunit(unitno,unitdesc) values('BJU','piece'),('BJBOX','box');insert abaproddocu(partno,partdesc,unit,stbat) values('BJP1','Batch part','BJU',1),('BJP2','Plain part','BJU',0);"
+			+ "insert abaunit(unitno,unitdesc) values('BJU','piece'),('BJBOX','box');insert abaproddocu(partno,partdesc,unit,stbat) values('BJP1','Batch part','BJU',1),('BJP2','Plain part','BJU',0),('BJP''3','Quoted part','BJU',1);"
 			+ "insert abaprodunit(partno,unit,unitrate) values('BJP1','BJU',1),('BJP1','BJBOX',12),('BJP2','BJU',1);insert astinstore(partno,ppartno,goodqty) values('BJP1','',100),('BJP2','',50);"
 			+ "insert astxlstore(vendno,partno,ppartno,qty) values('BJV1','BJP1','',40),('BJV1','BJP2','',40);insert asttotstofh(dodt) values('1990-01-31')");
 		Web.Sql("insert apiprodi(seqno,pdno,orefno,sendqty) values(@p0,'BJPD1','BJPO1',5);insert ainstoi(seqno,instono,orefno,sendqty) values(@p1,'BJIN1','BJPO2',10),(@p2,'BJIN2','BJPO3',4);"
@@ -83,7 +83,7 @@ public class BackJobs
 
 	static string Bat(string seqno, string stseqno, double bqty, string editmode)
 	{
-		return $"seqno=\"{seqno}\" stseqno=\"{stseqno}\" vendno=\"BJV1\" bqty=\"{bqty.ToString(IC)}\" bunitrate=\"1\" createby=\"BJU1\" lasteditby=\"BJU1\" editmode=\"{editmode}\"";
+		return $"seqno=\"{seqno}\" stseqno=\"{stseqno}\" vendno=\"BJV1\" bqty=\"{bqty.ToString(IC)}\" bunitrate=\"1\" createby=\"admin\" lasteditby=\"admin\" editmode=\"{editmode}\"";
 	}
 
 	static string BatDoc(params string[] rows) { return Doc("partno=\"BJP1\"", rows); }
@@ -162,6 +162,11 @@ public class BackJobs
 		Assert.Equal("BJP1", h.GetAttribute("partno"));
 		Assert.Equal(new[] { "BJB1:5", "BJB3:0", "BJB2:3" }, prop.Select(r => r.GetAttribute("stbatno") + ":" + Num(r.GetAttribute("bqty"))));
 		Assert.Equal("nokey", Web.Post(G + "agtgetbackbatqtyitemXML.aspx?typeno=backpart", Search("", "False")));
+		// a batch gives what it still has in stock, not what it received
+		Web.Sql("update astxlbat set retqty=2 where stseqno in (@p0,@p1)", B1, B2);
+		prop = Rows(Web.Post(G + "agtgetbackbatqtyitemXML.aspx?typeno=backpart", Search("BJP1", "False", "1", 8)), "//z:row/z:row", out h).Cast<XmlElement>().ToList();
+		Assert.Equal(new[] { "BJB1:2", "BJB3:0", "BJB2:2" }, prop.Select(r => r.GetAttribute("stbatno") + ":" + Num(r.GetAttribute("bqty"))));
+		Web.Sql("update astxlbat set retqty=qty where stseqno in (@p0,@p1)", B1, B2);
 
 		// the client saves the picks under the unsaved line's sortno; saving the document moves them onto the line
 		Assert.Equal("True", Web.Post(G + "agtgetbackbatqtysaveXML.aspx?typeno=backpart", BatDoc(Bat("1", B1, 5, "1"), Bat("1", B2, 3, "1"))));
@@ -177,10 +182,11 @@ public class BackJobs
 		Assert.Equal(4, Num(Web.Scalar("select sum(sendqty) from agtgetbackibat where seqno=@p0", seq)));
 		Assert.Equal("False", Web.Post(G + "agtgetbackbatqtysaveXML.aspx?typeno=backpart", BatDoc(Bat(seq, B3, 1, "1").Replace("bqty=\"1\"", "bqty=\"\""))));
 
-		// d1 clears leftover placeholders and copies the document's picks to the pocket table; d2 drops the line's picks, c2 brings them back
-		Web.Sql("insert agtgetbackibat(seqno,stseqno,vendno,sendqty) values('7',@p0,'BJV1',1);insert agtgetbackchkibat(seqno,stseqno,vendno,sendqty) values('7',@p0,'BJV1',1)", B3);
+		// d1 clears the user's leftover placeholders (not another user's) and copies the document's picks to the pocket table;
+		// d2 drops the line's picks, c2 brings them back
+		Web.Sql("insert agtgetbackibat(seqno,stseqno,vendno,sendqty,createby) values('7',@p0,'BJV1',1,'admin'),('8',@p0,'BJV1',1,'BJU2');insert agtgetbackchkibat(seqno,stseqno,vendno,sendqty,createby) values('7',@p0,'BJV1',1,'admin')", B3);
 		Assert.Equal("True", Web.Get(G + "agtgetbackcheckbat.aspx?typeno=d1&getbackno=" + no));
-		Assert.Null(Web.Scalar("select seqno from agtgetbackibat where stseqno=@p0", B3));
+		Assert.Equal("8", Web.Scalar("select seqno from agtgetbackibat where stseqno=@p0", B3));
 		Assert.Equal("7", Web.Scalar("select seqno from agtgetbackchkibat where stseqno=@p0", B3));
 		Assert.Equal(4, Num(Web.Scalar("select sendqty from agtgetmatibattmp where seqno=@p0", seq)));
 		Assert.Equal("True", Web.Get(G + "agtgetbackcheckbat.aspx?typeno=d2&seqno=" + seq));
@@ -208,6 +214,21 @@ public class BackJobs
 		rows = Rows(Web.Get(G + "agtgetmatautoitem.aspx?typeno=gbackauto&getbackno=" + no), "//rs:data/z:row", out h).Cast<XmlElement>().ToList();
 		Assert.Equal(new[] { "BJ-A1:2.5", "BJ-A2:0" }, rows.Select(r => r.GetAttribute("posid") + ":" + Num(r.GetAttribute("weight"))));
 		Assert.Equal("False", Web.Post(G + "agtgetmatautoitem.aspx?typeno=sbackauto", save.Replace("weight=\"2.5\"", "weight=\"heavy\"")));
+	}
+
+	[Fact]
+	public void Order_lines_may_take_a_substitute_without_a_rate_when_the_maker_may_choose()
+	{
+		string pd = Guid.NewGuid().ToString().ToUpperInvariant();
+		Web.Sql("insert apdprodi(seqno,pdno,sortno) values(@p0,'BJPD9',1);insert apdprodmat(pdseqno,sortno,partno) values(@p1,1,'BJP2');update asycomppara2 set getpdmatsel=1", pd, "{" + pd + "}");
+		try
+		{
+			// the order's material is BJP2, the line takes BJP1 in its place; no substitution rate is on file
+			string line = Line(1, "1", "BJP1", 2, "", "BJPD9").Replace("matsortno=\"\"", "matsortno=\"1\"").Replace("pdpartno=\"\"", "pdpartno=\"BJP2\"");
+			foreach (var where in new[] { "back", "backchk" })
+				Assert.Equal(1, Num(Lines(where, NewDoc(where, "", line))[0].GetAttribute("dyrate")));
+		}
+		finally { Web.Sql("update asycomppara2 set getpdmatsel=0"); }
 	}
 
 	[Fact]
@@ -285,7 +306,7 @@ public class BackJobs
 		Assert.Equal("ok", Web.Get(check + "1"));
 		Assert.Equal("ok", Web.Get(check + "1"));
 		Assert.Equal(2L, results());
-		Assert.Equal("BJU1", Web.Scalar("select max(createby) from agtgetbackchkchk where backchkno=@p0", no));
+		Assert.Equal("admin", Web.Scalar("select max(createby) from agtgetbackchkchk where backchkno=@p0", no));  // the session's user, not the query's
 	}
 
 	[Fact]
@@ -324,8 +345,16 @@ public class BackJobs
 		Assert.Equal(new[] { "BJIN1:4", "BJPD1:2" }, picks.Select(r => r.GetAttribute("inno") + ":" + Num(r.GetAttribute("bqty"))).OrderBy(x => x));
 		var prop = Rows(Web.Post(G + "agtgetbackbatqtyitemXML.aspx?typeno=backchk", Search("BJP2", "False", "9", 1)), "//z:row/z:row", out h);
 		Assert.Equal(0, prop.Count);  // not batch-managed: nothing to propose
+		Web.Sql("update astxlbat set retqty=2 where stseqno in (@p0,@p1)", B1, B2);
+		prop = Rows(Web.Post(G + "agtgetbackbatqtyitemXML.aspx?typeno=backchk", Search("BJP1", "False", "9", 8)), "//z:row/z:row", out h);
+		Assert.Equal(new[] { "BJB1:2", "BJB3:0", "BJB2:2" }, prop.Cast<XmlElement>().Select(r => r.GetAttribute("stbatno") + ":" + Num(r.GetAttribute("bqty"))));
+		Rows(Web.Post(G + "agtgetbackbatqtyitemXML.aspx?typeno=backchk", Search("BJP'3", "False", "9", 1)), "//z:row/z:row", out h);
+		Assert.Equal("BJP'3", h.GetAttribute("partno"));
+
+		Web.Sql("insert agtgetbackchkibat(seqno,stseqno,vendno,sendqty,createby) values('7',@p0,'BJV1',1,'admin'),('8',@p0,'BJV1',1,'BJU2')", B3);
 
 		Assert.Equal("True", Web.Get(G + "agtgetbackchkcheckbat.aspx?typeno=d1&getbackno=" + no));
+		Assert.Equal("8", Web.Scalar("select seqno from agtgetbackchkibat where stseqno=@p0", B3));  // another user's placeholder stays
 		Assert.Equal(6, Num(Web.Scalar("select sum(sendqty) from agtgetmatibattmp where seqno=@p0", seq)));
 		// picks changed in the window, then cancelled: c2 brings back the opened state into the check's own table
 		Assert.Equal("True", Web.Post(G + "agtgetbackbatqtysaveXML.aspx?typeno=backchk", BatDoc(Bat(seq, B1, 1, "2"), Bat(seq, B2, 0, "3"))));

@@ -17,9 +17,9 @@ public class ToolJobs
 		Web.Sql("delete asydellog where remark like @p0;delete agtgettranseti where setid like 'T8%';delete agtgettranseth where setid like 'T8%';delete abaprodtool where partno like 'T8%';delete abaprodunit where partno like 'T8%';delete astxlstore where partno like 'T8%';delete astinstore where partno like 'T8%';delete abaproddocu where partno like 'T8%';delete aacvend where vendno like 'T8%';delete asyuser where userno like 'T8%';delete aacvoluser where volno like 'T8%';delete agmipxinfo where compid like 'T8%'", "%T8V%");
 		Web.Sql("insert asyuser(userno,lname) values('T8U','Tool Tester')");
 		Web.Sql("insert aacvend(vendno,vendname,storetype) values('T8V1','Own store','2'),('T8V2','Line vendor',''),('T8V3','Third vendor','')");
-		foreach (var p in new[] { "P1", "P2", "C1", "C2", "C3", "T1", "T2", "T3" })
+		foreach (var p in new[] { "P1", "P2", "P'3", "C1", "C2", "C3", "T1", "T2", "T3" })
 			Web.Sql("insert abaproddocu(partno,partdesc) values(@p0,@p1)", "T8" + p, "desc " + p);
-		foreach (var p in new[] { "T8P1", "T8P2" })
+		foreach (var p in new[] { "T8P1", "T8P2", "T8P'3" })
 			Web.Sql("insert astinstore(partno,ppartno,goodqty,onpdqty,netqty) values(@p0,'',100,0,100);insert astxlstore(vendno,partno,ppartno,qty) values('T8V1',@p0,'',5),('T8V2',@p0,'',10)", p);
 		Web.Sql("insert abaprodtool(partno,cpartno,toolno,shiptono) values('T8P1','T8C1','T8T1','T8V2'),('T8P1','T8C1','T8T2','T8V1'),('T8P2','T8C2','T8T3','T8V3'),('T8P2','T8C3','T8T1','T8V2');insert abaprodunit(partno,unit,unitrate) values('T8P1','T8A',1),('T8P1','T8B',12)");
 	}
@@ -99,6 +99,13 @@ public class ToolJobs
 	}
 
 	[Fact]
+	public void Receipt_of_a_part_number_with_a_quote_moves_its_stock()
+	{
+		Assert.StartsWith("ok:", Save(In, Doc(Head("toolinno", "", "1"), Line("T8P'3", 1, 2, "1"))));
+		Assert.Equal(new[] { 3.0, 12 }, new[] { Stock("T8V1", "T8P'3"), Stock("T8V2", "T8P'3") });
+	}
+
+	[Fact]
 	public void Receipt_undo_needs_the_line_vendor_stock()
 	{
 		string no = Save(In, Doc(Head("toolinno", "", "1"), Line("T8P1", 1, 2, "1"), Line("T8P2", 2, 3, "1"))).Substring(3);
@@ -159,6 +166,11 @@ public class ToolJobs
 		Assert.Equal(new[] { "C2", "C1" }, lines.Cast<XmlElement>().Select(e => e.GetAttribute("compid")));
 
 		Assert.Equal("ok", Web.Post(Set + "?save=1", Doc(head.Replace("Tool set", "Renamed") + "2\"", l1)));
+		lines = Lines(Web.Get(Set + "?setid=T8S1"), out h);
+		Assert.Equal("Renamed", h.GetAttribute("setname"));
+		Assert.Equal("C1", ((XmlElement)lines.Cast<XmlElement>().Single()).GetAttribute("compid"));
+		// a line the database refuses undoes the whole change: name and lines stay as they were
+		Assert.NotEqual("ok", Web.Post(Set + "?save=1", Doc(head.Replace("Tool set", "Lost") + "2\"", l2.Replace("rate=\"100\"", "rate=\"abc\""))));
 		lines = Lines(Web.Get(Set + "?setid=T8S1"), out h);
 		Assert.Equal("Renamed", h.GetAttribute("setname"));
 		Assert.Equal("C1", ((XmlElement)lines.Cast<XmlElement>().Single()).GetAttribute("compid"));

@@ -19,9 +19,9 @@ internal static class DateTimeUtils
         int s = Math.Sign(total_days);
         int i = (int) Math.Truncate(total_days);
         // Each full five workdays adds two weekend days. Two more are added when the remainder
-        // runs past the weekend.
+        // runs past Friday going forward or past Monday going back.
         double a = total_days + ((i / 5) * 2) +
-            s * ((s * (4 - s * (i % 5) - (int) d0.DayOfWeek) < 0) ? 2 : 0);
+            s * ((s * ((s << 1) + 3 - (i % 5) - (int) d0.DayOfWeek) < 0) ? 2 : 0);
         var dt = d0.AddDays(a);
 
         if (holidays != null)

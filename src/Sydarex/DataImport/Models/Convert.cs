@@ -14,11 +14,16 @@ public static class Convert
         return YYYYMMDDToDate(19000000 + x);
     }
 
+    /// <summary>
+    /// A blank or zero field gives DateTime.MinValue, the value that stands for no date.
+    /// </summary>
     public static DateTime MbfToDate(
         byte[] xs,
         int k)
     {
-        return CYYMMDDToDate((int) MbfToFloat(xs, k));
+        var x = (int) MbfToFloat(xs, k);
+
+        return (x == 0) ? DateTime.MinValue : CYYMMDDToDate(x);
     }
 
     /// <summary>

@@ -82,6 +82,7 @@ internal class DirectoryTreeViewModel : ViewModelBase<IDirectoryTreeView>
                     (x, y) => string.Compare(x.FullName, y.FullName));
 
                 Children.Insert((k < 0) ? (~k) : k, d);
+                dds.Insert((k < 0) ? (~k) : k, d);
             }
 
             foreach (var d in dds.Except(ds))

@@ -101,8 +101,9 @@ namespace Sydarex.DataImport.Models
 			view.CommandBindings.Add(new CommandBinding(NavigationCommands.NextPage, NextPageCommandExecuted, NextPageCommandCanExecute));
 
 			// Disposal runs on either dispatcher shutdown or window unload, whichever is raised.
-			Dispatcher.CurrentDispatcher.ShutdownStarted += (s, e) => { Dispose(); };
-			View.Unloaded += (s, e) => { Dispose(); };
+			EventHandler shutdown = (s, e) => { Dispose(); };
+			Dispatcher.CurrentDispatcher.ShutdownStarted += shutdown;
+			View.Unloaded += (s, e) => { Dispatcher.CurrentDispatcher.ShutdownStarted -= shutdown; Dispose(); };
 		}
 
 		private void Dispose()

@@ -121,10 +121,17 @@ namespace Sydarex.Presentation.Chart
             {
                 dc.DrawDeviceRectangle(GridBackground, null, viewport);
 
-                foreach (var cell in XGrid())
+                try
                 {
-                    var x = cell.Item2;
-                    dc.DrawDeviceLine(grid_pen, new Point(x, top), new Point(x, bottom));
+                    foreach (var cell in XGrid())
+                    {
+                        var x = cell.Item2;
+                        dc.DrawDeviceLine(grid_pen, new Point(x, top), new Point(x, bottom));
+                    }
+                }
+                catch (ArgumentException)
+                {
+                    // OffsetToItems has no scale for this chart type: no vertical lines.
                 }
 
                 foreach (var cell in YGrid())
@@ -158,7 +165,7 @@ namespace Sydarex.Presentation.Chart
                 // FiveDay and FiveTradingDay count workdays here while DateToX counts calendar
                 // days, so under those chart types the grid columns and the item positions use
                 // different scales. Monthly, Quarterly, SixTradingDay and Yearly make
-                // OffsetToItems throw, which ends the grid enumeration during RenderGrid.
+                // OffsetToItems throw, so RenderGrid draws no vertical lines for them.
                 double offset_x = OffsetToItems(Offset.X) * UnitWidth;
                 // A line has to sit at least a third of a cell plus one stroke away from the
                 // previous line and from the right edge. Otherwise lines near the borders would
@@ -214,9 +221,9 @@ namespace Sydarex.Presentation.Chart
             var height = Math.Max(0, s.Height - Padding.Top - Padding.Bottom);
             var width = Math.Max(0, s.Width - Padding.Left - Padding.Right);
             var vp = new System.Windows.Rect(Padding.Left, Padding.Top, width, height);
-            // Rendering happens only when the padded rectangle changes. Item changes reset
-            // viewport to Rect.Empty so that the next arrange counts as a change and everything is
-            // redrawn.
+            // Rendering happens only when the padded rectangle changes. Item changes and changes of
+            // properties that affect rendering reset viewport to Rect.Empty so that the next arrange
+            // counts as a change and everything is redrawn.
             if (viewport != vp)
             {
                 viewport = vp;
@@ -352,7 +359,7 @@ namespace Sydarex.Presentation.Chart
             container_visual = new System.Windows.Media.ContainerVisual();
             grid_visual = new System.Windows.Media.DrawingVisual();
             layer_visuals = new System.Windows.Media.ContainerVisual();
-            layers = new ObservableCollection<LayerBase>();
+            layers = new LayerCollection();
 
             container_visual.Children.Add(grid_visual);
             container_visual.Children.Add(layer_visuals);
@@ -477,6 +484,16 @@ namespace Sydarex.Presentation.Chart
         {
         }
 
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            // A property that affects rendering (offset, densities, chart type, grid look) redraws
+            // at the next arrange even when the size stays the same.
+            var m = e.Property.GetMetadata(this) as FrameworkPropertyMetadata;
+            if (m != null && m.AffectsRender)
+                viewport = Rect.Empty;
+        }
+
         private void OnItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Resetting viewport to Rect.Empty forces the next arrange to redraw even when the
@@ -514,6 +531,19 @@ namespace Sydarex.Presentation.Chart
                     .OrderBy(a => a.a.t.Date).Select(a => a.j ?? a.a.t);
                 viewport = Rect.Empty;
                 this.InvalidateVisual();
+            }
+        }
+
+        /// <summary>
+        /// Clear removes the layers one by one, so each removal reaches OnLayersCollectionChanged
+        /// with its old item (a Reset carries none).
+        /// </summary>
+        class LayerCollection : ObservableCollection<LayerBase>
+        {
+            protected override void ClearItems()
+            {
+                while (Count > 0)
+                    RemoveAt(Count - 1);
             }
         }
 

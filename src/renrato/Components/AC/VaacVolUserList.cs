@@ -6,7 +6,9 @@ namespace renrato.Components.AC
 {
 	public static class VaacVolUserList
 	{
-		/// <summary>Entries (volno, volname) of the last GetVolUsers call, for binding to a Repeater.</summary>
+		/// <summary>Entries (volno, volname) of this thread's last GetVolUsers call, for binding to a Repeater: a request
+		/// that binds after its own call gets its own list while other requests run.</summary>
+		[System.ThreadStatic]
 		public static DataView VolUsers;
 
 		/// <summary>Fills VolUsers with the entries of right kind rgttype (e.g. "USERRGT") that userno holds, by sortno.</summary>

@@ -42,6 +42,14 @@ namespace com.midarex.elvavan.DataAccessLayer
 			}
 		}
 
+		/// <summary>Runs inside the given transaction, on its connection.</summary>
+		public static int ExecuteNonQuery(SqlTransaction tran, CommandType type, string text, params SqlParameter[] pars)
+		{
+			SqlCommand cmd = NewCommand(tran.Connection, type, text, pars);
+			cmd.Transaction = tran;
+			return cmd.ExecuteNonQuery();
+		}
+
 		/// <summary>Runs a stored procedure with its values in order: "exec sp @p0, @p1, ...".</summary>
 		public static int ExecuteNonQuery(string conn, string spName, params object[] values)
 		{

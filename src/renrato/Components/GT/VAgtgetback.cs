@@ -192,12 +192,13 @@ namespace renrato.Components.GT
                                 }
                                 if (objDataSet.Tables[0].Rows[0][1].ToString() != rows.GetAttribute("partno") && objDataSet.Tables[0].Rows[0][1].ToString() == rows.GetAttribute("pdpartno")) {
                                     command.CommandText = "select top 1 dyrate=case when baseqty=0 then qty else qty/baseqty end from abaproddy_v where (partno='" + rows.GetAttribute("pdpartno") + "' and dypartno='" + rows.GetAttribute("partno") + "')";
-                                    if (command.ExecuteScalar() == null && !IsAskMaker) {
+                                    object dyrate = command.ExecuteScalar();
+                                    if (dyrate == null && !IsAskMaker) {
                                         returnValue = "61:" + sortno;
                                         SqlHelper.SqlRollback(command);
                                         return returnValue;
                                     }
-                                    rows.SetAttribute("dyrate",command.ExecuteScalar().ToString());
+                                    rows.SetAttribute("dyrate",(dyrate ?? "1").ToString());
                                 }
                             }
                             else {
@@ -259,6 +260,7 @@ namespace renrato.Components.GT
                             break;
                     }
                 }
+                rows = (XmlElement)lDom.SelectSingleNode("//z:row", lNsmg);
 
                 switch (editmode) {
                     case (Byte)Ledgerstatus.数据录入:
@@ -346,7 +348,7 @@ namespace renrato.Components.GT
                     return "40";
                 }
 
-                return "";
+                return myerr;
             }
         }
 
@@ -451,13 +453,14 @@ namespace renrato.Components.GT
             string sqlstr;
             double stqty;
             bool editmode;
+            SqlCommand mycmd = null;
             try {
                 nsmgr = ConvertXml.getNamespaceManager_rsz(lDom1.NameTable);
                 lDomE = (XmlElement)lDom1.SelectSingleNode("//SEARCH", nsmgr);
                 if (lDomE.GetAttribute("KEYFIELDVALUE").Trim().Length == 0) {
                     return "nokey";
                 }
-                SqlCommand mycmd = SqlHelper.GetCommand1(DBStr);
+                mycmd = SqlHelper.GetCommand1(DBStr);
 
                 VasyAlert myVasyAlert = new VasyAlert();
                 myVasyAlert.setDBStr = DBStr;
@@ -553,8 +556,8 @@ namespace renrato.Components.GT
                                         stqty = 0;
                                     }
                                     else {
-                                        rowss.SetAttribute("bqty", rowss.GetAttribute("instqty"));
-                                        stqty -= Convert.ToDouble(rowss.GetAttribute("instqty"));
+                                        rowss.SetAttribute("bqty", rowss.GetAttribute("stqty"));
+                                        stqty -= Convert.ToDouble(rowss.GetAttribute("stqty"));
                                     }
                                 }
                                 else {
@@ -579,13 +582,13 @@ namespace renrato.Components.GT
                                 rowss.SetAttribute("bunitrate", objDataSet.Tables[0].Rows[jj]["unitrate"].ToString());
                                 rowss.SetAttribute("seqno", objDataSet.Tables[0].Rows[jj]["seqno"].ToString());
                                 if (Convert.ToDateTime(TypeCheck.SubString(rowss.GetAttribute("gooddt"), 0, 10)) >= Convert.ToDateTime(TypeCheck.SubString(rowss.GetAttribute("today"), 0, 10))) {
-                                    if (Convert.ToDouble(rowss.GetAttribute("instqty")) >= stqty) {
+                                    if (Convert.ToDouble(rowss.GetAttribute("stqty")) >= stqty) {
                                         rowss.SetAttribute("bqty", stqty.ToString());
                                         stqty = 0;
                                     }
                                     else {
-                                        rowss.SetAttribute("bqty", rowss.GetAttribute("instqty"));
-                                        stqty -= Convert.ToDouble(rowss.GetAttribute("instqty"));
+                                        rowss.SetAttribute("bqty", rowss.GetAttribute("stqty"));
+                                        stqty -= Convert.ToDouble(rowss.GetAttribute("stqty"));
                                     }
                                 }
                                 else {
@@ -602,7 +605,7 @@ namespace renrato.Components.GT
                 return lDom.InnerXml;
             }
             catch (Exception exp) {
-
+                SqlHelper.EndCommand(mycmd);
                 return exp.Message;
             }
         }
@@ -648,14 +651,15 @@ namespace renrato.Components.GT
         }
 
         //bat保存邏輯2
-        public static string checkBat(string seqno, string typeno, string getbackno, string DBStr) {
+        public static string checkBat(string seqno, string typeno, string getbackno, string userno, string DBStr) {
             SqlCommand command = SqlHelper.GetTranCommand1(DBStr);
             try {
                 command.Parameters.AddWithValue("@getbackno", getbackno ?? "");
                 command.Parameters.AddWithValue("@seqno", seqno ?? "");
+                command.Parameters.AddWithValue("@userno", userno ?? "");
                 switch (typeno) {
                     case "d1":
-                        command.CommandText = "delete agtgetbackibat where isnumeric(seqno)>0";
+                        command.CommandText = "delete agtgetbackibat where isnumeric(seqno)>0 and createby=@userno";
                         command.ExecuteNonQuery();
                         command.CommandText = "delete agtgetmatibattmp from agtgetmatibattmp a inner join agtgetbackibat b on a.seqno=b.seqno inner join agtgetbacki c on b.seqno=convert(varchar(38),c.seqno) where c.getbackno=@getbackno";
                         command.ExecuteNonQuery();
@@ -663,7 +667,7 @@ namespace renrato.Components.GT
                         command.ExecuteNonQuery();
                         break;
                     case "c1":
-                        command.CommandText = "delete agtgetbackibat where isnumeric(seqno)>0";
+                        command.CommandText = "delete agtgetbackibat where isnumeric(seqno)>0 and createby=@userno";
                         command.ExecuteNonQuery();
                         command.CommandText = "delete agtgetmatibattmp from agtgetmatibattmp a inner join agtgetbackibat b on a.seqno=b.seqno inner join agtgetbacki c on b.seqno=convert(varchar(38),c.seqno) where c.getbackno=@getbackno";
                         command.ExecuteNonQuery();

@@ -262,13 +262,14 @@ namespace renrato.Components.GT
 								if ((lDs.Tables[0].Rows[0][1].ToString()!=objRoot.GetAttribute("partno")) && lDs.Tables[0].Rows[0][1].ToString()==objRoot.GetAttribute("pdpartno"))
 								{
 									myCommand.CommandText = "select top 1 dyrate=case when baseqty=0 then qty else qty/baseqty end from abaproddy_v where (partno='"+objRoot.GetAttribute("pdpartno")+"' and dypartno='"+objRoot.GetAttribute("partno")+"')";
-									if(myCommand.ExecuteScalar()==null && !iscombsel) 
+									object dyrate = myCommand.ExecuteScalar();
+									if(dyrate==null && !iscombsel) 
 									{
 										returnstr="61:"+sortno; //物料货号替代关系不符合
 										ischkfail = true;
 										break;
 									}
-									objRoot.SetAttribute("dyrate",myCommand.ExecuteScalar().ToString());
+									objRoot.SetAttribute("dyrate",(dyrate ?? "1").ToString());
 								}
 							}
 							else
@@ -388,6 +389,7 @@ namespace renrato.Components.GT
 				}
 
 				//流程
+				objRoot=(XmlElement)lDom.SelectSingleNode("//z:row",nsmgr);
 				
 				switch (editmode)
 				{
@@ -471,7 +473,7 @@ namespace renrato.Components.GT
 				}
 				else
 				{
-					return "";  
+					returnstr=err;
 				}
 
 				
@@ -909,6 +911,7 @@ namespace renrato.Components.GT
 			//是否有不合格品
 
 			bool hasrogue = false;
+			SqlCommand myCommand = null;
 
 			try
 			{
@@ -924,7 +927,7 @@ namespace renrato.Components.GT
 				{    
 					return "nokey";
 				}
-				SqlCommand myCommand=DataAccessLayer.SqlHelper.GetCommand1(DBStr);
+				myCommand=DataAccessLayer.SqlHelper.GetCommand1(DBStr);
 				renrato.Components.common.VasyAlert vAlert = new renrato.Components.common.VasyAlert();
 				vAlert.setDBStr=DBStr;
 
@@ -1049,7 +1052,7 @@ namespace renrato.Components.GT
 							for(int i=0;i<csDs.Tables[0].Rows.Count;i++)
 							{
 								tmpqty = 0;
-								lDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,stqty=case when '" + hasrogue + "'='True' then a.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + csDs.Tables[0].Rows[i]["unitrate"] + ",a.retqty/" + csDs.Tables[0].Rows[i]["unitrate"] +") end,b.orefno,inno=b.pdno,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join apiprodi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno='" + objRoot.GetAttribute("seqno") + "' where a.partno='" + csDs.Tables[0].Rows[i]["partno"] + "' and (a.stbatno>='" + objRoot.GetAttribute("fstbatno") + "' or '" + objRoot.GetAttribute("fstbatno") +"'='')  and (a.stbatno<='" + objRoot.GetAttribute("tstbatno") + "' or '" + objRoot.GetAttribute("tstbatno") +"'='')  and (a.gooddt>='" + objRoot.GetAttribute("fgooddt") + "' or '" + objRoot.GetAttribute("fgooddt") +"'='') and (a.gooddt<='" + objRoot.GetAttribute("tgooddt") + "' or '" + objRoot.GetAttribute("tgooddt") +"'='') order by a.gooddt");
+								lDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,stqty=case when '" + hasrogue + "'='True' then a.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + csDs.Tables[0].Rows[i]["unitrate"] + ",a.retqty/" + csDs.Tables[0].Rows[i]["unitrate"] +") end,b.orefno,inno=b.pdno,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join apiprodi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno='" + objRoot.GetAttribute("seqno") + "' where a.partno=@partno and (a.stbatno>='" + objRoot.GetAttribute("fstbatno") + "' or '" + objRoot.GetAttribute("fstbatno") +"'='')  and (a.stbatno<='" + objRoot.GetAttribute("tstbatno") + "' or '" + objRoot.GetAttribute("tstbatno") +"'='')  and (a.gooddt>='" + objRoot.GetAttribute("fgooddt") + "' or '" + objRoot.GetAttribute("fgooddt") +"'='') and (a.gooddt<='" + objRoot.GetAttribute("tgooddt") + "' or '" + objRoot.GetAttribute("tgooddt") +"'='') order by a.gooddt",new SqlParameter("@partno",csDs.Tables[0].Rows[i]["partno"]));
                                 //当做最近单位计算需求数量没用  暂时使用原先的头单位计算
 								nsmgr= common.ConvertXml.getNamespaceManager_rsz(lDom1.NameTable);
 
@@ -1081,8 +1084,8 @@ namespace renrato.Components.GT
 										}
 										else
 										{
-											objRoot2.SetAttribute("bqty",objRoot2.GetAttribute("instqty"));
-											tmpqty = tmpqty-System.Convert.ToDouble(objRoot2.GetAttribute("instqty"));  //还缺的
+											objRoot2.SetAttribute("bqty",objRoot2.GetAttribute("stqty"));
+											tmpqty = tmpqty-System.Convert.ToDouble(objRoot2.GetAttribute("stqty"));  //还缺的
 										}
 									}
 									else
@@ -1095,7 +1098,7 @@ namespace renrato.Components.GT
 								}
 
 								//提取半成品
-								lDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,stqty=case when '" + hasrogue + "'='True' then a.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + csDs.Tables[0].Rows[i]["unitrate"] + ",a.retqty/" + csDs.Tables[0].Rows[i]["unitrate"] + ") end,b.orefno,inno=b.instono,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join ainstoi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno='" + objRoot.GetAttribute("seqno") + "' where a.partno='" + csDs.Tables[0].Rows[i]["partno"] + "' and (a.stbatno>='" + objRoot.GetAttribute("fstbatno") + "' or '" + objRoot.GetAttribute("fstbatno") +"'='')  and (a.stbatno<='" + objRoot.GetAttribute("tstbatno") + "' or '" + objRoot.GetAttribute("tstbatno") +"'='')  and (a.gooddt>='" + objRoot.GetAttribute("fgooddt") + "' or '" + objRoot.GetAttribute("fgooddt") +"'='') and (a.gooddt<='" + objRoot.GetAttribute("tgooddt") + "' or '" + objRoot.GetAttribute("tgooddt") +"'='')  order by a.gooddt");
+								lDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,stqty=case when '" + hasrogue + "'='True' then a.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + csDs.Tables[0].Rows[i]["unitrate"] + ",a.retqty/" + csDs.Tables[0].Rows[i]["unitrate"] + ") end,b.orefno,inno=b.instono,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join ainstoi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno='" + objRoot.GetAttribute("seqno") + "' where a.partno=@partno and (a.stbatno>='" + objRoot.GetAttribute("fstbatno") + "' or '" + objRoot.GetAttribute("fstbatno") +"'='')  and (a.stbatno<='" + objRoot.GetAttribute("tstbatno") + "' or '" + objRoot.GetAttribute("tstbatno") +"'='')  and (a.gooddt>='" + objRoot.GetAttribute("fgooddt") + "' or '" + objRoot.GetAttribute("fgooddt") +"'='') and (a.gooddt<='" + objRoot.GetAttribute("tgooddt") + "' or '" + objRoot.GetAttribute("tgooddt") +"'='')  order by a.gooddt",new SqlParameter("@partno",csDs.Tables[0].Rows[i]["partno"]));
 
 								nsmgr= common.ConvertXml.getNamespaceManager_rsz(lDom1.NameTable);
 
@@ -1119,15 +1122,15 @@ namespace renrato.Components.GT
 
 									if (System.Convert.ToDateTime(renrato.Components.common.TypeCheck.SubString(objRoot2.GetAttribute("gooddt"),0,10)) >= System.Convert.ToDateTime(renrato.Components.common.TypeCheck.SubString(objRoot2.GetAttribute("today"),0,10)))
 									{
-										if (System.Convert.ToDouble(objRoot2.GetAttribute("instqty")) >= tmpqty)  //库存大于需求量
+										if (System.Convert.ToDouble(objRoot2.GetAttribute("stqty")) >= tmpqty)  //库存大于需求量
 										{
 											objRoot2.SetAttribute("bqty",tmpqty.ToString());
 											tmpqty = 0;
 										}
 										else
 										{
-											objRoot2.SetAttribute("bqty",objRoot2.GetAttribute("instqty"));
-											tmpqty = tmpqty-System.Convert.ToDouble(objRoot2.GetAttribute("instqty"));  //还缺的
+											objRoot2.SetAttribute("bqty",objRoot2.GetAttribute("stqty"));
+											tmpqty = tmpqty-System.Convert.ToDouble(objRoot2.GetAttribute("stqty"));  //还缺的
 										}
 									}
 									else
@@ -1155,6 +1158,7 @@ namespace renrato.Components.GT
 			}
 			catch(Exception ex)
 			{
+				DataAccessLayer.SqlHelper.EndCommand(myCommand);
 				return ex.Message;
 			}
 		}
@@ -1239,18 +1243,19 @@ namespace renrato.Components.GT
 		#endregion
 		
 		#region 供应商批次的随时录入或保存到物料退料批次库
-		public static string checkBat (string seqno,string typeno,string getbackno,string DBStr)
+		public static string checkBat (string seqno,string typeno,string getbackno,string userno,string DBStr)
 		{
 			SqlCommand myCommand=DataAccessLayer.SqlHelper.GetTranCommand1(DBStr);
 			try
 			{
 				myCommand.Parameters.AddWithValue("@seqno",seqno ?? "");
 				myCommand.Parameters.AddWithValue("@getbackno",getbackno ?? "");
+				myCommand.Parameters.AddWithValue("@userno",userno ?? "");
 
 				switch (typeno)
 				{
 					case "d1": //删除供应商退货批次
-						myCommand.CommandText = "delete agtgetbackchkibat where isnumeric(seqno)>0";
+						myCommand.CommandText = "delete agtgetbackchkibat where isnumeric(seqno)>0 and createby=@userno";
 						myCommand.ExecuteNonQuery();
 
 						//清除物料退料批次口袋表
@@ -1264,7 +1269,7 @@ namespace renrato.Components.GT
 						break;
 
 					case "c1": //删除物料退料批次
-						myCommand.CommandText = "delete agtgetbackchkibat where isnumeric(seqno)>0";
+						myCommand.CommandText = "delete agtgetbackchkibat where isnumeric(seqno)>0 and createby=@userno";
 						myCommand.ExecuteNonQuery();
 
 						//清除物料退料批次口袋表

@@ -322,6 +322,7 @@ namespace renrato.Components.GT {
 				}
 
 				#endregion
+				lXeHeader=(XmlElement)lDom.SelectSingleNode("//z:row",lXnm);
 
 				switch (lbType) {
 					case 1: ////////新增
@@ -505,7 +506,7 @@ namespace renrato.Components.GT {
                             amcxlstoresearchservice WebReference = new amcxlstoresearchservice(lsWebaddress);
                             WebReference.Credentials = CredentialCache.DefaultCredentials;
                             string lsResult = WebReference.SendXml(ldom.InnerXml, "savetb", loDs.Tables[0].Rows[i]["compid"].ToString(), lsHostaddress, lsPort);
-                            if (lsResult.ToLower().Substring(0, 2) != "ok") {
+                            if (TypeCheck.SubString(lsResult.ToLower(), 0, 2) != "ok") {
                                 XmlDocument ldomRes = new XmlDocument();
                                 string lsFilePath=  HttpContext.Current.Request.PhysicalApplicationPath + @"alroto\xmlRes\MenuResource_" + (string)HttpContext.Current.Session["FONTTYPE"] + ".xml";
                                 ldomRes.Load(lsFilePath);
@@ -720,13 +721,14 @@ namespace renrato.Components.GT {
 		public static string GetbatItem(XmlDocument lDom1,string DBStr) {
 			//lDom1先放查詢條件
 			XmlDocument lDom=new XmlDocument();
+			SqlCommand loCmd = null;
 			try {
 				XmlNamespaceManager ns=ConvertXml.getNamespaceManager_rsz(lDom1.NameTable);
 				XmlElement lXeCond=(XmlElement)lDom1.SelectSingleNode("//SEARCH",ns);
 				if(lXeCond.GetAttribute("KEYFIELDVALUE").Trim().Length==0){
 					return "nokey";
 				}
-                SqlCommand loCmd = SqlHelper.GetCommand1(DBStr);
+                loCmd = SqlHelper.GetCommand1(DBStr);
                  VasyAlert loAlert = new VasyAlert();
                  loAlert.setDBStr = DBStr;
                  bool lbFlow = !DataTools.IsNoByFlow(Funcno, DBStr, "getmatno='" + lXeCond.GetAttribute("KEYFIELDVALUE").Replace("'", "''") + "'", "agtgetmath", loCmd);
@@ -907,7 +909,7 @@ namespace renrato.Components.GT {
 				SqlHelper.EndCommand(loCmd);
 				return lDom.InnerXml;
 			} 
-			catch (Exception ex) {return ex.Message;} 
+			catch (Exception ex) {SqlHelper.EndCommand(loCmd);return ex.Message;} 
 		}
 
 		public static string SavebatItem(XmlDocument lDom,string DBStr) {
@@ -961,14 +963,15 @@ namespace renrato.Components.GT {
 			}
 		}
 
-		public static string checkBat(string seqno,string typeno,string Getmatno,string DBStr){
+		public static string checkBat(string seqno,string typeno,string Getmatno,string userno,string DBStr){
 			SqlCommand command=SqlHelper.GetTranCommand1(DBStr);
 			command.Parameters.AddWithValue("@getmatno",Getmatno ?? "");
 			command.Parameters.AddWithValue("@seqno",seqno ?? "");
+			command.Parameters.AddWithValue("@userno",userno ?? "");
 			switch(typeno){
 				case "d1":
 					try{
-                            command.CommandText = "delete agtgetmatibat where isnumeric(seqno)>0";
+                            command.CommandText = "delete agtgetmatibat where isnumeric(seqno)>0 and createby=@userno";
 						command.ExecuteNonQuery();
 						command.CommandText="delete agtgetmatibattmp from agtgetmatibattmp a inner join agtgetmatibat b on a.seqno=b.seqno inner join agtgetmati c on b.seqno=convert(varchar(38),c.seqno) where c.getmatno=@getmatno";
 						command.ExecuteNonQuery();
@@ -983,7 +986,7 @@ namespace renrato.Components.GT {
 					}
 				case "c1":
 					try{
-						command.CommandText="delete agtgetmatibat where isnumeric(seqno)>0";
+						command.CommandText="delete agtgetmatibat where isnumeric(seqno)>0 and createby=@userno";
 						command.ExecuteNonQuery();
 						command.CommandText="delete agtgetmatibattmp from agtgetmatibattmp a inner join agtgetmatibat b on a.seqno=b.seqno inner join agtgetmati c on b.seqno=convert(varchar(38),c.seqno) where c.getmatno=@getmatno";
 						command.ExecuteNonQuery();

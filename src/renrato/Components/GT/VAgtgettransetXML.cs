@@ -48,6 +48,7 @@ namespace renrato.Components.GT
                         {
                                 XmlElement element;
                                 string sqlstr = "", result = "", setid = "";
+                                SqlCommand tran1 = null;
 
 				try
 				{
@@ -58,7 +59,7 @@ namespace renrato.Components.GT
                                         element = (XmlElement)XmlDataSource.SelectSingleNode("//rs:data/z:row",nsmgr);
                                         setid = element.GetAttribute("setid");
 
-                                        SqlCommand tran1 = SqlHelper.GetTranCommand1(DBStr);
+                                        tran1 = SqlHelper.GetTranCommand1(DBStr);
                                         // An unknown or missing editmode matches no case, because
                                         // GetAttribute returns an empty string for an absent
                                         // attribute.
@@ -66,7 +67,7 @@ namespace renrato.Components.GT
 					{
 						case "1":	//新建
 							sqlstr = "insert agtgettranseth(setid,setname,volno,remark,createby,lasteditby) values(@setid,@setname,@volno,@remark,@createby,@lasteditby)";
-                            SqlHelper.ExecuteNonQuery(DBStr, CommandType.Text, sqlstr,
+                            SqlHelper.ExecuteNonQuery(tran1.Transaction, CommandType.Text, sqlstr,
                                 new SqlParameter("@setid", setid),
                                 new SqlParameter("@setname", element.GetAttribute("setname")),
                                 new SqlParameter("@volno", element.GetAttribute("volno")),
@@ -77,7 +78,7 @@ namespace renrato.Components.GT
 
 						case "2":
 							sqlstr = "update agtgettranseth set setname=@setname,volno=@volno,remark=@remark,lasteditby=@lasteditby,lasteditdt=getdate() where setid=@setid";
-							SqlHelper.ExecuteNonQuery(DBStr, CommandType.Text, sqlstr,
+							SqlHelper.ExecuteNonQuery(tran1.Transaction, CommandType.Text, sqlstr,
                                 new SqlParameter("@setid", setid),
                                 new SqlParameter("@setname", element.GetAttribute("setname")),
                                 new SqlParameter("@volno", element.GetAttribute("volno")),
@@ -87,11 +88,11 @@ namespace renrato.Components.GT
 
 						case "3":
 							sqlstr = "delete agtgettranseth where setid=@setid";
-							SqlHelper.ExecuteNonQuery(DBStr, CommandType.Text, sqlstr, new SqlParameter("@setid", setid));
+							SqlHelper.ExecuteNonQuery(tran1.Transaction, CommandType.Text, sqlstr, new SqlParameter("@setid", setid));
 							// In delete mode the lines are removed here, and the shared rewrite
 							// below is skipped.
 							sqlstr = "delete agtgettranseti where setid=@setid";
-                            SqlHelper.ExecuteNonQuery(DBStr, CommandType.Text, sqlstr, new SqlParameter("@setid", setid));
+                            SqlHelper.ExecuteNonQuery(tran1.Transaction, CommandType.Text, sqlstr, new SqlParameter("@setid", setid));
 							break;
 					}
 
@@ -102,7 +103,7 @@ namespace renrato.Components.GT
                     if (element.GetAttribute("editmode") != "3")
                     {
                                         sqlstr = "delete agtgettranseti where setid=@setid";
-                        SqlHelper.ExecuteNonQuery(DBStr, CommandType.Text, sqlstr, new SqlParameter("@setid", setid));
+                        SqlHelper.ExecuteNonQuery(tran1.Transaction, CommandType.Text, sqlstr, new SqlParameter("@setid", setid));
 
                         // Child rows nested under a row are the set's lines. Each line takes its
                         // setid from the header, not from its own attributes.
@@ -114,7 +115,7 @@ namespace renrato.Components.GT
                                 // numeric-looking ones like rate and sortno. An absent attribute
                                 // becomes an empty string, not NULL.
                                 sqlstr = "insert agtgettranseti(setid,webid,compid,sortno,volno,rate,curcode,odotlen,pdotlen)values(@setid,@webid,@compid,@sortno,@volno,@rate,@curcode,@odotlen,@pdotlen)";
-                                SqlHelper.ExecuteNonQuery(DBStr, CommandType.Text, sqlstr,
+                                SqlHelper.ExecuteNonQuery(tran1.Transaction, CommandType.Text, sqlstr,
                                         new SqlParameter("@setid", setid),
                                         new SqlParameter("@webid", element.GetAttribute("webid")),
                                         new SqlParameter("@compid", element.GetAttribute("compid")),
@@ -135,6 +136,7 @@ namespace renrato.Components.GT
 				}
 				catch(Exception e)
 				{
+					SqlHelper.SqlRollback(tran1);
 					result = e.Message;
 				}
 				return result;

@@ -233,6 +233,7 @@ namespace renrato.Components.GT
 						        break;
 			       }
 				}
+				rowlist = (XmlElement)lDom.SelectSingleNode("//z:row",ns1);
 
 				switch (recordNoType) 
 				{
@@ -390,14 +391,19 @@ namespace renrato.Components.GT
                     {
 
                         XmlElement xeroute = (XmlElement)rowList[i];
+                        command.Parameters.Clear();
+                        command.Parameters.AddWithValue("@partno", xeroute.GetAttribute("partno"));
+                        command.Parameters.AddWithValue("@ppartno", xeroute.GetAttribute("ppartno"));
+                        command.Parameters.AddWithValue("@vendno", xeroute.GetAttribute("vendno"));
+                        command.Parameters.AddWithValue("@hvendno", Strvendno);
                         if (xeroute.GetAttribute("routetype").Trim() != "")
                         {
-                            command.CommandText = "select qty  from astxlstore where partno='" + xeroute.GetAttribute("partno") + "' and ppartno='" + xeroute.GetAttribute("ppartno") + "' and vendno='" + xeroute.GetAttribute("vendno") + "'";
+                            command.CommandText = "select qty  from astxlstore where partno=@partno and ppartno=@ppartno and vendno=@vendno";
                         
                         }
                         else
                         {
-                            command.CommandText = "select qty  from astxlstore where partno='" + xeroute.GetAttribute("partno") + "' and vendno='" + xeroute.GetAttribute("vendno") + "'";
+                            command.CommandText = "select qty  from astxlstore where partno=@partno and ppartno='' and vendno=@vendno";
                         }
                         getqty = command.ExecuteScalar();
                         if (getqty == null)
@@ -421,49 +427,49 @@ namespace renrato.Components.GT
 
 
                             //扣原材料
-                            command.CommandText = "select partno from astxlstore where partno ='" + xeroute.GetAttribute("partno") + "' and ppartno='" + xeroute.GetAttribute("ppartno") + "' and vendno='" + Strvendno + "'";
+                            command.CommandText = "select partno from astxlstore where partno =@partno and ppartno=@ppartno and vendno=@hvendno";
                             if (command.ExecuteScalar() == null)
                             {
-                                command.CommandText = "insert astxlstore (vendno,partno,ppartno) values('" + Strvendno + "',N'" + xeroute.GetAttribute("partno") + "',N'" + xeroute.GetAttribute("ppartno") + "')";
+                                command.CommandText = "insert astxlstore (vendno,partno,ppartno) values(@hvendno,@partno,@ppartno)";
                                 command.ExecuteNonQuery();
                             }
 
                             //如果是型态线路.扣半成品库存，加成品库存
-                            command.CommandText = "update astxlstore set qty=qty+(" + Double.Parse(xeroute.GetAttribute("qty")) + ") where partno='" + xeroute.GetAttribute("partno") + "' and ppartno='" + xeroute.GetAttribute("ppartno") + "' and vendno='" + Strvendno + "'";
+                            command.CommandText = "update astxlstore set qty=qty+(" + Double.Parse(xeroute.GetAttribute("qty")) + ") where partno=@partno and ppartno=@ppartno and vendno=@hvendno";
                             command.ExecuteNonQuery();
 
 
                             //加半成品库存
-                            command.CommandText = "select partno from astxlstore where partno ='" + xeroute.GetAttribute("partno") + "' and ppartno='" + xeroute.GetAttribute("ppartno") + "' and vendno='" + xeroute.GetAttribute("vendno") + "'";
+                            command.CommandText = "select partno from astxlstore where partno =@partno and ppartno=@ppartno and vendno=@vendno";
                             if (command.ExecuteScalar() == null)
                             {
-                                command.CommandText = "insert astxlstore (vendno,partno,ppartno)values(N'" + xeroute.GetAttribute("vendno") + "',N'" + xeroute.GetAttribute("partno") + "',N'" + xeroute.GetAttribute("ppartno") + "')";
+                                command.CommandText = "insert astxlstore (vendno,partno,ppartno)values(@vendno,@partno,@ppartno)";
                                 command.ExecuteNonQuery();
                             }
-                            command.CommandText = "update astxlstore set qty=qty-(" + Double.Parse(xeroute.GetAttribute("qty")) + ") where partno='" + xeroute.GetAttribute("partno") + "' and ppartno='" + xeroute.GetAttribute("ppartno") + "' and vendno='" + xeroute.GetAttribute("vendno") + "'";
+                            command.CommandText = "update astxlstore set qty=qty-(" + Double.Parse(xeroute.GetAttribute("qty")) + ") where partno=@partno and ppartno=@ppartno and vendno=@vendno";
                             command.ExecuteNonQuery();
 
 
                         }
                         else
                         {
-                            command.CommandText = "select partno from astxlstore where partno ='" + xeroute.GetAttribute("partno") + "' and ppartno='' and vendno='" + Strvendno + "'";
+                            command.CommandText = "select partno from astxlstore where partno =@partno and ppartno='' and vendno=@hvendno";
                             if (command.ExecuteScalar() == null)
                             {
-                                command.CommandText = "insert astxlstore (vendno,partno)values('" + Strvendno + "',N'" + xeroute.GetAttribute("partno") + "')";
+                                command.CommandText = "insert astxlstore (vendno,partno)values(@hvendno,@partno)";
 
                                 command.ExecuteNonQuery();
                             }
-                            command.CommandText = "update astxlstore set qty=qty+(" + Double.Parse(xeroute.GetAttribute("qty")) + ") where partno='" + xeroute.GetAttribute("partno") + "' and ppartno='' and vendno='" + Strvendno + "'";
+                            command.CommandText = "update astxlstore set qty=qty+(" + Double.Parse(xeroute.GetAttribute("qty")) + ") where partno=@partno and ppartno='' and vendno=@hvendno";
                             command.ExecuteNonQuery();
 
-                            command.CommandText = "select partno from astxlstore where partno ='" + xeroute.GetAttribute("partno") + "' and ppartno='' and vendno='" + xeroute.GetAttribute("vendno") + "'";
+                            command.CommandText = "select partno from astxlstore where partno =@partno and ppartno='' and vendno=@vendno";
                             if (command.ExecuteScalar() == null)
                             {
-                                command.CommandText = "insert astxlstore (vendno,partno,ppartno)values('" + xeroute.GetAttribute("vendno") + "','" + xeroute.GetAttribute("partno") + "','')";
+                                command.CommandText = "insert astxlstore (vendno,partno,ppartno)values(@vendno,@partno,'')";
                                 command.ExecuteNonQuery();
                             }
-                            command.CommandText = "update astxlstore set qty=qty-(" + Double.Parse(xeroute.GetAttribute("qty")) + ") where partno='" + xeroute.GetAttribute("partno") + "' and ppartno='' and vendno='" + xeroute.GetAttribute("vendno") + "'";
+                            command.CommandText = "update astxlstore set qty=qty-(" + Double.Parse(xeroute.GetAttribute("qty")) + ") where partno=@partno and ppartno='' and vendno=@vendno";
                             command.ExecuteNonQuery();
 
                         }
@@ -473,7 +479,7 @@ namespace renrato.Components.GT
                         if (Strstoretpno == "2" || Strpstoretpno == "2")
                             if ((xeroute.GetAttribute("storetype").Trim() != "2") && (xeroute.GetAttribute("pstoretype").Trim() != "2"))
                             {
-                                command.CommandText = "update astinstore set goodqty=goodqty+(" + Double.Parse(xeroute.GetAttribute("qty")) + "),onpdqty=onpdqty-(" + Double.Parse(xeroute.GetAttribute("qty")) + "),netqty=netqty+(" + Double.Parse(xeroute.GetAttribute("qty")) + "),lasteditdt=getdate() where partno='" + xeroute.GetAttribute("partno") + "'";
+                                command.CommandText = "update astinstore set goodqty=goodqty+(" + Double.Parse(xeroute.GetAttribute("qty")) + "),onpdqty=onpdqty-(" + Double.Parse(xeroute.GetAttribute("qty")) + "),netqty=netqty+(" + Double.Parse(xeroute.GetAttribute("qty")) + "),lasteditdt=getdate() where partno=@partno";
 
                                 command.ExecuteNonQuery();
                             }
@@ -482,7 +488,7 @@ namespace renrato.Components.GT
                         if ((Strstoretpno != "2") && (Strpstoretpno != "2"))
                             if ((xeroute.GetAttribute("storetype").Trim() == "2") || (xeroute.GetAttribute("pstoretype").Trim() == "2"))
                             {
-                                command.CommandText = "update astinstore set goodqty=goodqty-(" + Double.Parse(xeroute.GetAttribute("qty")) + "),onpdqty=onpdqty+(" + Double.Parse(xeroute.GetAttribute("qty")) + "),netqty=netqty-(" + Double.Parse(xeroute.GetAttribute("qty")) + "),lasteditdt=getdate() where partno='" + xeroute.GetAttribute("partno") + "'";
+                                command.CommandText = "update astinstore set goodqty=goodqty-(" + Double.Parse(xeroute.GetAttribute("qty")) + "),onpdqty=onpdqty+(" + Double.Parse(xeroute.GetAttribute("qty")) + "),netqty=netqty-(" + Double.Parse(xeroute.GetAttribute("qty")) + "),lasteditdt=getdate() where partno=@partno";
                                 command.ExecuteNonQuery();
                             }
                     }
@@ -495,51 +501,56 @@ namespace renrato.Components.GT
                     for (int i = 0; i < rowList.Count; i++)
                     {
                         XmlElement xemo = (XmlElement)rowList[i];
+                        command.Parameters.Clear();
+                        command.Parameters.AddWithValue("@partno", xemo.GetAttribute("partno"));
+                        command.Parameters.AddWithValue("@ppartno", xemo.GetAttribute("ppartno"));
+                        command.Parameters.AddWithValue("@vendno", xemo.GetAttribute("vendno"));
+                        command.Parameters.AddWithValue("@hvendno", Strvendno);
 
                         if ((xemo.GetAttribute("routetype").Trim() == "$") || (xemo.GetAttribute("routetype").Trim() == "#"))
                         {
                             //扣原材料
-                            command.CommandText = "select partno from astxlstore where partno ='" + xemo.GetAttribute("partno") + "' and ppartno='" + xemo.GetAttribute("ppartno") + "' and vendno='" + Strvendno + "'";
+                            command.CommandText = "select partno from astxlstore where partno =@partno and ppartno=@ppartno and vendno=@hvendno";
                             if (command.ExecuteScalar() == null)
                             {
-                                command.CommandText = "insert astxlstore (vendno,partno,ppartno) values('" + Strvendno + "',N'" + xemo.GetAttribute("partno") + "',N'" + xemo.GetAttribute("ppartno") + "')";
+                                command.CommandText = "insert astxlstore (vendno,partno,ppartno) values(@hvendno,@partno,@ppartno)";
                                 command.ExecuteNonQuery();
                             }
 
-                            command.CommandText = "update astxlstore set qty=qty-(" + Double.Parse(xemo.GetAttribute("qty")) + ") where partno='" + xemo.GetAttribute("partno") + "' and ppartno='" + xemo.GetAttribute("ppartno") + "' and vendno='" + Strvendno + "'";
+                            command.CommandText = "update astxlstore set qty=qty-(" + Double.Parse(xemo.GetAttribute("qty")) + ") where partno=@partno and ppartno=@ppartno and vendno=@hvendno";
                             command.ExecuteNonQuery();
 
                             //如果是型态线路.加半成品库存，扣成品库存
 
-                            command.CommandText = "select partno from astxlstore where partno ='" + xemo.GetAttribute("partno") + "' and ppartno='" + xemo.GetAttribute("ppartno") + "' and vendno='" + xemo.GetAttribute("vendno") + "'";
+                            command.CommandText = "select partno from astxlstore where partno =@partno and ppartno=@ppartno and vendno=@vendno";
                             if (command.ExecuteScalar() == null)
                             {
-                                command.CommandText = "insert astxlstore (vendno,partno,ppartno)values(N'" + xemo.GetAttribute("vendno") + "',N'" + xemo.GetAttribute("partno") + "',N'" + xemo.GetAttribute("ppartno") + "')";
+                                command.CommandText = "insert astxlstore (vendno,partno,ppartno)values(@vendno,@partno,@ppartno)";
                                 command.ExecuteNonQuery();
                             }
 
-                            command.CommandText = "update astxlstore set qty=qty+(" + Double.Parse(xemo.GetAttribute("qty")) + ") where partno='" + xemo.GetAttribute("partno") + "' and ppartno='" + xemo.GetAttribute("ppartno") + "' and vendno='" + xemo.GetAttribute("vendno") + "'";
+                            command.CommandText = "update astxlstore set qty=qty+(" + Double.Parse(xemo.GetAttribute("qty")) + ") where partno=@partno and ppartno=@ppartno and vendno=@vendno";
                             command.ExecuteNonQuery();
                         }
                         else
                         {
-                            command.CommandText = "select partno from astxlstore where partno ='" + xemo.GetAttribute("partno") + "' and ppartno='' and vendno='" + Strvendno + "'";
+                            command.CommandText = "select partno from astxlstore where partno =@partno and ppartno='' and vendno=@hvendno";
                             if (command.ExecuteScalar() == null)
                             {
-                                command.CommandText = "insert astxlstore (vendno,partno)values('" + Strvendno + "',N'" + xemo.GetAttribute("partno") + "')";
+                                command.CommandText = "insert astxlstore (vendno,partno)values(@hvendno,@partno)";
 
                                 command.ExecuteNonQuery();
                             }
-                            command.CommandText = "update astxlstore set qty=qty-(" + Double.Parse(xemo.GetAttribute("qty")) + ") where partno='" + xemo.GetAttribute("partno") + "' and ppartno='' and vendno='" + Strvendno + "'";
+                            command.CommandText = "update astxlstore set qty=qty-(" + Double.Parse(xemo.GetAttribute("qty")) + ") where partno=@partno and ppartno='' and vendno=@hvendno";
                             command.ExecuteNonQuery();
 
-                            command.CommandText = "select partno from astxlstore where partno ='" + xemo.GetAttribute("partno") + "' and ppartno='' and vendno='" + xemo.GetAttribute("vendno") + "'";
+                            command.CommandText = "select partno from astxlstore where partno =@partno and ppartno='' and vendno=@vendno";
                             if (command.ExecuteScalar() == null)
                             {
-                                command.CommandText = "insert astxlstore (vendno,partno,ppartno)values('" + xemo.GetAttribute("vendno") + "','" + xemo.GetAttribute("partno") + "','')";
+                                command.CommandText = "insert astxlstore (vendno,partno,ppartno)values(@vendno,@partno,'')";
                                 command.ExecuteNonQuery();
                             }
-                            command.CommandText = "update astxlstore set qty=qty+(" + Double.Parse(xemo.GetAttribute("qty")) + ") where partno='" + xemo.GetAttribute("partno") + "' and ppartno='' and vendno='" + xemo.GetAttribute("vendno") + "'";
+                            command.CommandText = "update astxlstore set qty=qty+(" + Double.Parse(xemo.GetAttribute("qty")) + ") where partno=@partno and ppartno='' and vendno=@vendno";
                             command.ExecuteNonQuery();
 
                         }
@@ -549,7 +560,7 @@ namespace renrato.Components.GT
                         if (Strstoretpno == "2" || Strpstoretpno == "2")
                             if ((xemo.GetAttribute("storetype").Trim() != "2") && (xemo.GetAttribute("pstoretype").Trim() != "2"))
                             {
-                                command.CommandText = "update astinstore set goodqty=goodqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),onpdqty=onpdqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),netqty=netqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),lasteditdt=getdate() where partno='" + xemo.GetAttribute("partno") + "'";
+                                command.CommandText = "update astinstore set goodqty=goodqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),onpdqty=onpdqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),netqty=netqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),lasteditdt=getdate() where partno=@partno";
                            
                                 command.ExecuteNonQuery();
                             }
@@ -559,7 +570,7 @@ namespace renrato.Components.GT
                             if ((xemo.GetAttribute("storetype").Trim() == "2") || (xemo.GetAttribute("pstoretype").Trim() == "2"))
                             {
 
-                                command.CommandText = "update astinstore set goodqty=goodqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),onpdqty=onpdqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),netqty=netqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),lasteditdt=getdate() where partno='" + xemo.GetAttribute("partno") + "'";
+                                command.CommandText = "update astinstore set goodqty=goodqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),onpdqty=onpdqty-(" + Double.Parse(xemo.GetAttribute("qty")) + "),netqty=netqty+(" + Double.Parse(xemo.GetAttribute("qty")) + "),lasteditdt=getdate() where partno=@partno";
                                 command.ExecuteNonQuery();
                             }
                     }
@@ -593,7 +604,7 @@ namespace renrato.Components.GT
             XmlNodeList lrowList;
 
             string returnmessage;
-            string strw = "";
+            string strw = "", fvendno = "";
 
             try
             {
@@ -605,7 +616,8 @@ namespace renrato.Components.GT
 
                 if (rowList.GetAttribute("fvendno") != "")
                 {
-                    strw = strw + " and a.shiptono>='" + rowList.GetAttribute("fvendno") + "'";
+                    fvendno = rowList.GetAttribute("fvendno");
+                    strw = strw + " and a.shiptono>=@fvendno";
                 }
 
                 rowList = (XmlElement)XmlTeacher.SelectSingleNode("//rs:data", ns);
@@ -616,7 +628,7 @@ namespace renrato.Components.GT
                     lrow = (XmlElement)lrowList[i];
                     sSql = "select a.*,b.partdesc as tooldesc from abaprodtool a left outer join abaproddocu_v b on a.toolno=b.partno   where a.partno=@partno and a.cpartno=@cpartno";
                     sSql += strw;
-                    DataSet ds = SqlHelper.ExecuteDataset(DBStr,CommandType.Text ,sSql,new SqlParameter("@partno",lrow.GetAttribute("partno")),new SqlParameter("@cpartno",lrow.GetAttribute("cpartno")));
+                    DataSet ds = SqlHelper.ExecuteDataset(DBStr,CommandType.Text ,sSql,new SqlParameter("@partno",lrow.GetAttribute("partno")),new SqlParameter("@cpartno",lrow.GetAttribute("cpartno")),new SqlParameter("@fvendno",fvendno));
                    
                     DOM.LoadXml(ConvertXml.NodesToAttributes2(ds));
              

@@ -410,7 +410,7 @@ namespace renrato.Components.GT
 					{
 						//单身供应商的库存须够发出
 						command.Parameters.AddWithValue("@ppartno", xeroute.GetAttribute("ppartno"));
-						command.CommandText = "select qty  from astxlstore where partno=@partno and vendno=@vendno" + (xeroute.GetAttribute("routetype").Trim() != "" ? " and ppartno=@ppartno" : "");
+						command.CommandText = "select qty  from astxlstore where partno=@partno and vendno=@vendno" + (xeroute.GetAttribute("routetype").Trim() != "" ? " and ppartno=@ppartno" : " and ppartno=''");
 						getqty = command.ExecuteScalar();
 						if (getqty == null)
 						{

@@ -23,7 +23,7 @@ namespace renrato.alroto.GT
 				{
 				 // 在此处放置用户代码以初始化页面
 				string backchkno=Request.QueryString["backchkno"];//归还单号
-				string userno=Request.QueryString["userno"];//登录者
+				string userno=(string)Session["UserNo"];//登录者
 				byte open=byte.Parse(Request.QueryString["open"]);//是否是审核
 				Response.ContentType="text/xml";
 

@@ -30,7 +30,7 @@ namespace renrato.alroto.GT
 				typeno=Request.QueryString["typeno"];//半成品还是物料
 				seqno=Request.QueryString["seqno"];//序号
 				getmatno=Request.QueryString["getmatno"];//单据号
-				Response.Write(renrato.Components.GT.VAgtgetmat.checkBat(seqno,typeno,getmatno,(string)Session["DBStr"]));	
+				Response.Write(renrato.Components.GT.VAgtgetmat.checkBat(seqno,typeno,getmatno,(string)Session["UserNo"],(string)Session["DBStr"]));	
 				}
 				#region Web 窗体设计器生成的代码
 				override protected void OnInit(EventArgs e)

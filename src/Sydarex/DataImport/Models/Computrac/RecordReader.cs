@@ -159,7 +159,15 @@ namespace Sydarex.DataImport.Models.Computrac
 			byte[] bytes = reader.ReadBytes(rec_size);
 
 			fields_default = GetDefaultFields(model);
-			fields_dop = GetDopFields(model);
+			try
+			{
+				fields_dop = GetDopFields(model);
+			}
+			catch
+			{
+				reader.Close();
+				throw;
+			}
 			header = (bytes == null || bytes.Length != rec_size) ? null : new HEADER_REC(bytes);
 			// Except works as a set, so the .dop layout is dropped when it adds no field that
 			// differs from the defaults. Order and duplicates are ignored.
