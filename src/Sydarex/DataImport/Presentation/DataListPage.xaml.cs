@@ -1,4 +1,3 @@
-using System.Collections;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -38,19 +37,19 @@ namespace Sydarex.DataImport.Presentation
 						case "FilePath":
 							// Таким образом можно переопределить сортировку по значениям строковых полей, свойств
 							collview.CustomSort = dir == ListSortDirection.Ascending
-								? (IComparer) new LambdaComparer<DataListItemModel>((x, y) => string.Compare(x.FilePath, y.FilePath))
+								? new LambdaComparer<DataListItemModel>((x, y) => string.Compare(x.FilePath, y.FilePath))
 								: new LambdaComparer<DataListItemModel>((x, y) => -1*string.Compare(x.FilePath, y.FilePath));
 							break;
 
 						case "Name":
 							collview.CustomSort = dir == ListSortDirection.Ascending
-								? (IComparer) new LambdaComparer<DataListItemModel>((x, y) => string.Compare(x.Name, y.Name))
+								? new LambdaComparer<DataListItemModel>((x, y) => string.Compare(x.Name, y.Name))
 								: new LambdaComparer<DataListItemModel>((x, y) => -1*string.Compare(x.Name, y.Name));
 							break;
 
 						case "Symbol":
 							collview.CustomSort = dir == ListSortDirection.Ascending
-								? (IComparer) new LambdaComparer<DataListItemModel>((x, y) => string.Compare(x.Symbol, y.Symbol))
+								? new LambdaComparer<DataListItemModel>((x, y) => string.Compare(x.Symbol, y.Symbol))
 								: new LambdaComparer<DataListItemModel>((x, y) => -1*string.Compare(x.Symbol, y.Symbol));
 							break;
 
