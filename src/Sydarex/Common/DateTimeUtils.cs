@@ -75,11 +75,11 @@ internal static class DateTimeUtils
         // Saturday 00:00, which is the end of Friday.
         var d0 = (date_start.DayOfWeek == DayOfWeek.Saturday) ?
                 date_start.Date.AddDays(1 - s) :
-                ((int) date_start.DayOfWeek == 0) ?
+                (date_start.DayOfWeek == DayOfWeek.Sunday) ?
                         date_start.Date.AddDays(0 - s) : date_start;
         var d1 = (date_end.DayOfWeek == DayOfWeek.Saturday) ?
                 date_end.Date.AddDays(1 + s) :
-                ((int) date_end.DayOfWeek == 0) ?
+                (date_end.DayOfWeek == DayOfWeek.Sunday) ?
                         date_end.Date.AddDays(0 + s) : date_end;
         var d = d1 - d0;
 

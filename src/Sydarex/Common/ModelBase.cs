@@ -37,7 +37,7 @@ namespace Sydarex.Common
 			}
 		}
 
-		#region IDispose
+		#region IDisposable
 
 		/// <summary>
 		/// The finalizer passes false so overrides skip managed cleanup, which may already be

@@ -30,7 +30,7 @@ namespace Sydarex.Common
 			// thread.
 			worker.DoWork += (s, e) =>
 			{
-				DebugExtensions.WriteTraceLine(this, "worker started");
+				this.WriteTraceLine("worker started");
 				OnPropertyChanged("IsBusy");
 				OnWorkerDoWork(s as BackgroundWorker, e);
 			};
@@ -44,7 +44,7 @@ namespace Sydarex.Common
 			{
 				OnPropertyChanged("IsBusy");
 				OnWorkerCompleted(s as BackgroundWorker, e);
-				DebugExtensions.WriteTraceLine(this, e.Cancelled ? "worker cancelled" : "worker completed");
+				this.WriteTraceLine(e.Cancelled ? "worker cancelled" : "worker completed");
 				// A restart queued by RunWorker runs here, after the cancelled run has fully
 				// completed.
 				if (action != null)
@@ -102,14 +102,14 @@ namespace Sydarex.Common
 			{
 				if (worker.IsBusy)
 				{
-					action = new Action(()=>
+					action = () =>
 					{
 						f();
 						// Cleared before restarting so the new run's completion does not replay
 						// this restart.
 						action = null;
 						worker.RunWorkerAsync(v);
-					});
+					};
 
 					CancelWorker();
 				}

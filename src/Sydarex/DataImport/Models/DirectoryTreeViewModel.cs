@@ -54,7 +54,7 @@ internal class DirectoryTreeViewModel : ViewModelBase<IDirectoryTreeView>
             // Drives that are not ready, such as an empty CD drive, are left out. The rest are
             // sorted by root path.
             return (from d in
-                        (from DriveInfo d in DriveInfo.GetDrives()
+                        (from d in DriveInfo.GetDrives()
                         orderby d.RootDirectory.FullName
                         where d.IsReady
                         select d) select new DirectoryTreeItemModel(d));

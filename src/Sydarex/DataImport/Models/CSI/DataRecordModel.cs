@@ -60,8 +60,8 @@ namespace Sydarex.DataImport.Models.CSI
 			coi = (bytes[28] << 16) | BitConverter.ToUInt16(bytes, 26);
 			cvol = (bytes[25] << 16) | BitConverter.ToUInt16(bytes, 23);
 			date = Convert.MbfToDate(bytes, 0);
-			// Only 1..5 are kept as a weekday; any other byte becomes 0.
-			dow = (bytes[4] > 0 && bytes[4] < 6) ? (WeekDay) bytes[4] : 0;
+			// Only 1..5 are kept as a weekday; any other byte becomes None.
+			dow = (bytes[4] > 0 && bytes[4] < 6) ? (WeekDay) bytes[4] : WeekDay.None;
 			high = ConvertValue(
 				(hi_num > 1 ? (bytes[31] & 48) << 14 : 0) |
 				(hi_num > 0 ? (bytes[29] & 48) << 12 : 0) | BitConverter.ToUInt16(bytes, 7), cf);
@@ -86,7 +86,7 @@ namespace Sydarex.DataImport.Models.CSI
 			coi = BitConverter.ToInt32(bytes, 40);
 			cvol = BitConverter.ToInt32(bytes, 36);
 			date = Convert.YYYYMMDDToDate(BitConverter.ToInt32(bytes, 0));
-			dow = (bytes[52] > 0 && bytes[52] < 6) ? (WeekDay) bytes[52] : 0;
+			dow = (bytes[52] > 0 && bytes[52] < 6) ? (WeekDay) bytes[52] : WeekDay.None;
 			high = ConvertValue(BitConverter.ToInt32(bytes, 12), cf);
 			low = ConvertValue(BitConverter.ToInt32(bytes, 16), cf);
 			open = ConvertValue(BitConverter.ToInt32(bytes, 8), cf);
