@@ -13,7 +13,7 @@ using CT = Sydarex.DataImport.Models.Computrac;
 namespace Sydarex.Tests
 {
 	/// <summary>
-	/// Reads data directories that each test writes into its own temp folder (layouts: shared notes desktop.md §4).
+	/// Reads data directories that each test writes into its own temp folder.
 	/// </summary>
 	public class ReaderTests : IDisposable
 	{

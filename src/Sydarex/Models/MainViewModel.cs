@@ -97,9 +97,9 @@ internal class MainViewModel : WorkerViewModelBase<IMainView>
         object sender,
         ExecutedRoutedEventArgs e)
     {
-        var vm2 = new WizardViewModel(new WizardWindow());
+        var wizard = new WizardViewModel(new WizardWindow());
 
-        if (vm2.ShowDialog(View) == true)
+        if (wizard.ShowDialog(View) == true)
         {
             Action a = () =>
             {
@@ -114,7 +114,7 @@ internal class MainViewModel : WorkerViewModelBase<IMainView>
                 RecordCount = 0;
             };
 
-            RunWorker(vm2, a);
+            RunWorker(wizard, a);
         }
     }
 
@@ -200,25 +200,25 @@ internal class MainViewModel : WorkerViewModelBase<IMainView>
         DoWorkEventArgs e)
     {
         // Only the first selected data file is read.
-        var vm2 = e.Argument as WizardViewModel;
-        var am2 = vm2.SelectedDataFiles.FirstOrDefault();
+        var wizard = e.Argument as WizardViewModel;
+        var item = wizard.SelectedDataFiles.FirstOrDefault();
 
         // The Data type decides the format. Data of any other type loads no records.
-        if (am2.Data is DataFileModel)
+        if (item.Data is DataFileModel)
         {
             this.ReadComputrac(
                 w,
                 e,
-                am2.Data as DataFileModel,
-                !vm2.Options.IgnoreDescriptorFiles);
+                item.Data as DataFileModel,
+                !wizard.Options.IgnoreDescriptorFiles);
         }
-        else if (am2.Data is Sydarex.DataImport.Models.CSI.DataFileModel)
+        else if (item.Data is Sydarex.DataImport.Models.CSI.DataFileModel)
         {
             this.ReadCSI(
                 w,
                 e,
-                am2.Data as Sydarex.DataImport.Models.CSI.DataFileModel,
-                vm2.Options.PriceExtensionLevel);
+                item.Data as Sydarex.DataImport.Models.CSI.DataFileModel,
+                wizard.Options.PriceExtensionLevel);
         }
     }
 
@@ -227,17 +227,17 @@ internal class MainViewModel : WorkerViewModelBase<IMainView>
         ProgressChangedEventArgs e)
     {
         // Progress states that are not records are ignored.
-        var dm2 = e.UserState as DataRecordModelBase;
+        var record = e.UserState as DataRecordModelBase;
 
-        if (dm2 != null)
+        if (record != null)
         {
-            DataRecords.Add(dm2);
+            DataRecords.Add(record);
 
             // The bounds only ever widen as records arrive.
-            DateEnd = (dm2.Date > DateEnd) ? dm2.Date : DateEnd;
-            DateStart = (dm2.Date < DateStart) ? dm2.Date : DateStart;
-            PriceMax = MaxOHLC(dm2, PriceMax);
-            PriceMin = MinOHLC(dm2, PriceMin);
+            DateEnd = (record.Date > DateEnd) ? record.Date : DateEnd;
+            DateStart = (record.Date < DateStart) ? record.Date : DateStart;
+            PriceMax = MaxOHLC(record, PriceMax);
+            PriceMin = MinOHLC(record, PriceMin);
 
             ++RecordCount;
         }

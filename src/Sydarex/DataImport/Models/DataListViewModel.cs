@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Windows;
 using System.Threading;
 
 using Sydarex.Common;
@@ -60,12 +59,12 @@ namespace Sydarex.DataImport.Models
 
 					RunWorker(
 						directory_item.Directory,
-						new Action(() =>
+						() =>
 						{
 							// Runs on the UI thread before the worker starts, so the list is
 							// emptied before new results arrive.
 							data_files.Clear();
-						})
+						}
 					);
 				}
 			}
@@ -76,10 +75,10 @@ namespace Sydarex.DataImport.Models
 		{
 			// Stops the scan when the view unloads; results reported later still reach the
 			// collection.
-			view.Unloaded += new RoutedEventHandler((s, e) =>
+			view.Unloaded += (s, e) =>
 			{
 				CancelWorker();
-			});
+			};
 		}
 
 		private void ReadComputrac(BackgroundWorker w, DoWorkEventArgs e, DirectoryInfo d)
@@ -209,9 +208,9 @@ namespace Sydarex.DataImport.Models
 				{
 					// System folders are skipped. An access or IO error while enumerating abandons
 					// the rest of that folder's children.
-					var s = from x in d.EnumerateDirectories() where (x.Attributes & FileAttributes.System) == 0 select x;
+					var subdirectories = from x in d.EnumerateDirectories() where (x.Attributes & FileAttributes.System) == 0 select x;
 
-					foreach (var t in s)
+					foreach (var subdirectory in subdirectories)
 					{
 						if (w.CancellationPending)
 						{
@@ -219,7 +218,7 @@ namespace Sydarex.DataImport.Models
 							break;
 						}
 
-						TraverseDirectory(w, e, t);
+						TraverseDirectory(w, e, subdirectory);
 					}
 				}
 
@@ -264,10 +263,10 @@ namespace Sydarex.DataImport.Models
 			}
 			else if (e.UserState is DirectoryInfo)
 			{
-				DirectoryInfo i = e.UserState as DirectoryInfo;
-				if (i != null)
+				DirectoryInfo directory = e.UserState as DirectoryInfo;
+				if (directory != null)
 				{
-					CurrentPath = i.FullName;
+					CurrentPath = directory.FullName;
 				}
 			}
 		}

@@ -94,13 +94,13 @@ internal class DirectoryTreeItemModel : ModelBase, IEquatable<DirectoryTreeItemM
                 {
                     if (Directory != null)
                     {
-                        foreach (var x in Directory.EnumerateDirectories().
+                        foreach (var child in Directory.EnumerateDirectories().
                             Where(x => (x.Attributes & FileAttributes.System) == 0).
                             Select(x => new DirectoryTreeItemModel(this, x)))
                         {
                             // If enumeration throws, the folders added so far stay and the
                             // placeholder is already gone, so it is not retried.
-                            Children.Add(x);
+                            Children.Add(child);
                         }
                     }
                 }

@@ -58,25 +58,25 @@ namespace Sydarex.Presentation.Chart
         private void OnLayersCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.NewItems != null)
-                foreach (var l in e.NewItems)
+                foreach (var item in e.NewItems)
                 {
-                    var j = l as LayerBase;
-                    if (j != null)
+                    var layer = item as LayerBase;
+                    if (layer != null)
                     {
-                        j.Owner = this;
+                        layer.Owner = this;
                         // Layers added later draw above the earlier ones.
-                        layer_visuals.Children.Add(j.Visual);
+                        layer_visuals.Children.Add(layer.Visual);
                     }
                 }
 
             if (e.OldItems != null)
-                foreach (var k in e.OldItems)
+                foreach (var item in e.OldItems)
                 {
-                    var j = k as LayerBase;
-                    if (j != null)
+                    var layer = item as LayerBase;
+                    if (layer != null)
                     {
-                        layer_visuals.Children.Remove(j.Visual);
-                        j.Owner = null;
+                        layer_visuals.Children.Remove(layer.Visual);
+                        layer.Owner = null;
                     }
                 }
         }
@@ -100,10 +100,10 @@ namespace Sydarex.Presentation.Chart
         private void RenderGrid()
         {
             var grid_thickness = Math.Abs(GridThickness);
-            var grid_pen = new System.Windows.Media.Pen(GridStroke, grid_thickness)
+            var grid_pen = new Pen(GridStroke, grid_thickness)
             {
-                DashCap = System.Windows.Media.PenLineCap.Round,
-                DashStyle = new System.Windows.Media.DashStyle(new double[] { 0, 2 }, 1),
+                DashCap = PenLineCap.Round,
+                DashStyle = new DashStyle(new double[] { 0, 2 }, 1),
             };
             // The pen is frozen so the render thread can share it without tracking changes.
             grid_pen.Freeze();
@@ -134,9 +134,8 @@ namespace Sydarex.Presentation.Chart
                     // OffsetToItems has no scale for this chart type: no vertical lines.
                 }
 
-                foreach (var cell in YGrid())
+                foreach (var y in YGrid())
                 {
-                    var y = (double)cell;
                     dc.DrawDeviceLine(grid_pen, new Point(left, y), new Point(right, y));
                 }
             }
@@ -216,11 +215,11 @@ namespace Sydarex.Presentation.Chart
             }
         }
 
-        protected override System.Windows.Size ArrangeOverride(System.Windows.Size s)
+        protected override Size ArrangeOverride(Size s)
         {
             var height = Math.Max(0, s.Height - Padding.Top - Padding.Bottom);
             var width = Math.Max(0, s.Width - Padding.Left - Padding.Right);
-            var vp = new System.Windows.Rect(Padding.Left, Padding.Top, width, height);
+            var vp = new Rect(Padding.Left, Padding.Top, width, height);
             // Rendering happens only when the padded rectangle changes. Item changes and changes of
             // properties that affect rendering reset viewport to Rect.Empty so that the next arrange
             // counts as a change and everything is redrawn.
@@ -251,11 +250,11 @@ namespace Sydarex.Presentation.Chart
             }
         }
 
-        protected override System.Windows.Size MeasureOverride(System.Windows.Size s)
+        protected override Size MeasureOverride(Size s)
         {
             // The control asks for no space and takes whatever size the parent gives it in
             // ArrangeOverride.
-            return new System.Windows.Size();
+            return new Size();
         }
 
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
@@ -314,7 +313,7 @@ namespace Sydarex.Presentation.Chart
             get { return 1; }
         }
 
-        public System.Collections.Generic.IEnumerable<DataRecordModelBase> ActualItems { get; private set; }
+        public IEnumerable<DataRecordModelBase> ActualItems { get; private set; }
 
         /// <summary>
         /// Density is counted in cells per 96 device-independent units, which is one inch. A
@@ -356,9 +355,9 @@ namespace Sydarex.Presentation.Chart
 
         public TimelineControl()
         {
-            container_visual = new System.Windows.Media.ContainerVisual();
-            grid_visual = new System.Windows.Media.DrawingVisual();
-            layer_visuals = new System.Windows.Media.ContainerVisual();
+            container_visual = new ContainerVisual();
+            grid_visual = new DrawingVisual();
+            layer_visuals = new ContainerVisual();
             layers = new LayerCollection();
 
             container_visual.Children.Add(grid_visual);
@@ -367,26 +366,26 @@ namespace Sydarex.Presentation.Chart
             Layers.CollectionChanged += OnLayersCollectionChanged;
         }
 
-        static readonly System.Windows.DependencyProperty chart_type_property = System.Windows.DependencyProperty.Register("ChartType", typeof(ChartType), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata(ChartType.SevenDay, System.Windows.FrameworkPropertyMetadataOptions.AffectsRender));
-        static readonly System.Windows.DependencyProperty data_density_property = System.Windows.DependencyProperty.Register("DataDensity", typeof(System.Windows.Point), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata(new System.Windows.Point(0, 0), System.Windows.FrameworkPropertyMetadataOptions.AffectsRender));
-        static readonly System.Windows.DependencyProperty date_end_property = System.Windows.DependencyProperty.Register("DateEnd", typeof(DateTime), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata((System.Windows.PropertyChangedCallback)null));
-        static readonly System.Windows.DependencyProperty date_start_property = System.Windows.DependencyProperty.Register("DateStart", typeof(DateTime), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata((System.Windows.PropertyChangedCallback)null));
-        static readonly System.Windows.DependencyProperty grid_background_property = System.Windows.DependencyProperty.Register("GridBackground", typeof(System.Windows.Media.Brush), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata(System.Windows.Media.Brushes.White, System.Windows.FrameworkPropertyMetadataOptions.AffectsRender));
-        static readonly System.Windows.DependencyProperty grid_density_property = System.Windows.DependencyProperty.Register("GridDensity", typeof(System.Windows.Point), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata(new System.Windows.Point(0, 0), System.Windows.FrameworkPropertyMetadataOptions.AffectsRender));
-        static readonly System.Windows.DependencyProperty grid_stroke_property = System.Windows.DependencyProperty.Register("GridStroke", typeof(System.Windows.Media.Brush), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata(System.Windows.Media.Brushes.Black, System.Windows.FrameworkPropertyMetadataOptions.AffectsRender));
-        static readonly System.Windows.DependencyProperty grid_thickness_property = System.Windows.DependencyProperty.Register("GridThickness", typeof(double), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata(1.0, System.Windows.FrameworkPropertyMetadataOptions.AffectsRender));
-        static readonly System.Windows.DependencyProperty holidays_property = System.Windows.DependencyProperty.Register("Holidays", typeof(System.Collections.Generic.IEnumerable<DateTime>), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata(OnHolidaysPropertyChanged));
-        static readonly System.Windows.DependencyProperty items_property = System.Windows.DependencyProperty.Register("Items", typeof(System.Collections.Generic.IEnumerable<DataRecordModelBase>), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata(OnItemsPropertyChanged));
-        static readonly System.Windows.DependencyProperty offset_property = System.Windows.DependencyProperty.Register("Offset", typeof(System.Windows.Point), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata(new System.Windows.Point(0, 0), System.Windows.FrameworkPropertyMetadataOptions.AffectsRender));
-        static readonly System.Windows.DependencyProperty price_max_property = System.Windows.DependencyProperty.Register("PriceMax", typeof(int), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata((System.Windows.PropertyChangedCallback)null));
-        static readonly System.Windows.DependencyProperty price_min_property = System.Windows.DependencyProperty.Register("PriceMin", typeof(int), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata((System.Windows.PropertyChangedCallback)null));
-        static readonly System.Windows.DependencyProperty show_grid_property = System.Windows.DependencyProperty.Register("ShowGrid", typeof(bool), typeof(TimelineControl), new System.Windows.FrameworkPropertyMetadata((System.Windows.PropertyChangedCallback)null));
-        private readonly System.Windows.Media.ContainerVisual container_visual;
-        private readonly System.Windows.Media.DrawingVisual grid_visual;
+        static readonly DependencyProperty chart_type_property = DependencyProperty.Register("ChartType", typeof(ChartType), typeof(TimelineControl), new FrameworkPropertyMetadata(ChartType.SevenDay, FrameworkPropertyMetadataOptions.AffectsRender));
+        static readonly DependencyProperty data_density_property = DependencyProperty.Register("DataDensity", typeof(Point), typeof(TimelineControl), new FrameworkPropertyMetadata(new Point(0, 0), FrameworkPropertyMetadataOptions.AffectsRender));
+        static readonly DependencyProperty date_end_property = DependencyProperty.Register("DateEnd", typeof(DateTime), typeof(TimelineControl), new FrameworkPropertyMetadata());
+        static readonly DependencyProperty date_start_property = DependencyProperty.Register("DateStart", typeof(DateTime), typeof(TimelineControl), new FrameworkPropertyMetadata());
+        static readonly DependencyProperty grid_background_property = DependencyProperty.Register("GridBackground", typeof(Brush), typeof(TimelineControl), new FrameworkPropertyMetadata(Brushes.White, FrameworkPropertyMetadataOptions.AffectsRender));
+        static readonly DependencyProperty grid_density_property = DependencyProperty.Register("GridDensity", typeof(Point), typeof(TimelineControl), new FrameworkPropertyMetadata(new Point(0, 0), FrameworkPropertyMetadataOptions.AffectsRender));
+        static readonly DependencyProperty grid_stroke_property = DependencyProperty.Register("GridStroke", typeof(Brush), typeof(TimelineControl), new FrameworkPropertyMetadata(Brushes.Black, FrameworkPropertyMetadataOptions.AffectsRender));
+        static readonly DependencyProperty grid_thickness_property = DependencyProperty.Register("GridThickness", typeof(double), typeof(TimelineControl), new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.AffectsRender));
+        static readonly DependencyProperty holidays_property = DependencyProperty.Register("Holidays", typeof(IEnumerable<DateTime>), typeof(TimelineControl), new FrameworkPropertyMetadata(OnHolidaysPropertyChanged));
+        static readonly DependencyProperty items_property = DependencyProperty.Register("Items", typeof(IEnumerable<DataRecordModelBase>), typeof(TimelineControl), new FrameworkPropertyMetadata(OnItemsPropertyChanged));
+        static readonly DependencyProperty offset_property = DependencyProperty.Register("Offset", typeof(Point), typeof(TimelineControl), new FrameworkPropertyMetadata(new Point(0, 0), FrameworkPropertyMetadataOptions.AffectsRender));
+        static readonly DependencyProperty price_max_property = DependencyProperty.Register("PriceMax", typeof(int), typeof(TimelineControl), new FrameworkPropertyMetadata());
+        static readonly DependencyProperty price_min_property = DependencyProperty.Register("PriceMin", typeof(int), typeof(TimelineControl), new FrameworkPropertyMetadata());
+        static readonly DependencyProperty show_grid_property = DependencyProperty.Register("ShowGrid", typeof(bool), typeof(TimelineControl), new FrameworkPropertyMetadata());
+        private readonly ContainerVisual container_visual;
+        private readonly DrawingVisual grid_visual;
         bool is_dragging = false;
-        private readonly System.Windows.Media.ContainerVisual layer_visuals;
-        private readonly System.Collections.ObjectModel.ObservableCollection<LayerBase> layers;
-        System.Windows.Rect viewport;
+        private readonly ContainerVisual layer_visuals;
+        private readonly ObservableCollection<LayerBase> layers;
+        Rect viewport;
         Point dragging_offset = new Point(0, 0);
 
         public ChartType ChartType
@@ -413,7 +412,7 @@ namespace Sydarex.Presentation.Chart
             set { SetValue(date_start_property, value); }
         }
 
-        public System.Windows.Media.Brush GridBackground
+        public Brush GridBackground
         {
             get { return GetValue(grid_background_property) as Brush; }
             set { SetValue(grid_background_property, value); }
@@ -425,7 +424,7 @@ namespace Sydarex.Presentation.Chart
             set { SetValue(grid_density_property, value); }
         }
 
-        public System.Windows.Media.Brush GridStroke
+        public Brush GridStroke
         {
             get { return GetValue(grid_stroke_property) as Brush; }
             set { SetValue(grid_stroke_property, value); }
@@ -437,15 +436,15 @@ namespace Sydarex.Presentation.Chart
             set { SetValue(grid_thickness_property, value); }
         }
 
-        public System.Collections.Generic.IEnumerable<DateTime> Holidays
+        public IEnumerable<DateTime> Holidays
         {
-            get { return GetValue(holidays_property) as System.Collections.Generic.IEnumerable<DateTime>; }
+            get { return GetValue(holidays_property) as IEnumerable<DateTime>; }
             set { SetValue(holidays_property, value); }
         }
 
-        public System.Collections.Generic.IEnumerable<DataRecordModelBase> Items
+        public IEnumerable<DataRecordModelBase> Items
         {
-            get { return GetValue(items_property) as System.Collections.Generic.IEnumerable<DataRecordModelBase>; }
+            get { return GetValue(items_property) as IEnumerable<DataRecordModelBase>; }
             set { SetValue(items_property, value); }
         }
 
@@ -511,9 +510,9 @@ namespace Sydarex.Presentation.Chart
 
         private void OnItemsPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
-            var nci_new = e.NewValue as System.Collections.Specialized.INotifyCollectionChanged;
-            var nci_old = e.OldValue as System.Collections.Specialized.INotifyCollectionChanged;
-            var records = e.NewValue as System.Collections.Generic.IEnumerable<DataRecordModelBase>;
+            var nci_new = e.NewValue as INotifyCollectionChanged;
+            var nci_old = e.OldValue as INotifyCollectionChanged;
+            var records = e.NewValue as IEnumerable<DataRecordModelBase>;
 
             // The handler is moved from the old collection to the new one so that a replaced
             // collection no longer triggers redraws.
@@ -526,9 +525,11 @@ namespace Sydarex.Presentation.Chart
                 // A left outer join on Date. Days without a record get a placeholder, and a day
                 // with several records yields all of them. Because dates are matched exactly, a
                 // record with a time of day never matches a placeholder and is dropped.
-                ActualItems = TimelineItems().GroupJoin(records, t => t.Date, x => x.Date, (t, jq) => new { t, jq })
-                    .SelectMany(a => a.jq.DefaultIfEmpty(), (a, j) => new { a, j })
-                    .OrderBy(a => a.a.t.Date).Select(a => a.j ?? a.a.t);
+                ActualItems = from day in TimelineItems()
+                              join r in records on day.Date equals r.Date into day_records
+                              from record in day_records.DefaultIfEmpty()
+                              orderby day.Date
+                              select record ?? day;
                 viewport = Rect.Empty;
                 this.InvalidateVisual();
             }
