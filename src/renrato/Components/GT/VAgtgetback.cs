@@ -53,14 +53,14 @@ namespace renrato.Components.GT
 
             string returnValue = "ERROR";
 
-            bool IfSendMail = false;
+            bool hasFlow = false;
             DateTime lDate;
             int sortno;
 
             SqlDataAdapter daTmp = new SqlDataAdapter();
-            System.Text.StringBuilder strsql = new System.Text.StringBuilder(lDom.InnerXml);
-            strsql = strsql.Replace("'", "''");
-            lDom.LoadXml(strsql.ToString());
+            System.Text.StringBuilder xmlBuilder = new System.Text.StringBuilder(lDom.InnerXml);
+            xmlBuilder = xmlBuilder.Replace("'", "''");
+            lDom.LoadXml(xmlBuilder.ToString());
 
             SqlCommand command = SqlHelper.GetTranCommand1(DBStr);
             command.CommandType = CommandType.Text;
@@ -105,7 +105,7 @@ namespace renrato.Components.GT
                 editmode = Convert.ToByte(rows.GetAttribute("editmode"));
 
                 if (editmode != (Byte)Ledgerstatus.数据录入) {
-                    IfSendMail = !DataTools.IsNoByFlow(Funcno, DBStr, "getbackno='" + getbackno + "'", "agtgetbackh", command);
+                    hasFlow = !DataTools.IsNoByFlow(Funcno, DBStr, "getbackno='" + getbackno + "'", "agtgetbackh", command);
                 }
 
                 switch (rows.GetAttribute("editmode")) {
@@ -116,7 +116,7 @@ namespace renrato.Components.GT
                         command.ExecuteNonQuery();
                         break;
                     case "2":
-                        if (!IfSendMail) {
+                        if (!hasFlow) {
                             returnValue = FlowConfirm(getbackno, 0, command);
                             if (returnValue != "")
                             {
@@ -131,7 +131,7 @@ namespace renrato.Components.GT
                         command.ExecuteNonQuery();
                         break;
                     case "3":
-                        if (!IfSendMail) {
+                        if (!hasFlow) {
                             returnValue = FlowConfirm(getbackno, 0, command);
                             if (returnValue != "")
                             {
@@ -264,8 +264,8 @@ namespace renrato.Components.GT
 
                 switch (editmode) {
                     case (Byte)Ledgerstatus.数据录入:
-                        IfSendMail = !DataTools.IsNoByFlow(Funcno, DBStr, "getbackno='" + getbackno + "'", "agtgetbackh", command);
-                        if (!IfSendMail) {
+                        hasFlow = !DataTools.IsNoByFlow(Funcno, DBStr, "getbackno='" + getbackno + "'", "agtgetbackh", command);
+                        if (!hasFlow) {
                             command.CommandText = "update agtgetbackh set dook=1 where getbackno='" + getbackno + "'";
                             command.ExecuteNonQuery();
                             returnValue = FlowConfirm(getbackno, 1, command);
@@ -286,8 +286,8 @@ namespace renrato.Components.GT
                         };
                         break;
                     case (Byte)Ledgerstatus.修改恢复:
-                        IfSendMail = !DataTools.IsNoByFlow(Funcno, DBStr, "getbackno='" + getbackno + "'", "agtgetbackh", command);
-                        if (!IfSendMail) {
+                        hasFlow = !DataTools.IsNoByFlow(Funcno, DBStr, "getbackno='" + getbackno + "'", "agtgetbackh", command);
+                        if (!hasFlow) {
                             command.CommandText = "delete asyalert where funcno='" + Funcno + "' and refno='" + getbackno + "';"
                                 + "update agtgetbackh set dook=1 where getbackno='" + getbackno + "'";
                             command.ExecuteNonQuery();
@@ -310,7 +310,7 @@ namespace renrato.Components.GT
                 }
 
                 SubExitLine:
-                if (IfSendMail) {
+                if (hasFlow) {
                     returnValue= Commonbatlogic.BatAutoManage("gtback", getbackno, command);
                     if (returnValue !="") {
                         SqlHelper.SqlRollback(command);
@@ -321,7 +321,7 @@ namespace renrato.Components.GT
                 SqlHelper.SqlCommit(command);
                 rows = (XmlElement)lDom.SelectSingleNode("//z:row/z:row[@editmode='1' or @editmode='3']", lNsmg);
                 if (rows != null) {
-                    if (IfSendMail) {
+                    if (hasFlow) {
                         if (VasyCompanyPara.ifautostore(DBStr) == "True") {
                             openautostore(getbackno, DBStr);
                         }
@@ -353,16 +353,16 @@ namespace renrato.Components.GT
         }
 
         public static string FlowConfirm(string getbackno, byte doType, SqlCommand command) {
-            bool IfSendMail = false;
+            bool hasFlow = false;
             byte HaveFlow = 0;
             object rtObject = null;
 
             try {
                 VasyAlert myVasyAlert = new VasyAlert();
                 myVasyAlert.setDBStr = command.Connection.ConnectionString;
-                IfSendMail = !DataTools.IsNoByFlow(Funcno, command.Connection.ConnectionString, "getbackno='" + getbackno + "'", "agtgetbackh", command);
+                hasFlow = !DataTools.IsNoByFlow(Funcno, command.Connection.ConnectionString, "getbackno='" + getbackno + "'", "agtgetbackh", command);
 
-                if (IfSendMail) {
+                if (hasFlow) {
                     HaveFlow = 1;
                 }
                 else {
@@ -394,12 +394,12 @@ namespace renrato.Components.GT
 
             SqlCommand mycmd = SqlHelper.GetCommand1(DBStr);
             try {
-                XmlNamespaceManager nsmagi_o = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
-                lDomE = (XmlElement)lDom.SelectSingleNode("//rs:data/z:row", nsmagi_o);
+                XmlNamespaceManager lNsmg = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
+                lDomE = (XmlElement)lDom.SelectSingleNode("//rs:data/z:row", lNsmg);
                 fromRefno = lDomE.GetAttribute("getbackno");
                 mycmd.Parameters.AddWithValue("@getbackno", fromRefno);
 
-                XmlNodeList nodelist = lDom.SelectNodes("//z:row/z:row", nsmagi_o);
+                XmlNodeList nodelist = lDom.SelectNodes("//z:row/z:row", lNsmg);
                 if (nodelist.Count > 0) {
                     re = VAinbackXML.SaveItem(DBStr, lDom, new string[] { "TH" });
                     if (TypeCheck.SubString(re, 0, 2) == "ok") {
@@ -452,7 +452,7 @@ namespace renrato.Components.GT
             DataSet objDataSet, objDataSet_i;
             string sqlstr;
             double stqty;
-            bool editmode;
+            bool hasFlow;
             SqlCommand mycmd = null;
             try {
                 nsmgr = ConvertXml.getNamespaceManager_rsz(lDom1.NameTable);
@@ -464,7 +464,7 @@ namespace renrato.Components.GT
 
                 VasyAlert myVasyAlert = new VasyAlert();
                 myVasyAlert.setDBStr = DBStr;
-                editmode = !DataTools.IsNoByFlow(Funcno, DBStr, "getbackno='" + lDomE.GetAttribute("KEYFIELDVALUE") + "'", "agtgetbackh", mycmd);
+                hasFlow = !DataTools.IsNoByFlow(Funcno, DBStr, "getbackno='" + lDomE.GetAttribute("KEYFIELDVALUE") + "'", "agtgetbackh", mycmd);
                 if (lDomE.GetAttribute("KEYFIELD") == "True") {
                     objDataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select getbackno from agtgetbackh where getbackno=@keyvalue", BatParams(lDomE, ""));
                     lDom.LoadXml(ConvertXml.NodesToAttributes2(objDataSet));
@@ -504,7 +504,7 @@ namespace renrato.Components.GT
 
                     #region bat流水號，先進行的先出庫
 
-                    objDataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select a.*,b.partno,b.stbatno,b.vendno,b.gooddt,qty=" + Convert.ToDouble(lDomE.GetAttribute("qty")) + ",bqty=a.sendqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",stqty=case when '" + editmode + "'='true' then b.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + " else isnull((b.retqty-e.sendqty)/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",b.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ") end,bunitrate=" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",d.orefno,inno=d.pdno,instqty=d.sendqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + "from agtgetbackibat a inner join astxlbat b on a.stseqno=b.stseqno inner join apiprodi d on a.stseqno=convert(varchar(38),d.seqno) left outer join agtgetmatibattmp e on b.stseqno=e.stseqno and e.seqno=@seqno where b.partno=@keyvalue and a.seqno=@seqno order by b.gooddt", BatParams(lDomE, "")); 
+                    objDataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select a.*,b.partno,b.stbatno,b.vendno,b.gooddt,qty=" + Convert.ToDouble(lDomE.GetAttribute("qty")) + ",bqty=a.sendqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",stqty=case when '" + hasFlow + "'='true' then b.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + " else isnull((b.retqty-e.sendqty)/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",b.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ") end,bunitrate=" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",d.orefno,inno=d.pdno,instqty=d.sendqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + "from agtgetbackibat a inner join astxlbat b on a.stseqno=b.stseqno inner join apiprodi d on a.stseqno=convert(varchar(38),d.seqno) left outer join agtgetmatibattmp e on b.stseqno=e.stseqno and e.seqno=@seqno where b.partno=@keyvalue and a.seqno=@seqno order by b.gooddt", BatParams(lDomE, "")); 
 
                     if (objDataSet.Tables[0].Rows.Count > 0) {
                         lDom1.LoadXml(ConvertXml.NodesToAttributes2(objDataSet));
@@ -517,7 +517,7 @@ namespace renrato.Components.GT
                         }
                     }
 
-                    objDataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select a.*,b.partno,b.stbatno,b.vendno,b.gooddt,qty=" + Convert.ToDouble(lDomE.GetAttribute("qty")) + ",bqty=a.sendqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",stqty=case when '" + editmode + "'='true' then b.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + " else isnull((b.retqty-e.sendqty)/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",b.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ") end,bunitrate=" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",d.orefno,inno=d.instono,instqty=d.sendqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + " from agtgetbackibat a inner join astxlbat b on a.stseqno=b.stseqno inner join ainstoi d on a.stseqno=convert(varchar(38),d.seqno) left outer join agtgetmatibattmp e on b.stseqno=e.stseqno and e.seqno=@seqno where b.partno=@keyvalue and a.seqno=@seqno order by b.gooddt", BatParams(lDomE, ""));
+                    objDataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select a.*,b.partno,b.stbatno,b.vendno,b.gooddt,qty=" + Convert.ToDouble(lDomE.GetAttribute("qty")) + ",bqty=a.sendqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",stqty=case when '" + hasFlow + "'='true' then b.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + " else isnull((b.retqty-e.sendqty)/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",b.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ") end,bunitrate=" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",d.orefno,inno=d.instono,instqty=d.sendqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + " from agtgetbackibat a inner join astxlbat b on a.stseqno=b.stseqno inner join ainstoi d on a.stseqno=convert(varchar(38),d.seqno) left outer join agtgetmatibattmp e on b.stseqno=e.stseqno and e.seqno=@seqno where b.partno=@keyvalue and a.seqno=@seqno order by b.gooddt", BatParams(lDomE, ""));
                     if (objDataSet.Tables[0].Rows.Count > 0) {
                         lDom1.LoadXml(ConvertXml.NodesToAttributes2(objDataSet));
                         nsmgr = ConvertXml.getNamespaceManager_rsz(lDom1.NameTable);
@@ -535,7 +535,7 @@ namespace renrato.Components.GT
                         objDataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select partno,seqno=@seqno,qty=" + Convert.ToDouble(lDomE.GetAttribute("qty")) + ",sendqty=" + Convert.ToDouble(lDomE.GetAttribute("qty")) * Convert.ToDouble(lDomE.GetAttribute("unitrate")) + ",unitrate=" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + " from abaproddocu where stbat=1 and partno=@keyvalue", BatParams(lDomE, ""));
                         for (int jj = 0; jj < objDataSet.Tables[0].Rows.Count; jj++) {
                             stqty = 0;
-                            sqlstr = "select a.*,stqty=case when '" + editmode + "'='true' then a.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + objDataSet.Tables[0].Rows[jj]["unitrate"] + ",a.retqty/" + objDataSet.Tables[0].Rows[jj]["unitrate"] + ") end,b.orefno,inno=b.pdno,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join apiprodi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno=@seqno where a.partno=@partno"
+                            sqlstr = "select a.*,stqty=case when '" + hasFlow + "'='true' then a.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + objDataSet.Tables[0].Rows[jj]["unitrate"] + ",a.retqty/" + objDataSet.Tables[0].Rows[jj]["unitrate"] + ") end,b.orefno,inno=b.pdno,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join apiprodi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno=@seqno where a.partno=@partno"
                             + " and (a.stbatno>=@fstbatno or @fstbatno='')  and (a.stbatno<=@tstbatno or @tstbatno='')  and (a.gooddt>=@fgooddt or @fgooddt='') and (a.gooddt<=@tgooddt or @tgooddt='') order by a.gooddt";
                             objDataSet_i = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, sqlstr, BatParams(lDomE, objDataSet.Tables[0].Rows[jj]["partno"]));
                             lDom1.LoadXml(ConvertXml.NodesToAttributes2(objDataSet_i));
@@ -567,7 +567,7 @@ namespace renrato.Components.GT
                                 rows_o.AppendChild(newNode);
                             }
 
-                            sqlstr = "select a.*,stqty=case when '" + editmode + "'='true' then a.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + objDataSet.Tables[0].Rows[jj]["unitrate"] + ",a.retqty/" + objDataSet.Tables[0].Rows[jj]["unitrate"] + ") end,b.orefno,inno=b.instono,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join ainstoi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno=@seqno where a.partno=@partno"
+                            sqlstr = "select a.*,stqty=case when '" + hasFlow + "'='true' then a.retqty/" + Convert.ToDouble(lDomE.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + objDataSet.Tables[0].Rows[jj]["unitrate"] + ",a.retqty/" + objDataSet.Tables[0].Rows[jj]["unitrate"] + ") end,b.orefno,inno=b.instono,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join ainstoi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno=@seqno where a.partno=@partno"
                             + " and (a.stbatno>=@fstbatno or @fstbatno='')  and (a.stbatno<=@tstbatno or @tstbatno='')  and (a.gooddt>=@fgooddt or @fgooddt='') and (a.gooddt<=@tgooddt or @tgooddt='')  order by a.gooddt";
                             objDataSet_i = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, sqlstr, BatParams(lDomE, objDataSet.Tables[0].Rows[jj]["partno"]));
                             lDom1.LoadXml(ConvertXml.NodesToAttributes2(objDataSet_i));
@@ -614,10 +614,10 @@ namespace renrato.Components.GT
         public static string SavebatItem(XmlDocument lDom, string DBStr) {
             XmlElement rows;
 
-            System.Text.StringBuilder strsql = new System.Text.StringBuilder(lDom.InnerXml);
-            strsql = strsql.Replace("'", "''");
+            System.Text.StringBuilder xmlBuilder = new System.Text.StringBuilder(lDom.InnerXml);
+            xmlBuilder = xmlBuilder.Replace("'", "''");
 
-            lDom.LoadXml(strsql.ToString());
+            lDom.LoadXml(xmlBuilder.ToString());
             SqlCommand command = SqlHelper.GetTranCommand1(DBStr);
             command.CommandType = CommandType.Text;
             XmlNamespaceManager lNsmg = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
@@ -643,9 +643,8 @@ namespace renrato.Components.GT
                 SqlHelper.SqlCommit(command);
                 return "True";
             }
-            catch (Exception e) {
+            catch (Exception) {
                 SqlHelper.SqlRollback(command);
-                string myerr = e.Message;
                 return "False";
             }
         }
@@ -687,7 +686,7 @@ namespace renrato.Components.GT
                 SqlHelper.SqlCommit(command);
                 return "True";
             }
-            catch (Exception e) {
+            catch (Exception) {
                 SqlHelper.SqlRollback(command);
 
                 return "False";
@@ -772,7 +771,7 @@ namespace renrato.Components.GT
                 SqlHelper.SqlCommit(command);
                 return "True";
             }
-            catch (Exception eo) {
+            catch (Exception) {
                 SqlHelper.SqlRollback(command);
                 return "False";
             }

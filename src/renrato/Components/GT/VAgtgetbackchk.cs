@@ -81,7 +81,7 @@ namespace renrato.Components.GT
 			DataSet lDs;
 
 			string refno="";
-			bool reused = false;
+			bool hasFlow = false;
 			Byte editmode;
 			DateTime doDate;
 			int sortno;
@@ -127,7 +127,7 @@ namespace renrato.Components.GT
 
 				if (objRoot.GetAttribute("getbackchkno").Trim().Length==0)
 				{
-					if (!(common.TypeCheck.IsDate(objRoot.GetAttribute("dodt"))))
+					if (!common.TypeCheck.IsDate(objRoot.GetAttribute("dodt")))
 					{
 						doDate=DateTime.Today;  
 					}
@@ -151,7 +151,7 @@ namespace renrato.Components.GT
 				//检查是否已经流程审核
 				if (editmode != 1)  
 				{
-					reused = !renrato.Components.common.DataTools.IsNoByFlow(Funcno,DBStr,"getbackchkno='"+refno+"'","agtgetbackchkh",myCommand);
+					hasFlow = !renrato.Components.common.DataTools.IsNoByFlow(Funcno,DBStr,"getbackchkno='"+refno+"'","agtgetbackchkh",myCommand);
 				}
 
 				switch (objRoot.GetAttribute("editmode"))
@@ -394,8 +394,8 @@ namespace renrato.Components.GT
 				switch (editmode)
 				{
 					case 1://保存
-						reused = !renrato.Components.common.DataTools.IsNoByFlow(Funcno,DBStr,"getbackchkno='"+refno+"'","agtgetbackchkh",myCommand);
-						if (!reused)
+						hasFlow = !renrato.Components.common.DataTools.IsNoByFlow(Funcno,DBStr,"getbackchkno='"+refno+"'","agtgetbackchkh",myCommand);
+						if (!hasFlow)
 						{
 							myCommand.CommandText = "update agtgetbackchkh set dook=1 where getbackchkno='"+refno+"'"; 
 							myCommand.ExecuteNonQuery();
@@ -414,8 +414,8 @@ namespace renrato.Components.GT
 						}
 						break;
 					case 2://修改
-						reused = !renrato.Components.common.DataTools.IsNoByFlow(Funcno,DBStr,"getbackchkno='"+refno+"'","agtgetbackchkh",myCommand);
-						if (!reused)
+						hasFlow = !renrato.Components.common.DataTools.IsNoByFlow(Funcno,DBStr,"getbackchkno='"+refno+"'","agtgetbackchkh",myCommand);
+						if (!hasFlow)
 						{
 							myCommand.CommandText = "delete asyalert where funcno='GT_MANAGE_CHK' and refno='"+refno+"';"; 
 							myCommand.CommandText = myCommand.CommandText + "update agtgetbackchkh set dook=1 where getbackchkno='"+refno+"'"; 
@@ -491,7 +491,6 @@ namespace renrato.Components.GT
 			SqlCommand myCommand = DataAccessLayer.SqlHelper.GetCommand1(DBStr);
 			try
 			{
-				String s;
 				if(OpenChk==1)
 				{
 					DataAccessLayer.SqlHelper.ExecuteNonQuery(DBStr,"agtbackchkopenchk_sp",Backchkno,UserNo);
@@ -503,15 +502,12 @@ namespace renrato.Components.GT
 					myCommand.ExecuteNonQuery();
 				}
 				DataAccessLayer.SqlHelper.EndCommand(myCommand);
-				s = "ok";
-				return s;
+				return "ok";
 			}
 			catch(Exception ex)
 			{
 				DataAccessLayer.SqlHelper.EndCommand(myCommand);
-				String s;
-				s = ex.Message;
-				return s;
+				return ex.Message;
 			}
 		}
 
@@ -636,18 +632,18 @@ namespace renrato.Components.GT
 							switch (objrow[0].ToString())
 							{
 								case "0": //让步采纳
-									objRootC1=(XmlElement)(nl[i]).CloneNode(true);
+									objRootC1=(XmlElement)nl[i].CloneNode(true);
 
 									objRootC1.SetAttribute("editmode","1");
 									objRootC1.SetAttribute("getbackno","");
 									objRootC1.SetAttribute("sortno",sortno.ToString());
 									objRootC1.SetAttribute("dealno","0");
-									objRootC1.SetAttribute("qty",System.Convert.ToString(System.Math.Round(System.Convert.ToDouble(objrow[1]) / double.Parse(objRootC1.GetAttribute("unitrate")),(int)System.Convert.ToByte(objPara["inqtydotlen"]))));
+									objRootC1.SetAttribute("qty",System.Convert.ToString(System.Math.Round(System.Convert.ToDouble(objrow[1]) / double.Parse(objRootC1.GetAttribute("unitrate")),System.Convert.ToByte(objPara["inqtydotlen"]))));
 									objRootC1.SetAttribute("badno",objrow[2].ToString());
 
 									if (common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty"))!=0)
 									{
-										objRootC1.SetAttribute("peeqty",System.Convert.ToString(System.Math.Round(common.TypeCheck.ToDouble(objRootC1.GetAttribute("qty")) * common.TypeCheck.ToDouble(objRootC1.GetAttribute("unitrate")) / roguediv / common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty")),(int)System.Convert.ToByte(objPara["inqtydotlen"]))));
+										objRootC1.SetAttribute("peeqty",System.Convert.ToString(System.Math.Round(common.TypeCheck.ToDouble(objRootC1.GetAttribute("qty")) * common.TypeCheck.ToDouble(objRootC1.GetAttribute("unitrate")) / roguediv / common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty")),System.Convert.ToByte(objPara["inqtydotlen"]))));
 									}
 
 									sortno++;
@@ -660,18 +656,18 @@ namespace renrato.Components.GT
 									break;
 
 								case "1": //评审让步
-									objRootC1=(XmlElement)(nl[i]).CloneNode(true);
+									objRootC1=(XmlElement)nl[i].CloneNode(true);
 
 									objRootC1.SetAttribute("editmode","1");
 									objRootC1.SetAttribute("getbackno","");
 									objRootC1.SetAttribute("sortno",sortno.ToString());
 									objRootC1.SetAttribute("dealno","1");
-									objRootC1.SetAttribute("qty",System.Convert.ToString(System.Math.Round(System.Convert.ToDouble(objrow[1]) / double.Parse(objRootC1.GetAttribute("unitrate")),(int)System.Convert.ToByte(objPara["inqtydotlen"]))));
+									objRootC1.SetAttribute("qty",System.Convert.ToString(System.Math.Round(System.Convert.ToDouble(objrow[1]) / double.Parse(objRootC1.GetAttribute("unitrate")),System.Convert.ToByte(objPara["inqtydotlen"]))));
 									objRootC1.SetAttribute("badno",objrow[2].ToString());
 
 									if (common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty"))!=0)
 									{
-										objRootC1.SetAttribute("peeqty",System.Convert.ToString(System.Math.Round(common.TypeCheck.ToDouble(objRootC1.GetAttribute("qty")) * common.TypeCheck.ToDouble(objRootC1.GetAttribute("unitrate")) / roguediv / common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty")),(int)System.Convert.ToByte(objPara["inqtydotlen"]))));
+										objRootC1.SetAttribute("peeqty",System.Convert.ToString(System.Math.Round(common.TypeCheck.ToDouble(objRootC1.GetAttribute("qty")) * common.TypeCheck.ToDouble(objRootC1.GetAttribute("unitrate")) / roguediv / common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty")),System.Convert.ToByte(objPara["inqtydotlen"]))));
 									}
 
 									sortno++;
@@ -684,19 +680,19 @@ namespace renrato.Components.GT
 									break;
 
 								case "2":  //拒收
-									objRootC1=(XmlElement)(nl[i]).CloneNode(true);
+									objRootC1=(XmlElement)nl[i].CloneNode(true);
 
 									objRootC1.SetAttribute("editmode","1");
 									objRootC1.SetAttribute("getbackno","");
 									objRootC1.SetAttribute("sortno",sortno.ToString());
 									objRootC1.SetAttribute("dealno","2");
-									objRootC1.SetAttribute("qty",System.Convert.ToString(System.Math.Round(System.Convert.ToDouble(objrow[1]) / double.Parse(objRootC1.GetAttribute("unitrate")),(int)System.Convert.ToByte(objPara["inqtydotlen"]))));
+									objRootC1.SetAttribute("qty",System.Convert.ToString(System.Math.Round(System.Convert.ToDouble(objrow[1]) / double.Parse(objRootC1.GetAttribute("unitrate")),System.Convert.ToByte(objPara["inqtydotlen"]))));
 									objRootC1.SetAttribute("badno",objrow[2].ToString());
 
 
 									if (common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty"))!=0)
 									{
-										objRootC1.SetAttribute("peeqty",System.Convert.ToString(System.Math.Round(common.TypeCheck.ToDouble(objRootC1.GetAttribute("qty")) * common.TypeCheck.ToDouble(objRootC1.GetAttribute("unitrate")) / roguediv / common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty")),(int)System.Convert.ToByte(objPara["inqtydotlen"]))));
+										objRootC1.SetAttribute("peeqty",System.Convert.ToString(System.Math.Round(common.TypeCheck.ToDouble(objRootC1.GetAttribute("qty")) * common.TypeCheck.ToDouble(objRootC1.GetAttribute("unitrate")) / roguediv / common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty")),System.Convert.ToByte(objPara["inqtydotlen"]))));
 									}
 
 									sortno++;
@@ -720,7 +716,7 @@ namespace renrato.Components.GT
 
 						instqty = 0;
 
-						if (tmpInqty > System.Math.Abs(common.TypeCheck.PrecisionFormat("1", (byte)System.Convert.ToByte(objPara["inqtydotlen"]))))
+						if (tmpInqty > System.Math.Abs(common.TypeCheck.PrecisionFormat("1", System.Convert.ToByte(objPara["inqtydotlen"]))))
 						{
 							objRootC1.SetAttribute("editmode","1");
 							objRootC1.SetAttribute("getbackno","");
@@ -731,7 +727,7 @@ namespace renrato.Components.GT
 
 							if (common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty"))!=0)
 							{
-								objRootC1.SetAttribute("peeqty",System.Convert.ToString(System.Math.Round(common.TypeCheck.ToDouble(objRootC1.GetAttribute("qty")) * common.TypeCheck.ToDouble(objRootC1.GetAttribute("unitrate")) / roguediv / common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty")),(int)System.Convert.ToByte(objPara["inqtydotlen"]))));
+								objRootC1.SetAttribute("peeqty",System.Convert.ToString(System.Math.Round(common.TypeCheck.ToDouble(objRootC1.GetAttribute("qty")) * common.TypeCheck.ToDouble(objRootC1.GetAttribute("unitrate")) / roguediv / common.TypeCheck.ToDouble(objRootC1.GetAttribute("barqty")),System.Convert.ToByte(objPara["inqtydotlen"]))));
 							}
 
 							doyhpass = true;
@@ -908,9 +904,9 @@ namespace renrato.Components.GT
 
 			double tmpqty=0;
 
-			//是否有不合格品
+			//是否有流程
 
-			bool hasrogue = false;
+			bool hasFlow = false;
 			SqlCommand myCommand = null;
 
 			try
@@ -931,7 +927,7 @@ namespace renrato.Components.GT
 				renrato.Components.common.VasyAlert vAlert = new renrato.Components.common.VasyAlert();
 				vAlert.setDBStr=DBStr;
 
-				hasrogue = !renrato.Components.common.DataTools.IsNoByFlow(Funcno,DBStr,"getbackchkno='" + objRoot.GetAttribute("KEYFIELDVALUE") + "'","agtgetbackchkh",myCommand);
+				hasFlow = !renrato.Components.common.DataTools.IsNoByFlow(Funcno,DBStr,"getbackchkno='" + objRoot.GetAttribute("KEYFIELDVALUE") + "'","agtgetbackchkh",myCommand);
 
 				if (objRoot.GetAttribute("KEYFIELD")=="True")
 				{
@@ -995,7 +991,7 @@ namespace renrato.Components.GT
 					objRoot1=(XmlElement)lDom.SelectSingleNode("//z:row",nsmgr);
 
 					//提取未选中批次 
-					csDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,b.partno,b.stbatno,b.vendno,b.gooddt,qty=" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("qty")) +",bqty=a.sendqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",stqty=case when '" + hasrogue + "'='True' then b.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((b.retqty-e.sendqty)/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",b.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ") end,bunitrate=" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",d.orefno,inno=d.pdno,instqty=d.sendqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) +"from agtgetbackchkibat a inner join astxlbat b on a.stseqno=b.stseqno inner join apiprodi d on a.stseqno=convert(varchar(38),d.seqno) left outer join agtgetmatibattmp e on b.stseqno=e.stseqno and e.seqno='" + objRoot.GetAttribute("seqno") + "'"+
+					csDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,b.partno,b.stbatno,b.vendno,b.gooddt,qty=" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("qty")) +",bqty=a.sendqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",stqty=case when '" + hasFlow + "'='True' then b.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((b.retqty-e.sendqty)/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",b.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ") end,bunitrate=" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",d.orefno,inno=d.pdno,instqty=d.sendqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) +"from agtgetbackchkibat a inner join astxlbat b on a.stseqno=b.stseqno inner join apiprodi d on a.stseqno=convert(varchar(38),d.seqno) left outer join agtgetmatibattmp e on b.stseqno=e.stseqno and e.seqno='" + objRoot.GetAttribute("seqno") + "'"+
                         "where b.partno='" + objRoot.GetAttribute("KEYFIELDVALUE") + "' and a.seqno='" + objRoot.GetAttribute("seqno") + "' order by b.gooddt");
 
 					if (csDs.Tables[0].Rows.Count>0)
@@ -1016,7 +1012,7 @@ namespace renrato.Components.GT
 					}
 
 					//库存物料退货单
-					csDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,b.partno,b.stbatno,b.vendno,b.gooddt,qty=" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("qty")) +",bqty=a.sendqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",stqty=case when '" + hasrogue + "'='True' then b.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((b.retqty-e.sendqty)/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",b.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ") end,bunitrate=" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",d.orefno,inno=d.instono,instqty=d.sendqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) +" from agtgetbackchkibat a inner join astxlbat b on a.stseqno=b.stseqno inner join ainstoi d on a.stseqno=convert(varchar(38),d.seqno) left outer join agtgetmatibattmp e on b.stseqno=e.stseqno and e.seqno='" + objRoot.GetAttribute("seqno") + "'"+
+					csDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,b.partno,b.stbatno,b.vendno,b.gooddt,qty=" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("qty")) +",bqty=a.sendqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",stqty=case when '" + hasFlow + "'='True' then b.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((b.retqty-e.sendqty)/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",b.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ") end,bunitrate=" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + ",d.orefno,inno=d.instono,instqty=d.sendqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) +" from agtgetbackchkibat a inner join astxlbat b on a.stseqno=b.stseqno inner join ainstoi d on a.stseqno=convert(varchar(38),d.seqno) left outer join agtgetmatibattmp e on b.stseqno=e.stseqno and e.seqno='" + objRoot.GetAttribute("seqno") + "'"+
                         " where b.partno='" + objRoot.GetAttribute("KEYFIELDVALUE") + "' and a.seqno='" + objRoot.GetAttribute("seqno") + "' order by b.gooddt");
 
 					if (csDs.Tables[0].Rows.Count>0)
@@ -1052,7 +1048,7 @@ namespace renrato.Components.GT
 							for(int i=0;i<csDs.Tables[0].Rows.Count;i++)
 							{
 								tmpqty = 0;
-								lDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,stqty=case when '" + hasrogue + "'='True' then a.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + csDs.Tables[0].Rows[i]["unitrate"] + ",a.retqty/" + csDs.Tables[0].Rows[i]["unitrate"] +") end,b.orefno,inno=b.pdno,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join apiprodi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno='" + objRoot.GetAttribute("seqno") + "' where a.partno=@partno and (a.stbatno>='" + objRoot.GetAttribute("fstbatno") + "' or '" + objRoot.GetAttribute("fstbatno") +"'='')  and (a.stbatno<='" + objRoot.GetAttribute("tstbatno") + "' or '" + objRoot.GetAttribute("tstbatno") +"'='')  and (a.gooddt>='" + objRoot.GetAttribute("fgooddt") + "' or '" + objRoot.GetAttribute("fgooddt") +"'='') and (a.gooddt<='" + objRoot.GetAttribute("tgooddt") + "' or '" + objRoot.GetAttribute("tgooddt") +"'='') order by a.gooddt",new SqlParameter("@partno",csDs.Tables[0].Rows[i]["partno"]));
+								lDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,stqty=case when '" + hasFlow + "'='True' then a.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + csDs.Tables[0].Rows[i]["unitrate"] + ",a.retqty/" + csDs.Tables[0].Rows[i]["unitrate"] +") end,b.orefno,inno=b.pdno,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join apiprodi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno='" + objRoot.GetAttribute("seqno") + "' where a.partno=@partno and (a.stbatno>='" + objRoot.GetAttribute("fstbatno") + "' or '" + objRoot.GetAttribute("fstbatno") +"'='')  and (a.stbatno<='" + objRoot.GetAttribute("tstbatno") + "' or '" + objRoot.GetAttribute("tstbatno") +"'='')  and (a.gooddt>='" + objRoot.GetAttribute("fgooddt") + "' or '" + objRoot.GetAttribute("fgooddt") +"'='') and (a.gooddt<='" + objRoot.GetAttribute("tgooddt") + "' or '" + objRoot.GetAttribute("tgooddt") +"'='') order by a.gooddt",new SqlParameter("@partno",csDs.Tables[0].Rows[i]["partno"]));
                                 //当做最近单位计算需求数量没用  暂时使用原先的头单位计算
 								nsmgr= common.ConvertXml.getNamespaceManager_rsz(lDom1.NameTable);
 
@@ -1098,7 +1094,7 @@ namespace renrato.Components.GT
 								}
 
 								//提取半成品
-								lDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,stqty=case when '" + hasrogue + "'='True' then a.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + csDs.Tables[0].Rows[i]["unitrate"] + ",a.retqty/" + csDs.Tables[0].Rows[i]["unitrate"] + ") end,b.orefno,inno=b.instono,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join ainstoi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno='" + objRoot.GetAttribute("seqno") + "' where a.partno=@partno and (a.stbatno>='" + objRoot.GetAttribute("fstbatno") + "' or '" + objRoot.GetAttribute("fstbatno") +"'='')  and (a.stbatno<='" + objRoot.GetAttribute("tstbatno") + "' or '" + objRoot.GetAttribute("tstbatno") +"'='')  and (a.gooddt>='" + objRoot.GetAttribute("fgooddt") + "' or '" + objRoot.GetAttribute("fgooddt") +"'='') and (a.gooddt<='" + objRoot.GetAttribute("tgooddt") + "' or '" + objRoot.GetAttribute("tgooddt") +"'='')  order by a.gooddt",new SqlParameter("@partno",csDs.Tables[0].Rows[i]["partno"]));
+								lDs=DataAccessLayer.SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select a.*,stqty=case when '" + hasFlow + "'='True' then a.retqty/" + renrato.Components.common.TypeCheck.ToDouble(objRoot.GetAttribute("unitrate")) + " else isnull((a.retqty-c.sendqty)/" + csDs.Tables[0].Rows[i]["unitrate"] + ",a.retqty/" + csDs.Tables[0].Rows[i]["unitrate"] + ") end,b.orefno,inno=b.instono,instqty=b.sendqty,today=convert(varchar(10),getdate(),121) from astxlbat a inner join ainstoi b on a.stseqno=convert(varchar(38),b.seqno) left outer join agtgetmatibattmp c on a.stseqno=c.stseqno and c.seqno='" + objRoot.GetAttribute("seqno") + "' where a.partno=@partno and (a.stbatno>='" + objRoot.GetAttribute("fstbatno") + "' or '" + objRoot.GetAttribute("fstbatno") +"'='')  and (a.stbatno<='" + objRoot.GetAttribute("tstbatno") + "' or '" + objRoot.GetAttribute("tstbatno") +"'='')  and (a.gooddt>='" + objRoot.GetAttribute("fgooddt") + "' or '" + objRoot.GetAttribute("fgooddt") +"'='') and (a.gooddt<='" + objRoot.GetAttribute("tgooddt") + "' or '" + objRoot.GetAttribute("tgooddt") +"'='')  order by a.gooddt",new SqlParameter("@partno",csDs.Tables[0].Rows[i]["partno"]));
 
 								nsmgr= common.ConvertXml.getNamespaceManager_rsz(lDom1.NameTable);
 
@@ -1231,11 +1227,9 @@ namespace renrato.Components.GT
 				DataAccessLayer.SqlHelper.SqlCommit(myCommand);
 				return "True";
 			}
-			catch(Exception ex)
+			catch(Exception)
 			{
 				DataAccessLayer.SqlHelper.SqlRollback(myCommand);
-				String err;
-				err=ex.Message;
 				return "False";
 			}
 		}

@@ -413,7 +413,7 @@ namespace renrato.Components.GT {
 
         public static string FlowConfirm(string Getmatno, byte doType, SqlCommand command) {
             bool lbFlow = false;
-            byte lsHaveFlow = 0;
+            byte lnHaveFlow = 0;
             object loObj = null;
             try
             {
@@ -423,9 +423,9 @@ namespace renrato.Components.GT {
                 #region 判斷是否有流程
                 lbFlow = !DataTools.IsNoByFlow(Funcno, command.Connection.ConnectionString, "getmatno='" + Getmatno + "'", "agtgetmath", command);
                 if (lbFlow)
-                    lsHaveFlow = 1;
+                    lnHaveFlow = 1;
                 else
-                    lsHaveFlow = 0;
+                    lnHaveFlow = 0;
                 #endregion
 
                 #region 回寫或反審核
@@ -434,7 +434,7 @@ namespace renrato.Components.GT {
                 command.Parameters.Clear();
                 command.Parameters.Add("@Getmatno", SqlDbType.NChar, 20).Value = Getmatno;
                 command.Parameters.Add("@doType", SqlDbType.TinyInt).Value = doType;
-                command.Parameters.Add("@HaveFlow", SqlDbType.Bit).Value = lsHaveFlow;
+                command.Parameters.Add("@HaveFlow", SqlDbType.Bit).Value = lnHaveFlow;
                 loObj = command.ExecuteScalar();
                 command.CommandType = CommandType.Text;
                 if (loObj != null && loObj.ToString().Trim() != "") {
@@ -453,7 +453,7 @@ namespace renrato.Components.GT {
                         loSda.Fill(loDs);
                         for (int i = 0; i < loDs.Tables[0].Rows.Count; i++) {
                             #region 組合拋轉 Xml
-                            decimal ldtaxrate = Convert.ToDecimal(0.01) * Convert.ToDecimal(loDs.Tables[0].Rows[i]["rate"].ToString());
+                            decimal ldrate = Convert.ToDecimal(0.01) * Convert.ToDecimal(loDs.Tables[0].Rows[i]["rate"].ToString());
                             string lsWebid = loDs.Tables[0].Rows[i]["webid"].ToString();
                             int lnIndex = lsWebid.IndexOf(":");
                             string lsHostaddress = lsWebid.Substring(0, lnIndex);
@@ -483,7 +483,7 @@ namespace renrato.Components.GT {
                             XmlNodeList lXnl = ldom1.SelectNodes("//z:row", ns);
                             for (int j = 0; j < lXnl.Count; j++) {
                                 le = (XmlElement)lXnl[j];
-                                le.SetAttribute("qty", (Convert.ToDecimal(le.GetAttribute("qty")) * ldtaxrate).ToString());
+                                le.SetAttribute("qty", (Convert.ToDecimal(le.GetAttribute("qty")) * ldrate).ToString());
                                 XmlNode lneroot1 = ldom.ImportNode(le, true);
                                 lneroot.AppendChild(lneroot1);
                             }
@@ -956,9 +956,8 @@ namespace renrato.Components.GT {
 				SqlHelper.SqlCommit(command);
 				return "True";
 			}
-			catch (Exception ex){
+			catch (Exception){
 				SqlHelper.SqlRollback(command);
-				string ls=ex.Message;
 				return "False";
 			}
 		}

@@ -44,7 +44,7 @@ namespace renrato.Components.GT
                                                 ds1.Dispose();
                                 }
 			}
-                                public static string SaveItem(XmlDocument XmlDataSource, string DBStr)
+                                public static string SaveItem(XmlDocument lDom, string DBStr)
                         {
                                 XmlElement element;
                                 string sqlstr = "", result = "", setid = "";
@@ -52,11 +52,11 @@ namespace renrato.Components.GT
 
 				try
 				{
-                                         XmlNamespaceManager nsmgr = ConvertXml.getNamespaceManager_rsz(XmlDataSource.NameTable);
+                                         XmlNamespaceManager nsmgr = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
                                         // Only the first top-level row is read as the header. If
                                         // there is none, element is null, the next line throws,
                                         // and the message is returned instead of "ok".
-                                        element = (XmlElement)XmlDataSource.SelectSingleNode("//rs:data/z:row",nsmgr);
+                                        element = (XmlElement)lDom.SelectSingleNode("//rs:data/z:row",nsmgr);
                                         setid = element.GetAttribute("setid");
 
                                         tran1 = SqlHelper.GetTranCommand1(DBStr);
@@ -107,7 +107,7 @@ namespace renrato.Components.GT
 
                         // Child rows nested under a row are the set's lines. Each line takes its
                         // setid from the header, not from its own attributes.
-                        XmlNodeList iNodeList = XmlDataSource.SelectNodes("//z:row/z:row", nsmgr);
+                        XmlNodeList iNodeList = lDom.SelectNodes("//z:row/z:row", nsmgr);
                         for (int i = 0; i < iNodeList.Count; i++)
                         {
                                 element = (XmlElement)iNodeList[i];

@@ -27,7 +27,7 @@ namespace renrato.Components.GT
       {
          //建立空白XML文档对象
 
-         XmlDocument XmlTeacher = new XmlDocument();
+         XmlDocument XmlResult = new XmlDocument();
          try
          {
             string strsql="";
@@ -38,13 +38,13 @@ namespace renrato.Components.GT
 	         strsql="select a.*,goodqty=isnull(b.goodqty,0),onpdqty=isnull(b.onpdqty,0),d.vendname,baunit=c.unit,baunitdesc=c.unitdesc,c.gooddays,c.stbat,e.badreason,c.shortdesc,c.daino from agttoolini a left outer join astinstore b on a.partno=b.partno  and (a.ppartno=b.ppartno or a.routetype='') inner join abaproddocu_v c on a.partno=c.partno left outer join aacvend d on a.vendno=d.vendno left outer join ababadreason e on a.badno=e.badno where toolinno=@toolinno order by sortno";
 
            DataSet Resultds_detail =  SqlHelper.ExecuteDataset(DBStr,CommandType.Text ,strsql,new SqlParameter("@toolinno",toolinno ?? ""));
-           XmlTeacher=ConvertXml.AddChildNodes(Resultds,Resultds_detail); 
+           XmlResult=ConvertXml.AddChildNodes(Resultds,Resultds_detail); 
 
             Resultds.Dispose();
             //1.建立NamespaceManager对象，2.赋予默认命名空间的名字
-            XmlNamespaceManager ns1 = ConvertXml.getNamespaceManager_rsz(XmlTeacher.NameTable);
+            XmlNamespaceManager ns1 = ConvertXml.getNamespaceManager_rsz(XmlResult.NameTable);
 					
-            XmlNodeList rowList = XmlTeacher.SelectNodes("//rs:data/z:row/z:row",ns1);
+            XmlNodeList rowList = XmlResult.SelectNodes("//rs:data/z:row/z:row",ns1);
             XmlElement rowlist;
             for(int k=0;k<rowList.Count;k++)
             {
@@ -60,11 +60,11 @@ namespace renrato.Components.GT
                XmlElement xemp = (XmlElement)xmltmp.SelectSingleNode("//rs:data", ns2);
 
                //把需要添加的XMl节点做为节点添加到某节点的未尾
-               XmlNode impNode = XmlTeacher.ImportNode(xemp, true);
+               XmlNode impNode = XmlResult.ImportNode(xemp, true);
                rowlist.AppendChild(impNode);					 
             }
 
-            return 	XmlTeacher.InnerXml;          
+            return 	XmlResult.InnerXml;          
          }
          catch
          {
@@ -86,9 +86,9 @@ namespace renrato.Components.GT
 			string returnmsg = "ERROR";
 			bool isflow=false;
 			bool isdelete=false;
-		    System.Text.StringBuilder thestring = new System.Text.StringBuilder(lDom.InnerXml);
-		    thestring=thestring.Replace("'", "''"); 
-		    lDom.LoadXml(thestring.ToString());
+		    System.Text.StringBuilder xmlBuilder = new System.Text.StringBuilder(lDom.InnerXml);
+		    xmlBuilder=xmlBuilder.Replace("'", "''"); 
+		    lDom.LoadXml(xmlBuilder.ToString());
   	        SqlCommand myCommand = SqlHelper.GetTranCommand1(DBStr);
 			System.Xml.XmlNamespaceManager ns1 = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
 
@@ -101,8 +101,7 @@ namespace renrato.Components.GT
         bool getQtyOverSto=Convert.ToBoolean(myCommand.ExecuteScalar());
         //是否启用调度货到配料检料
         myCommand.CommandText = "select getpdmatsel from asycomppara2";
-        object retmatsel=myCommand.ExecuteScalar();
-        bool getpdmatsel=Convert.ToBoolean(retmatsel);
+        bool getpdmatsel=Convert.ToBoolean(myCommand.ExecuteScalar());
          if(rowlist.GetAttribute("vendno").Trim() == "")
          {
             rowlist.SetAttribute("vendno","ZZZZ");
@@ -594,7 +593,7 @@ namespace renrato.Components.GT
         /// <returns></returns>
         public static string GetToolXML(XmlDocument lDom, string DBStr)
         {
-            XmlDocument XmlTeacher = new XmlDocument();
+            XmlDocument XmlResult = new XmlDocument();
             XmlDocument DOM=new XmlDocument ();            
             XmlElement lrow, rowList;
             string sSql;
@@ -610,7 +609,7 @@ namespace renrato.Components.GT
             {
                 ns = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
                 lrowList = lDom.SelectNodes("//z:row[@selected='1']", ns);
-                XmlTeacher.LoadXml("<xml xmlns:s=\"uuid:BDC6E3F0-6DA3-11d1-A2A3-00AA00C14882\" xmlns:dt=\"uuid:C2F41010-65B3-11d1-A29F-00AA00C14882\" xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"><rs:data /></xml>");
+                XmlResult.LoadXml("<xml xmlns:s=\"uuid:BDC6E3F0-6DA3-11d1-A2A3-00AA00C14882\" xmlns:dt=\"uuid:C2F41010-65B3-11d1-A29F-00AA00C14882\" xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"><rs:data /></xml>");
                 rowList = (XmlElement)lDom.SelectSingleNode("//rs:data", ns);
 
 
@@ -620,7 +619,7 @@ namespace renrato.Components.GT
                     strw = strw + " and a.shiptono>=@fvendno";
                 }
 
-                rowList = (XmlElement)XmlTeacher.SelectSingleNode("//rs:data", ns);
+                rowList = (XmlElement)XmlResult.SelectSingleNode("//rs:data", ns);
 
               
                 for (int i = 0; i < lrowList.Count; i++)
@@ -633,9 +632,9 @@ namespace renrato.Components.GT
                     DOM.LoadXml(ConvertXml.NodesToAttributes2(ds));
              
                     ns = ConvertXml.getNamespaceManager_rsz(DOM.NameTable);
-                    foreach (XmlNode z in DOM.SelectNodes("//z:row", ns)) rowList.AppendChild(XmlTeacher.ImportNode(z, true));
+                    foreach (XmlNode z in DOM.SelectNodes("//z:row", ns)) rowList.AppendChild(XmlResult.ImportNode(z, true));
                 }
-                returnmessage = XmlTeacher.InnerXml;
+                returnmessage = XmlResult.InnerXml;
             }
             catch (Exception ErrMsg)
             {

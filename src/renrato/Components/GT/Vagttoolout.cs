@@ -27,7 +27,7 @@ namespace renrato.Components.GT
 		public static string GetItem(string tooloutno,string DBStr)
 		{
 			//建立空白XML文档对象
-			XmlDocument XmlTeacher = new XmlDocument();
+			XmlDocument XmlResult = new XmlDocument();
 			try
 			{
 				string strsql="";
@@ -38,13 +38,13 @@ namespace renrato.Components.GT
 				strsql="select a.*,goodqty=isnull(b.goodqty,0),onpdqty=isnull(b.onpdqty,0),d.vendname,baunit=c.unit,baunitdesc=c.unitdesc,c.gooddays,c.stbat,e.badreason,c.shortdesc,c.daino from agttoolouti a left outer join astinstore b on a.partno=b.partno  and (a.ppartno=b.ppartno or a.routetype='') inner join abaproddocu_v c on a.partno=c.partno left outer join aacvend d on a.vendno=d.vendno left outer join ababadreason e on a.badno=e.badno where tooloutno=@tooloutno order by sortno";
 
 				DataSet Resultds_detail =  SqlHelper.ExecuteDataset(DBStr,CommandType.Text ,strsql,new SqlParameter("@tooloutno",tooloutno ?? ""));
-				XmlTeacher=ConvertXml.AddChildNodes(Resultds,Resultds_detail);
+				XmlResult=ConvertXml.AddChildNodes(Resultds,Resultds_detail);
 
 				Resultds.Dispose();
 				//1.建立NamespaceManager对象，2.赋予默认命名空间的名字
-				XmlNamespaceManager ns1 = ConvertXml.getNamespaceManager_rsz(XmlTeacher.NameTable);
+				XmlNamespaceManager ns1 = ConvertXml.getNamespaceManager_rsz(XmlResult.NameTable);
 
-				XmlNodeList rowList = XmlTeacher.SelectNodes("//rs:data/z:row/z:row",ns1);
+				XmlNodeList rowList = XmlResult.SelectNodes("//rs:data/z:row/z:row",ns1);
 				XmlElement rowlist;
 				for(int k=0;k<rowList.Count;k++)
 				{
@@ -60,11 +60,11 @@ namespace renrato.Components.GT
 					XmlElement xemp = (XmlElement)xmltmp.SelectSingleNode("//rs:data", ns2);
 
 					//把需要添加的XMl节点做为节点添加到某节点的未尾
-					XmlNode impNode = XmlTeacher.ImportNode(xemp, true);
+					XmlNode impNode = XmlResult.ImportNode(xemp, true);
 					rowlist.AppendChild(impNode);
 				}
 
-				return XmlTeacher.InnerXml;
+				return XmlResult.InnerXml;
 			}
 			catch
 			{
