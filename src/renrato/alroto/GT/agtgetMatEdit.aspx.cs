@@ -13,7 +13,7 @@ namespace renrato.alroto.GT
 			
 {
 				/// <summary>
-				/// agtgetMatEdit.JAX 的摘要说明。
+				/// agtgetMatEdit.aspx 的摘要说明。
 				/// </summary>
 				public class agtgetMatEdit :renrato.Components.common.FlowPage
 				{

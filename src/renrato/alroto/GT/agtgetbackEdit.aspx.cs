@@ -12,7 +12,7 @@ namespace renrato.alroto.GT
 			
 {
 				/// <summary>
-				/// agtgetbackEdit.JAX 的摘要说明。
+				/// agtgetbackEdit.aspx 的摘要说明。
 				/// </summary>
 				public class agtgetbackEdit :renrato.Components.common.FlowPage
 				{

@@ -12,7 +12,7 @@ namespace renrato.alroto.GT
 			
 {
 				/// <summary>
-				/// agtgetbackchkedit.JAX 的摘要说明。
+				/// agtgetbackchkedit.aspx 的摘要说明。
 				/// </summary>
 				public class agtgetbackchkedit :renrato.Components.common.FlowPage
 				{

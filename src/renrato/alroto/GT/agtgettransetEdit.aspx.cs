@@ -36,7 +36,7 @@ namespace renrato.alroto.GT
 	        base.Page_Load();
 	        base.LoadLanguageTags("GT");
 	        //bind user
-	        renrato.Components.AC.VaacVolUserList.GetVolUsers(((string)this.Session["DBStr"]),"USERRGT","",base.userNo,"","",0,"1","");
+	        renrato.Components.AC.VaacVolUserList.GetVolUsers((string)this.Session["DBStr"],"USERRGT","",base.userNo,"","",0,"1","");
 
 	        // GetVolUsers fills a static list rather than returning one, so binding must follow
 	        // the call in this order.
