@@ -26,13 +26,13 @@ while (true)
 static void Handle(HttpListenerContext ctx)
 {
 	var res = ctx.Response;
-	if (ctx.Request.Url.AbsolutePath.TrimEnd('/') != "/alroto/gm" || ctx.Request.HttpMethod != "POST") { res.StatusCode = 404; return; }
+	if (ctx.Request.Url.AbsolutePath.TrimEnd('/') != "/alroto/gm" || ctx.Request.HttpMethod != "POST") { res.StatusCode = (int)HttpStatusCode.NotFound; return; }
 	string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
 	var env = new XmlDocument();
 	XmlElement call = null;
 	try { env.LoadXml(body); call = env.DocumentElement?.SelectSingleNode("*[local-name()='Body']/*[local-name()='SendXml']") as XmlElement; }
 	catch (XmlException) { }
-	if (call == null) { res.StatusCode = 400; Console.WriteLine("not a SendXml call"); return; }
+	if (call == null) { res.StatusCode = (int)HttpStatusCode.BadRequest; Console.WriteLine("not a SendXml call"); return; }
 	var p = call.ChildNodes.OfType<XmlElement>().Select(e => e.InnerText).ToArray();
 	string result = p.Length < 3 ? "er:SendXml needs xml, type and compid" : Check(p[0], p[1], p[2]);
 	string soap = env.DocumentElement.NamespaceURI;

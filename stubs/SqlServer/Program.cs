@@ -14,13 +14,13 @@ static class Program
         for (int i = 0; i + 1 < args.Length; i += 2)
             if (args[i] == "--port") port = int.Parse(args[i + 1]);
             else if (args[i] == "--mariadb") maria = args[i + 1];
-        var l = new TcpListener(IPAddress.Loopback, port);
-        l.Start();
+        var listener = new TcpListener(IPAddress.Loopback, port);
+        listener.Start();
         Console.WriteLine($"SQL Server stand-in on 127.0.0.1:{port}");
         while (true)
         {
-            var c = await l.AcceptTcpClientAsync();
-            _ = Task.Run(() => new Session(c, maria).Run());
+            var client = await listener.AcceptTcpClientAsync();
+            _ = Task.Run(() => new Session(client, maria).Run());
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for SQL Server: rewrites the T-SQL constructs the GT module uses into MariaDB SQL with the same meaning.
-// A tokenizer plus a few pattern rewrites (not a full parser); see notes/sql.md §3 for the list of constructs.
+// A tokenizer plus a few pattern rewrites (not a full parser).
 using System.Text;
 
 namespace SqlServer;
@@ -14,7 +14,7 @@ sealed class Tok
 
 sealed class Rewriter
 {
-    static readonly HashSet<string> Kw = new(StringComparer.OrdinalIgnoreCase) {
+    static readonly HashSet<string> Keywords = new(StringComparer.OrdinalIgnoreCase) {
         "select","from","where","inner","left","right","outer","full","cross","join","on","and","or","not","set","values","group",
         "order","by","having","union","as","into","delete","update","insert","exec","execute","top","distinct","is","null","in",
         "like","between","case","when","then","else","end","limit","with" };
@@ -80,7 +80,6 @@ sealed class Rewriter
         return sb.ToString();
     }
 
-    static List<Tok> T(string s) => Tokenize(s);
     static int Close(List<Tok> l, int i) { int d = 0; for (; i < l.Count; i++) { if (l[i].Op("(")) d++; else if (l[i].Op(")") && --d == 0) return i; } return l.Count - 1; }
 
     /// <summary>Splits a batch into MariaDB statements (at ';' and where a new delete/update/insert/exec starts).</summary>
@@ -103,16 +102,16 @@ sealed class Rewriter
     {
         alias = new(StringComparer.OrdinalIgnoreCase);
         for (int i = 0; i + 1 < s.Count; i++)
-            if ((s[i].Is("from") || s[i].Is("join") || s[i].Is("update") || s[i].Is("into") || s[i].Is("insert") || s[i].Is("delete")) && s[i + 1].K == 'w' && !Kw.Contains(s[i + 1].T))
+            if ((s[i].Is("from") || s[i].Is("join") || s[i].Is("update") || s[i].Is("into") || s[i].Is("insert") || s[i].Is("delete")) && s[i + 1].K == 'w' && !Keywords.Contains(s[i + 1].T))
             {
                 alias[s[i + 1].T] = s[i + 1].T;
                 int j = i + 2; if (j < s.Count && s[j].Is("as")) j++;
-                if (j < s.Count && s[j].K == 'w' && !Kw.Contains(s[j].T)) alias[s[j].T] = s[i + 1].T;
+                if (j < s.Count && s[j].K == 'w' && !Keywords.Contains(s[j].T)) alias[s[j].T] = s[i + 1].T;
             }
         var f = s[0];
         if (f.Is("exec") || f.Is("execute"))
         {
-            var call = T("call"); call.Add(s[1]); call.Add(new Tok('o', "(")); call.AddRange(Level(s.GetRange(2, s.Count - 2))); call.Add(new Tok('o', ")"));
+            var call = Tokenize("call"); call.Add(s[1]); call.Add(new Tok('o', "(")); call.AddRange(Level(s.GetRange(2, s.Count - 2))); call.Add(new Tok('o', ")"));
             return Join(call);
         }
         int limit = -1;
@@ -139,7 +138,7 @@ sealed class Rewriter
             if ((i == 0 || !s[i - 1].Op(".")) && s[i].K == 'w' && s[i].T.Equals(name, StringComparison.OrdinalIgnoreCase))
             {
                 int j = i + 1; if (s[j].Is("as")) j++;
-                return j < s.Count && s[j].K == 'w' && !Kw.Contains(s[j].T) ? s[j].T : null;
+                return j < s.Count && s[j].K == 'w' && !Keywords.Contains(s[j].T) ? s[j].T : null;
             }
         return null;
     }
@@ -204,7 +203,7 @@ sealed class Rewriter
     char RefKind(List<Tok> u)
     {
         string q = null, c;
-        if (u.Count == 1 && u[0].K == 'w' && !Kw.Contains(u[0].T)) c = u[0].T;
+        if (u.Count == 1 && u[0].K == 'w' && !Keywords.Contains(u[0].T)) c = u[0].T;
         else if (u.Count == 3 && u[0].K == 'w' && u[1].Op(".") && u[2].K == 'w') { q = u[0].T; c = u[2].T; }
         else return '\0';
         if (q != null) return Kind(alias.TryGetValue(q, out var t) ? t : q, c);
@@ -220,14 +219,14 @@ sealed class Rewriter
         string z = kind == 'n' ? "0" : "'1900-01-01'";
         if (u[0].K == 's' && u[0].T == "''") return new() { new Tok(kind == 'n' ? 'n' : 's', z, u[0].Ws) };
         if (u[0].K != 'p') return u;
-        var r = T($"if(concat({u[0].T})='',{z},{u[0].T})"); r[0].Ws = u[0].Ws; return r;
+        var r = Tokenize($"if(concat({u[0].T})='',{z},{u[0].T})"); r[0].Ws = u[0].Ws; return r;
     }
 
     static List<Tok> Debrace(List<Tok> u)
     {
         if (u.Count == 1 && u[0].K == 's') return new() { new Tok('s', u[0].T.Replace("{", "").Replace("}", ""), u[0].Ws) };
         if (u.Count == 1 && (u[0].K == 'n' || u[0].Is("null"))) return u;
-        var r = T(" replace(replace("); r.AddRange(u); r.AddRange(T(",'{',''),'}','')")); return r;
+        var r = Tokenize(" replace(replace("); r.AddRange(u); r.AddRange(Tokenize(",'{',''),'}','')")); return r;
     }
 
     // groups a token list into units: literal/word, q.col, f(...), (...)
@@ -237,7 +236,7 @@ sealed class Rewriter
         for (int i = 0; i < l.Count;)
         {
             int e = i;
-            if (l[i].K == 'w' && !Kw.Contains(l[i].T))
+            if (l[i].K == 'w' && !Keywords.Contains(l[i].T))
             {
                 while (e + 2 < l.Count && l[e + 1].Op(".") && l[e + 2].K == 'w') e += 2;
                 if (e + 1 < l.Count && l[e + 1].Op("(")) e = Close(l, e + 1);
@@ -268,7 +267,7 @@ sealed class Rewriter
             int e = i; bool str = IsStr(u[i]);
             while (e + 2 < u.Count && u[e + 1].Count == 1 && u[e + 1][0].Op("+")) { e += 2; str |= IsStr(u[e]); }
             if (e == i || !str) { i = e; continue; }
-            var c = T(" concat("); c[0].Ws = u[i][0].Ws;
+            var c = Tokenize(" concat("); c[0].Ws = u[i][0].Ws;
             for (int k = i; k <= e; k += 2) { if (k > i) c.Add(new Tok('o', ",")); c.AddRange(u[k]); }
             c.Add(new Tok('o', ")")); u.RemoveRange(i, e - i + 1); u.Insert(i, c);
         }
@@ -285,7 +284,7 @@ sealed class Rewriter
                 if (k == j || (u[k].Count == 1 && u[k][0].Op(",")))
                 {
                     var it = Units(cur);
-                    if (it.Count > 2 && it[0].Count == 1 && it[0][0].K == 'w' && !Kw.Contains(it[0][0].T) && it[1].Count == 1 && it[1][0].Op("="))
+                    if (it.Count > 2 && it[0].Count == 1 && it[0][0].K == 'w' && !Keywords.Contains(it[0][0].T) && it[1].Count == 1 && it[1][0].Op("="))
                     {
                         var ws = it[0][0].Ws; var nt = it.Skip(2).SelectMany(z => z).ToList(); nt[0] = new Tok(nt[0].K, nt[0].T, ws);
                         nt.Add(new Tok('w', "as", " ")); nt.Add(new Tok('w', "`" + it[0][0].T + "`", " ")); it = new() { nt };
@@ -340,7 +339,7 @@ sealed class Rewriter
             _ => null
         };
         if (r == null) return Wrap(name, args, ws);
-        var t = T(r); t[0].Ws = ws; return t;
+        var t = Tokenize(r); t[0].Ws = ws; return t;
     }
 
     static string Date(List<Tok> x) => Join(Blank(x, 'd'));

@@ -14,8 +14,8 @@ sealed class Session
     static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // SQL_Latin1_General_CP1_CI_AS
     static long nextTx;
     readonly TcpClient client; readonly NetworkStream net; readonly string maria;
-    readonly MemoryStream o = new();
-    MySqlConnection db; Rewriter rw;
+    readonly MemoryStream output = new();
+    MySqlConnection db; Rewriter rewriter;
     int packetSize = 4096; long tx; bool rpc;
 
     public Session(TcpClient c, string mariaConn) { client = c; net = c.GetStream(); maria = mariaConn; }
@@ -68,7 +68,7 @@ sealed class Session
 
     void Send()
     {
-        var data = o.ToArray(); o.SetLength(0); int max = packetSize - 8, id = 1, pos = 0;
+        var data = output.ToArray(); output.SetLength(0); int max = packetSize - 8, id = 1, pos = 0;
         do
         {
             int len = Math.Min(max, data.Length - pos); var h = new byte[8];
@@ -79,11 +79,11 @@ sealed class Session
     }
 
     // ---------------------------------------------------------------- token writers
-    void B(int v) => o.WriteByte((byte)v);
+    void B(int v) => output.WriteByte((byte)v);
     void U16(int v) { B(v); B(v >> 8); }
-    void I32(int v) { Span<byte> b = stackalloc byte[4]; BinaryPrimitives.WriteInt32LittleEndian(b, v); o.Write(b); }
-    void I64(long v) { Span<byte> b = stackalloc byte[8]; BinaryPrimitives.WriteInt64LittleEndian(b, v); o.Write(b); }
-    void Bytes(byte[] b) => o.Write(b);
+    void I32(int v) { Span<byte> b = stackalloc byte[4]; BinaryPrimitives.WriteInt32LittleEndian(b, v); output.Write(b); }
+    void I64(long v) { Span<byte> b = stackalloc byte[8]; BinaryPrimitives.WriteInt64LittleEndian(b, v); output.Write(b); }
+    void Bytes(byte[] b) => output.Write(b);
     void BVar(string s) { B(s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
     void UsVar(string s) { U16(s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
     // curCmd 0xC1 (SELECT) for result sets, 0xC3 otherwise: SqlClient adds only non-SELECT counts to RecordsAffected
@@ -140,7 +140,7 @@ sealed class Session
                 "and data_type in ('uuid','int','smallint','tinyint','bigint','decimal','double','float','datetime','date')", db))
             using (var r = c.ExecuteReader())
                 while (r.Read()) kinds[r.GetString(0)] = r.GetString(1) switch { "uuid" => 'u', "datetime" or "date" => 'd', _ => 'n' };
-            rw = new Rewriter(kinds);
+            rewriter = new Rewriter(kinds);
             dbName = db.Database;
         }
         catch (Exception e) { Error("Login failed: " + e.Message, 18456); Done(0xFD, 2, 0); Send(); throw new IOException(); }
@@ -185,7 +185,7 @@ sealed class Session
     void Batch(byte[] m)
     {
         int p = SkipHeaders(m); rpc = false;
-        Run(Encoding.Unicode.GetString(m, p, m.Length - p), null);
+        RunBatch(Encoding.Unicode.GetString(m, p, m.Length - p), null);
         Send();
     }
 
@@ -213,7 +213,7 @@ sealed class Session
                 bind = pars.Select((x, i) => ($"@p__{i}", x.Item2)).ToList();
                 Proc(name, bind); Done(0xFE, more ? 1 : 0, 0); continue;
             }
-            bool ok = Run(sql, bind);
+            bool ok = RunBatch(sql, bind);
             B(0x79); I32(ok ? 0 : 1); Done(0xFE, (more ? 1 : 0) | (ok ? 0 : 2), 0);
         }
         Send();
@@ -227,10 +227,10 @@ sealed class Session
     }
 
     // runs a T-SQL text statement by statement; returns false after an error
-    bool Run(string tsql, List<(string, object)> bind)
+    bool RunBatch(string tsql, List<(string, object)> bind)
     {
         List<string> stmts;
-        try { stmts = rw.Batch(tsql); }
+        try { stmts = rewriter.Batch(tsql); }
         catch (Exception e) { Error("Incorrect syntax: " + e.Message, 102); Done(rpc ? 0xFF : 0xFD, rpc ? 3 : 2, 0); return false; }
         if (stmts.Count == 0) { Done(rpc ? 0xFF : 0xFD, rpc ? 1 : 0, 0); return true; }
         for (int i = 0; i < stmts.Count; i++)
@@ -242,7 +242,7 @@ sealed class Session
     bool Execute(string sql, List<(string, object)> bind, bool more)
     {
         int tok = rpc ? 0xFF : 0xFD, mflag = more ? 1 : 0;
-        long mark = o.Length;
+        long mark = output.Length;
         try
         {
             using var c = new MySqlCommand(sql, db);
@@ -263,7 +263,7 @@ sealed class Session
         }
         catch (MySqlException e)
         {
-            o.SetLength(mark); o.Position = mark;
+            output.SetLength(mark); output.Position = mark;
             Console.Error.WriteLine($"error {e.Number}: {e.Message}\n  in: {sql}");
             var (msg, number) = SqlServerError(e);
             Error(msg, number); Done(tok, rpc ? 3 : 2, 0);
@@ -278,7 +278,7 @@ sealed class Session
         string type = m.Groups[1].Value.ToLowerInvariant(), v = m.Groups[2].Value;
         if (e.Message.StartsWith("Unknown column")) return ("Invalid column name " + e.Message.Split(' ')[2] + ".", 207);
         if (e.Message.StartsWith("Parameter '@")) return ($"Must declare the scalar variable \"{e.Message.Split('\'')[1]}\".", 137);
-        if (e.Number == 1406) return ("String or binary data would be truncated.", 8152);
+        if (e.ErrorCode == MySqlErrorCode.DataTooLong) return ("String or binary data would be truncated.", 8152);
         if (!m.Success) return (e.Message, e.Number);
         return type switch
         {
@@ -295,7 +295,7 @@ sealed class Session
     // the last DONE of a statement with result sets carries the batch's MORE flag
     void FixLast(int mflag)
     {
-        var buf = o.GetBuffer(); int at = (int)o.Length - 13; buf[at + 1] = (byte)((buf[at + 1] & ~1) | mflag);
+        var buf = output.GetBuffer(); int at = (int)output.Length - 13; buf[at + 1] = (byte)((buf[at + 1] & ~1) | mflag);
     }
 
     // ---------------------------------------------------------------- result sets
@@ -368,7 +368,7 @@ sealed class Session
                     I32((int)Math.Round((d - d.Date).Ticks * 300.0 / TimeSpan.TicksPerSecond)); break;
                 case Ty.Dec:
                     var dec = (decimal)v; var bits = decimal.GetBits(dec); int vs = (bits[3] >> 16) & 0xFF;
-                    var mant = new BigInteger(new ReadOnlySpan<byte>(MemoryMarshalBytes(bits)), true);
+                    var mant = new BigInteger(new ReadOnlySpan<byte>(MantissaBytes(bits)), true);
                     if (vs < c.Scale) mant *= BigInteger.Pow(10, c.Scale - vs);
                     else if (vs > c.Scale) mant = BigInteger.Divide(mant + BigInteger.Pow(10, vs - c.Scale) / 2, BigInteger.Pow(10, vs - c.Scale));
                     var mb = new byte[16]; mant.TryWriteBytes(mb, out _, true);
@@ -387,7 +387,7 @@ sealed class Session
         }
     }
 
-    static byte[] MemoryMarshalBytes(int[] bits)
+    static byte[] MantissaBytes(int[] bits)
     {
         var b = new byte[12];
         for (int k = 0; k < 3; k++) BinaryPrimitives.WriteInt32LittleEndian(b.AsSpan(k * 4), bits[k]);
