@@ -16,10 +16,10 @@ for proj in tests/*/*.csproj; do
   out=$(MONO_IOMAP=all mono "$runner/xunit.console.exe" "tests/$name/bin/Debug/net48/$name.dll" 2>&1)
   rc=$?; echo "$out"
   line=$(echo "$out" | grep -E "Total: [0-9]+" | tail -1)
-  t=$(echo "$line" | sed -E 's/.*Total: ([0-9]+).*/\1/'); f=$(echo "$line" | sed -E 's/.*Failed: ([0-9]+).*/\1/')
-  e=$(echo "$line" | sed -E 's/.*Errors: ([0-9]+).*/\1/'); s=$(echo "$line" | sed -E 's/.*Skipped: ([0-9]+).*/\1/')
+  total=$(echo "$line" | sed -E 's/.*Total: ([0-9]+).*/\1/'); failures=$(echo "$line" | sed -E 's/.*Failed: ([0-9]+).*/\1/')
+  errors=$(echo "$line" | sed -E 's/.*Errors: ([0-9]+).*/\1/'); skipped=$(echo "$line" | sed -E 's/.*Skipped: ([0-9]+).*/\1/')
   if [ -z "$line" ]; then failed=$((failed+1)); fail=1
-  else passed=$((passed+t-f-s)); failed=$((failed+f+e)); fi
+  else passed=$((passed+total-failures-skipped)); failed=$((failed+failures+errors)); fi
   [ $rc -eq 0 ] || fail=1
 done
 echo "$passed passed, $failed failed"

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml;
 using Xunit;
 
-// Issue 7: getback (VAgtgetback, 登框申领单) and getback-check (VAgtgetbackchk, 入厂点退单) jobs over HTTP.
+// Getback (VAgtgetback, 登框申领单) and getback-check (VAgtgetbackchk, 入厂点退单) jobs over HTTP.
 // Master data keys start with BJ; the documents carry refno BJ-R. Part BJP1 is batch-managed with three
 // batches in stock (BJB1 from a product store-in, BJB2 and the expired BJB3 from store-ins), BJP2 is not.
 public class BackJobs
@@ -68,8 +68,7 @@ public class BackJobs
 
 	static XmlElement[] Lines(string where, string no)
 	{
-		XmlElement h;
-		return Rows(Web.Get(G + "agtItem.aspx?where=" + where + "&no=" + no), "//rs:data/z:row/z:row", out h).Cast<XmlElement>().ToArray();
+		return Rows(Web.Get(G + "agtItem.aspx?where=" + where + "&no=" + no), "//rs:data/z:row/z:row", out _).Cast<XmlElement>().ToArray();
 	}
 
 	static double Num(object v) { return Convert.ToDouble(v, IC); }

@@ -11,7 +11,7 @@ using System.Threading;
 using System.Xml;
 using Xunit;
 
-// Issue 6: material requisition jobs (VAgtgetmat) over HTTP, as the missing client script would run them.
+// Material requisition jobs (VAgtgetmat) over HTTP, as the pages' client script would run them.
 // Master data keys start with MJ; every requisition of this file has a vendor MJV1 (no flow) or MJV9 (flow).
 public class MatJobs
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Xml;
 using Xunit;
 
-// Issue 8: tool receipt (agttoolin), tool issue (agttoolout), transfer sets and the GT parameter page, over HTTP.
+// Tool receipt (agttoolin), tool issue (agttoolout), transfer sets and the GT parameter page, over HTTP.
 // Master data keys start with T8; header vendor T8V1 is an own store (storetype 2), line vendor T8V2 is not.
 public class ToolJobs
 {
@@ -168,12 +168,12 @@ public class ToolJobs
 		Assert.Equal("ok", Web.Post(Set + "?save=1", Doc(head.Replace("Tool set", "Renamed") + "2\"", l1)));
 		lines = Lines(Web.Get(Set + "?setid=T8S1"), out h);
 		Assert.Equal("Renamed", h.GetAttribute("setname"));
-		Assert.Equal("C1", ((XmlElement)lines.Cast<XmlElement>().Single()).GetAttribute("compid"));
+		Assert.Equal("C1", lines.Cast<XmlElement>().Single().GetAttribute("compid"));
 		// a line the database refuses undoes the whole change: name and lines stay as they were
 		Assert.NotEqual("ok", Web.Post(Set + "?save=1", Doc(head.Replace("Tool set", "Lost") + "2\"", l2.Replace("rate=\"100\"", "rate=\"abc\""))));
 		lines = Lines(Web.Get(Set + "?setid=T8S1"), out h);
 		Assert.Equal("Renamed", h.GetAttribute("setname"));
-		Assert.Equal("C1", ((XmlElement)lines.Cast<XmlElement>().Single()).GetAttribute("compid"));
+		Assert.Equal("C1", lines.Cast<XmlElement>().Single().GetAttribute("compid"));
 
 		// a post without a header row is answered with the error text, not ok
 		Assert.NotEqual("ok", Web.Post(Set + "?save=1", "<xml xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"><rs:data/></xml>"));

@@ -1,6 +1,6 @@
 -- Schema of the GT module's database for MariaDB 10.11 (reached by the code through the SQL Server stand-in).
--- Only the tables, columns, views and procedures that the code uses; types follow how the code treats them
--- (shared/notes/sql.md §1-§2). Tables read only by the shared classes are in shared.sql, loaded after this file.
+-- Only the tables, columns, views and procedures that the code uses; types follow how the code treats them.
+-- Tables read only by the shared classes are in shared.sql, loaded after this file.
 -- Type choices:
 --   uniqueidentifier      -> UUID (DEFAULT UUID() where the key is generated)
 --   GUID kept as text     -> varchar(38) (the *ibat seqno/stseqno, matseqno, oseqno, pdseqno ...)
